@@ -1,0 +1,12 @@
+namespace SOLNOTEC.BaseClass
+{
+	/// <summary>
+	/// The call state of an intercom.
+	/// </summary>
+	public enum SOLNOTECIntercomCall
+	{
+		idle,
+		ringing,
+		connected
+	}
+}

@@ -1,0 +1,23 @@
+namespace SOLNOTEC.License
+{
+    /// <summary>
+    /// A licence entry name taken apart (see SOLNOTECLicenseFiles.parse): key~sku~id~version~bundle.
+    /// </summary>
+    public class SkuKey
+    {
+        public string sku = string.Empty;
+        public string key = string.Empty;
+        public string id = string.Empty;
+        public string version = string.Empty;
+        public string bundle = string.Empty;
+        /// <summary>
+        /// False when the name was not an entry name; sku then holds the whole name.
+        /// </summary>
+        public bool isEntry;
+
+        public override string ToString()
+        {
+            return string.Format("SkuKey(sku=\"{0}\", key=\"{1}\", id=\"{2}\", version=\"{3}\", bundle=\"{4}\", isEntry={5})", sku, key, id, version, bundle, isEntry);
+        }
+    }
+}
