@@ -111,7 +111,7 @@ using SOLNOTEC.Support;
             foreach ( var entry in new string[] {"Asm Core", "Asm mdl"}) {
                 // "." does not match a newline here, so the checksum must follow the version on
                 // the same line.
-                match = System.Text.RegularExpressions.Regex.Match(_version ?? string.Empty, System.Text.RegularExpressions.Regex.Escape(entry) + @":\s*(\d+)\.(\d+)\.(\d+).*?checksum 0x[0-9A-Fa-f]+");
+                match = System.Text.RegularExpressions.Regex.Match(_version ?? string.Empty, System.Text.RegularExpressions.Regex.Escape(entry) + @":\s*((\d+)\.(\d+)\.\d+).*?checksum 0x[0-9A-Fa-f]+");
                 if ( match.Success ) {
                     break;
                 }

@@ -1,3 +1,4 @@
+#pragma warning disable CS8981 // the lower-case name is the one its callers use
 // ap stands for the project's hidden text: each number names a string that is not shipped with
 // this source. le returns an empty string for every number and decodes nothing.
 public static class ap
