@@ -1,0 +1,61 @@
+using System;
+using Crestron.DeviceDrivers.SDK.EntityModel;
+
+namespace SOLNOTEC.SDK
+{
+    /// <summary>
+    /// An event of the owner's entity, kept in owner.Events under its id. Trigger raises it to
+    /// the host (EventRaised).
+    /// </summary>
+    public class SOLNOTECEvent
+    {
+        public Action<string> onConsole;
+        public Action<string, Exception> onException;
+
+        private readonly ICPLLCOwner owner;
+
+        /// <param name="isListed">Listed to the host with its name.</param>
+        public SOLNOTECEvent(ICPLLCOwner owner, string id, string name, bool isListed)
+        {
+            this.owner = owner;
+            Id = id;
+            Name = name;
+            IsListed = isListed;
+
+            owner.Events[id] = this;
+            entity(owner).AddEvent(id, name);
+        }
+
+        public string Id { get; private set; }
+        public string Name { get; private set; }
+        public bool IsListed { get; private set; }
+
+        public void Trigger()
+        {
+            onConsole?.Invoke($"SOLNOTECEvent::Trigger {Id}");
+
+            try
+            {
+                entity(owner).RaiseEvent(Id);
+            }
+            catch (Exception ex)
+            {
+                onException?.Invoke($"SOLNOTECEvent::Trigger {Id}", ex);
+            }
+        }
+
+        /// <summary>
+        /// Removes the event from the owner and its entity; an unknown id is ignored.
+        /// </summary>
+        public static void Remove(ICPLLCOwner owner, string id)
+        {
+            owner.Events.Remove(id);
+            entity(owner).RemoveEvent(id);
+        }
+
+        private static BaseDriverEntity entity(ICPLLCOwner owner)
+        {
+            return owner.Entity ?? owner.Base;
+        }
+    }
+}
