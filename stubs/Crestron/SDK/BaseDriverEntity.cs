@@ -120,6 +120,10 @@ namespace Crestron.DeviceDrivers.SDK.EntityModel {
             this.owner = owner;
         }
 
+        /// <summary>
+        /// The held changes reach the host whatever the flag: drivers batch with false too (the
+        /// thermostat its setpoints and active states), and those changes must still show.
+        /// </summary>
         public IDisposable StartBatchedUpdate(bool notify = true) {
             lock (sync) depth++;
             return new Batch(this, notify);
@@ -141,7 +145,7 @@ namespace Crestron.DeviceDrivers.SDK.EntityModel {
                 if (--depth > 0) {
                     return;
                 }
-                send = notify ? pending.ToList() : new List<KeyValuePair<string, object>>();
+                send = pending.ToList();
                 pending.Clear();
             }
             foreach (var change in send) {
