@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 
 namespace SOLNOTEC.BaseClass
@@ -143,11 +142,6 @@ namespace SOLNOTEC.BaseClass
 		{
 			// not supported
 			return SOLNOTECLockError.other;
-		}
-
-		public override string ToString()
-		{
-			return String.Format("Lock(ID=\"{0}\", Name=\"{1}\", isAvailable={2}, isOn={3}, isMoving={4}, isJammed={5})", this.ID, this.Name, this.isAvailable, this.isOn, this.isMoving, this.isJammed);
 		}
 	}
 }

@@ -22,10 +22,5 @@ namespace SOLNOTEC.SDK.Definitions
 
         public LockEventType Type { get; private set; }
         public string User { get; private set; }
-
-        public override string ToString()
-        {
-            return Type + (User == null ? string.Empty : " " + User);
-        }
     }
 }
