@@ -138,6 +138,7 @@ namespace SOLNOTEC.Tests
                 CPLLCSDKPairedLock paired = platform.pair(device);
                 Assert.False(platform.isLicensed);
                 Assert.False(paired.isLicensed);
+                Assert.Equal(false, paired.GetPropertyValue(Res.pIsLicensed));
 
                 Assert.Equal(LockErrorCode.NoLicense, paired.ExecuteCommand(Res.tryMove));
                 Assert.Equal(LockErrorCode.NoLicense, paired.ExecuteCommand(Res.tryHold));

@@ -58,6 +58,18 @@ namespace SOLNOTEC.SDK.Platform
 			return "CPLLCSDKLock: " + _device.Name;
 		}
 
+		public override void onLicenseExpired()
+		{
+			onConsole?.Invoke("CPLLCSDKLock: " + _device.Name + " License Expired!");
+			_lock.licenseStateChanged(false);
+		}
+
+		public override void onIsLicensed()
+		{
+			onConsole?.Invoke("CPLLCSDKLock: " + _device.Name + " Licensed!");
+			_lock.licenseStateChanged(true);
+		}
+
 		public override void updateDevice(SOLNOTECBaseDevice device)
 		{
 			onConsole?.Invoke("CPLLCSDKLock: " + _device.Name + " udpating device!");
