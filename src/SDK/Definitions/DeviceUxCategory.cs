@@ -8,6 +8,7 @@ namespace SOLNOTEC.SDK.Definitions
         Sensor,
         Shade,
         Lock,
-        Outlet
+        Outlet,
+        Light
     }
 }

@@ -26,6 +26,37 @@ namespace SOLNOTEC.SDK.Platform
 
 		public System.Action<CPLLCSDKPairedLight> onApplied;
 
+		public CPLLCSDKPairedLight(CPLLCSDKPlatform owner, SOLNOTECLightDevice device, bool testing = false)
+			: base(owner, device.ID)
+		{
+			Device = device;
+			_device = device;
+			Base = this;
+			Entity = this;
+
+			disposeWrapper = () => _light?.Dispose();
+			_module = Tags.SOLNOTEC_SDK_SOURCE_LIGHT;
+
+			isTesting = testing;
+			Settings.isTesting = testing;
+			UxCategory = SOLNOTEC.SDK.Definitions.DeviceUxCategory.Light;
+
+			Settings.ui = FeedbackOperations.BUTTON;
+			Settings.isDevice = true;
+			Settings.uiTitle = device.Name;
+			Settings.textClose = FeedbackOperations.BUTTON_OFF;
+			Settings.textOpen = FeedbackOperations.BUTTON_ON;
+
+			Settings.promptScreen = true;
+			Settings.promptPolling = device.hasPolling;
+			Settings.defRoom = true;
+
+			_light = new CPLLCSDKDeviceLight(Base, device);
+
+			_light.establishAttributes(ApplyConfigurationItems);
+			_light.establishProperties();
+		}
+
 		SOLNOTECLightDevice _device_get() { return _device; }
 		void _device_set(SOLNOTECLightDevice value) { _device = value; }
 

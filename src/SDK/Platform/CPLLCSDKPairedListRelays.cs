@@ -24,6 +24,39 @@ namespace SOLNOTEC.SDK.Platform
 		readonly Dictionary<int, SOLNOTECRelayDevice> relays;
 		readonly Dictionary<int, string> names;
 
+		/// <summary>
+		/// The relays are added with setRelay.
+		/// </summary>
+		public CPLLCSDKPairedListRelays(CPLLCSDKPlatform owner, SOLNOTECBaseDevice device, bool testing = false)
+			: base(owner, device.ID)
+		{
+			Device = device;
+			_device = device;
+			Base = this;
+			Entity = this;
+
+			relays = new Dictionary<int, SOLNOTECRelayDevice>();
+			names = new Dictionary<int, string>();
+
+			disposeWrapper = () => _list?.Dispose();
+			_module = Tags.SOLNOTEC_SDK_SOURCE_LIST;
+
+			isTesting = testing;
+			Settings.isTesting = testing;
+			UxCategory = SOLNOTEC.SDK.Definitions.DeviceUxCategory.Outlet;
+
+			Settings.isDevice = true;
+			Settings.uiTitle = device.Name;
+			Settings.promptScreen = true;
+			Settings.promptPolling = device.hasPolling;
+			Settings.defRoom = true;
+			Settings.hasActions = true;
+
+			_list = new CPLLCSDKDeviceListRelays(Base, device);
+
+			_list.establishAttributes(ApplyConfigurationItems);
+			_list.establishProperties();
+		}
 
 		SOLNOTECBaseDevice _device_get() { return _device; }
 		void _device_set(SOLNOTECBaseDevice value) { _device = value; }

@@ -18,6 +18,37 @@ namespace SOLNOTEC.SDK.Platform
 		SOLNOTECBaseDevice _device;
 		ICPLLCDeviceModel _wrapper;
 
+		/// <summary>
+		/// The wrapper is a CPLLCSDKDeviceModel of the device.
+		/// </summary>
+		public CPLLCSDKPairedModel(CPLLCSDKPlatform owner, SOLNOTECBaseDevice device, bool testing = false)
+			: base(owner, device.ID)
+		{
+			Device = device;
+			_device = device;
+			Base = this;
+			Entity = this;
+
+			_module = Tags.SOLNOTEC_SDK_MODEL;
+
+			isTesting = testing;
+			Settings.isTesting = testing;
+			UxCategory = SOLNOTEC.SDK.Definitions.DeviceUxCategory.Sensor;
+
+			Settings.isDevice = true;
+			Settings.uiTitle = device.Name;
+			Settings.promptScreen = true;
+			Settings.promptPolling = device.hasPolling;
+			Settings.defRoom = true;
+
+			CPLLCSDKDeviceModel model = new CPLLCSDKDeviceModel(Base, device);
+			disposeWrapper = model.Dispose;
+
+			model.establishAttributes(ApplyConfigurationItems);
+			model.establishProperties();
+			_wrapper = model;
+		}
+
 		public ICPLLCDeviceModel Model
 		{
 			get

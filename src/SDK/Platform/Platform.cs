@@ -116,6 +116,51 @@ namespace SOLNOTEC.SDK.Platform {
 
         public Action<CPLLCSDKPairedAppliance> onApplied;
 
+        public CPLLCSDKPairedAppliance(CPLLCSDKPlatform owner, SOLNOTECApplianceDevice device, bool testing = false) : base(owner, device.ID) {
+
+            // Device
+            this.Device = device;
+            paired = device;
+
+            // Bases
+            Base = this;
+            Entity = this;
+
+            // Bases Calls
+            disposeWrapper = () => extension?.Dispose();
+
+            _module = $"CPLLCSDKPairedAppliance";
+            isTesting = testing;
+            Settings.isTesting = testing;
+
+            // Custom: Inspector
+            UxCategory = DeviceUxCategory.Sensor;
+
+            // Properties: Common
+            Settings.isDevice = true;
+            Settings.uiTitle = device.Name;
+
+            // SOLNOTECDeviceUI prompts
+            Settings.promptScreen = true;
+            Settings.promptFields = true;
+
+            // SOLNOTECDeviceUI default
+            Settings.defRoom = true;
+
+            // Capabilities
+            Settings.hasActions = true;
+            Settings.hasEvents = true;
+
+            // Commands
+            extension = new CPLLCSDKDeviceAppliance(Base, paired);
+
+            // Configuration: Attributes
+            extension.establishAttributes(ApplyConfigurationItems);         // first
+
+            // Capabilities: Properties
+            extension.establishProperties();                                // last
+        }
+
         private SOLNOTECApplianceDevice paired {
             get { return _applianceDevice; }
             set { _applianceDevice = value; }
@@ -217,6 +262,61 @@ namespace SOLNOTEC.SDK.Platform {
 
         private SOLNOTECRelayDevice _relayDevice;
         private CPLLCSDKDeviceRelay _relayExtension;
+
+        /// <summary>
+        /// A read-only contact: closed shows NO with the closed-contact icon, open YES with the
+        /// open-contact icon.
+        /// </summary>
+        public CPLLCSDKPairedBinarySensor(CPLLCSDKPlatform owner, SOLNOTECRelayDevice device, bool testing = false) : base(owner, device.ID) {
+
+            // Device
+            this.Device = device;
+            paired = device;
+
+            // Bases
+            Base = this;
+            Entity = this;
+
+            // Bases Calls
+            disposeWrapper = () => extension?.Dispose();
+
+            _module = $"CPLLCSDKPairedBinarySensor";
+            isTesting = testing;
+            Settings.isTesting = testing;
+
+            // Custom: Inspector
+            UxCategory = DeviceUxCategory.Sensor;
+
+            // Properties: Common
+            Settings.ui = FeedbackOperations.BUTTON;
+            Settings.isDevice = true;
+
+            // SOLNOTECDeviceUI capabilities
+            Settings.coverType = TileOperations.STANDARD;
+            Settings.uiTitle = TileOperations.CONTACT;
+            Settings.iconClose = IconOperations.CONTACT_CLOSED;
+            Settings.textClose = TileOperations.NO;
+            Settings.iconOpen = IconOperations.CONTACT_OPEN;
+            Settings.textOpen = TileOperations.YES;
+
+            // SOLNOTECDeviceUI prompts
+            Settings.promptScreen = true;
+            Settings.promptFields = true;
+            Settings.promptPolling = device.hasPolling;
+            Settings.promptIcons = true;
+
+            // SOLNOTECDeviceUI default
+            Settings.defRoom = true;
+
+            // Commands
+            extension = new CPLLCSDKDeviceRelay(Base, paired);
+
+            // Configuration: Attributes
+            extension.establishAttributes(ApplyConfigurationItems);         // first
+
+            // Capabilities: Properties
+            extension.establishProperties();                                // last
+        }
 
         private SOLNOTECRelayDevice paired {
             get { return _relayDevice; }
@@ -469,6 +569,62 @@ namespace SOLNOTEC.SDK.Platform {
         private CPLLCSDKDeviceButtonList _listExtension;
 
         public CPLLCSDKPairedButtonList(CPLLCSDKPlatform owner, SOLNOTECListButtonsDevice device, bool testing = false) : this(owner, device, SOLNOTECDefsDevice.KIND_DRY_CONTACT, (string[])null, (string)null, 10, testing) {
+        }
+
+        /// <summary>
+        /// number buttons of the kind, the first labelled by names when given. With a mode (empty
+        /// for none yet) the list is interlocked (CPLLCSDKDeviceListInterlock) and mode is its
+        /// current one.
+        /// </summary>
+        public CPLLCSDKPairedButtonList(CPLLCSDKPlatform owner, SOLNOTECListButtonsDevice device, string kind, string[] names, string mode, int number, bool testing) : base(owner, device.ID) {
+
+            // Device
+            this.Device = device;
+            paired = device;
+
+            // Bases
+            Base = this;
+            Entity = this;
+
+            // Bases Calls
+            disposeWrapper = () => extension?.Dispose();
+
+            _module = $"CPLLCSDKPairedButtonList";
+            isTesting = testing;
+            Settings.isTesting = testing;
+
+            // Custom: Inspector
+            UxCategory = DeviceUxCategory.Sensor;
+
+            // Properties: Common
+            Settings.ui = SOLNOTECDefsDevice.KIND_DRY_CONTACT;
+            Settings.isDevice = true;
+            Settings.coverType = kind;
+            Settings.uiTitle = device.Name;
+
+            // SOLNOTECDeviceUI prompts
+            Settings.promptScreen = true;
+
+            // SOLNOTECDeviceUI default
+            Settings.defRoom = true;
+
+            // Capabilities
+            Settings.hasActions = true;
+            Settings.hasEvents = true;
+
+            // Commands
+            extension = mode == null ? new CPLLCSDKDeviceButtonList(Base, paired, kind, number) : new CPLLCSDKDeviceListInterlock(Base, paired, kind, number);
+
+            // Configuration: Attributes
+            extension.establishAttributes(ApplyConfigurationItems);         // first
+
+            // Capabilities: Properties
+            extension.establishProperties();                                // last
+
+            for (int i = 0; i < (names?.Length ?? 0); i++) {
+                extension.setLabel(i, names[i]);
+            }
+            (extension as CPLLCSDKDeviceListInterlock)?.setMode(mode);
         }
 
         private SOLNOTECListButtonsDevice paired {
