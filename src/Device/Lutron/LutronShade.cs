@@ -47,6 +47,11 @@ namespace SOLNOTEC.Device.Lutron
             get { return id; }
         }
 
+        /// <summary>
+        /// The raw level, 0 to 100, that position was taken from.
+        /// </summary>
+        public double Lift => position * 100.0;
+
         private void setIntegrationId(int value)
         {
             this.id = value;
@@ -140,7 +145,7 @@ namespace SOLNOTEC.Device.Lutron
         /// <summary>
         /// The attributes of a single shade output: its name, its area and its output type.
         /// </summary>
-        internal void setAttributes(string name, string area, string outputType)
+        internal void InitInformation(string name, string area, string outputType)
         {
             onConsole?.Invoke(string.Format("LutronShade({0}).setAttributes( '{1}', '{2}', '{3}' )", this.IntegrationID, name, area, outputType));
 
@@ -166,7 +171,7 @@ namespace SOLNOTEC.Device.Lutron
         /// The attributes of a shade group: its name, its area, its members, whether it is
         /// listed and whether it is a blind group.
         /// </summary>
-        internal void setAttributes(string name, string area, List<int> members, bool isListed, bool isBlindOutput)
+        internal void InitInformation(string name, string area, List<int> members, bool isListed, bool isBlindOutput)
         {
             onConsole?.Invoke(string.Format("LutronShade({0}).setAttributes( '{1}', '{2}', '{3}', '{4}', '{5}' )", this.IntegrationID, name, area, members?.Count, isListed, isBlindOutput));
 
@@ -210,7 +215,7 @@ namespace SOLNOTEC.Device.Lutron
         /// <summary>
         /// The device's level, 0.0 (closed) to 1.0 (open), from raw 0 to 100.
         /// </summary>
-        internal bool initPosition(double raw)
+        internal bool UpdateLift(double raw)
         {
             onConsole?.Invoke(string.Format("LutronShade.initPosition( {1} ) for {0}", Name, raw));
 
@@ -233,7 +238,7 @@ namespace SOLNOTEC.Device.Lutron
         /// The device's tilt, 0.0 (closed) to 1.0 (open), from raw 0 to 50; a raw value above
         /// 50 counts down from 100.
         /// </summary>
-        internal bool initTilt(double raw)
+        internal bool UpdateTilt(double raw)
         {
             onConsole?.Invoke(string.Format("LutronShade.initTilt( {1} ) for {0}", Name, raw));
 
@@ -248,7 +253,7 @@ namespace SOLNOTEC.Device.Lutron
         /// <summary>
         /// Whether the device is available; returns true when that changed.
         /// </summary>
-        internal bool initAvailable(bool value)
+        internal bool OnlineTracking(bool value)
         {
             onConsole?.Invoke(string.Format("LutronShade.initAvailable( {1} ) for {0}", Name, value));
 

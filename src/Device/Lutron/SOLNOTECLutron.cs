@@ -130,7 +130,7 @@ namespace SOLNOTEC.Device.Lutron {
                 // Marks every handle offline before connecting. Handles go online again as level
                 // reports arrive.
                 OnLocalDisconnected();
-                foreach (LutronShade s in Handles.Where(f => !f.isListed))
+                foreach (LutronShade s in Handles.Where(f => f.isListed))
                     onAdd?.Invoke(s);
 
                 onEnd?.Invoke();
@@ -239,18 +239,20 @@ namespace SOLNOTEC.Device.Lutron {
 
                         handle.onConsole=onConsole;
                         handle.onException=onException;
-                        handle.InitInformation(xmlElement.GetAttribute("Name"),area,nested,allTilt,allNoTilt);
+                        // The group overload takes (isListed, isBlindOutput): allNoTilt stands in for
+                        // isListed until setIsListed below, so only a group whose members all tilt is a blind group.
+                        handle.InitInformation(xmlElement.GetAttribute("Name"),area,nested,allNoTilt,allTilt);
                     }
                     foundI.Add(id);
                 }
 
-                // Entries missing from this database stay in the dictionaries. InitTracking is
+                // Entries missing from this database stay in the dictionaries. setIsListed is
                 // told whether each id was found this time.
                 lock (Locker) {
                     foreach (LutronShade sr in Blinds.Values)
-                        sr.InitTracking(foundVI.Contains(sr.IntegrationID));
+                        sr.setIsListed(foundVI.Contains(sr.IntegrationID));
                     foreach (LutronShade sr in Handlers.Values)
-                        sr.InitTracking(foundI.Contains(sr.IntegrationID));
+                        sr.setIsListed(foundI.Contains(sr.IntegrationID));
                 }
 
                 onConsole?.Invoke($"Lutron Database Parsed VI {foundVI.Count} G {foundI.Count} B {badEntries}");
@@ -423,14 +425,14 @@ namespace SOLNOTEC.Device.Lutron {
             return false;
         }
 
-        internal void UpdateShadeLift(LutronShade sh,int newLift) {
+        internal void setLevel(LutronShade sh,int newLift) {
             onConsole?.Invoke($"LutronShades UpdateShadeLift {sh.Name} {newLift}");
             sendTx($"#OUTPUT,{GroupSpecification(sh)},{sh.IntegrationID},{1},{newLift}");
             if (sh.isGroup)
                 UpdateGroup(sh);
         }
 
-        internal void UpdateShadeRaiseStop(LutronShade sh,int request) {
+        internal void setMotorized(LutronShade sh,int request) {
             onConsole?.Invoke($"LutronShades UpdateShadeRaise {sh.Name} {request}");
             sendTx($"#OUTPUT,{GroupSpecification(sh)},{sh.IntegrationID},{request}");
             if (sh.isGroup)
@@ -441,14 +443,14 @@ namespace SOLNOTEC.Device.Lutron {
         /// Tilt is applied locally at once and reported through onUpdate. Lift instead waits for
         /// the processor's report.
         /// </summary>
-        internal void UpdateShadeTilt(LutronShade sh,int newLift) {
+        internal void setTilt(LutronShade sh,int newLift) {
             onConsole?.Invoke($"LutronShades UpdateBlindTilt {sh.Name} {newLift}");
             sendTx($"#OUTPUT,{GroupSpecification(sh)},{sh.IntegrationID},{(sh.isGroup? cGroupTilt : cTilt)},{newLift}");
             if(sh.UpdateTilt(newLift)) 
                 onUpdate?.Invoke(sh);
         }
 
-        internal void UpdateBlindTiltStop(LutronShade sh) {
+        internal void setLevel(LutronShade sh) {
             onConsole?.Invoke($"LutronShades UpdateBlindTiltStop {sh.Name}");
             sendTx($"#OUTPUT,{GroupSpecification(sh)},{sh.IntegrationID},{(sh.isGroup? cGroupTiltStop : cTiltStop)}");
             // For a single shade, the tilt is queried afterwards to learn where it stopped.
