@@ -1,10 +1,13 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using Lutron.HomeWorksQS;
 using SOLNOTEC.BaseClass;
 using SOLNOTEC.Device.Lutron;
+using SOLNOTEC.Support;
 using Xunit;
 
 public class LutronTests {
@@ -91,6 +94,25 @@ public class LutronTests {
             p.DropSessions();
             WaitFor(() => allOffline, "all unavailable");
             WaitFor(() => p.Received.Count(f => f == "#MONITORING,3,1") == 2 && c.Shades.All(s => s.isAvailable), "second login");
+        }
+    }
+
+    [Fact]
+    public void Tcp_UnansweredHeartbeat_DropsTheLinkAndConnectsAgain() {
+        TcpListener silent = new TcpListener(IPAddress.Parse("127.0.1.5"), 2323);
+        silent.Start();
+        try {
+            using (SOLNOTECTcp tcp = new SOLNOTECTcp { autoReconnect = true, heartbeatInterval = 1, heartbeatTimeout = 1 }) {
+                int beats = 0, drops = 0, connects = 0;
+                tcp.onHeartbeat = () => beats++;
+                tcp.onDisconnected = () => drops++;
+                tcp.onConnected = () => connects++;
+                Assert.True(tcp.Link("127.0.1.5", 2323, true));
+                WaitFor(() => beats >= 1 && drops >= 1 && connects >= 2, "heartbeat, drop and a new connection");
+            }
+        }
+        finally {
+            silent.Stop();
         }
     }
 }

@@ -40,8 +40,6 @@ namespace SOLNOTEC.Support
         private DateTime lastRx;
         private DateTime heartbeatAt;
 
-        public bool isConnected { get { Socket s = socket; return s != null && s.Connected; } }
-
         /// <summary>
         /// Starts the link to host:port. With wait the first connect is made before returning
         /// and its result returned; without it the connect runs on the link's thread and true

@@ -20,6 +20,8 @@ namespace Lutron.HomeWorksQS {
         /// <summary>Every command line received after login, in order.</summary>
         public readonly ConcurrentQueue<string> Received = new ConcurrentQueue<string>();
         public Action<string> onLog;
+        /// <summary>How many HTTP requests arrived.</summary>
+        public int HttpRequests;
 
         private readonly string database, user, password;
         private readonly IPAddress address;
@@ -122,6 +124,7 @@ namespace Lutron.HomeWorksQS {
             NetworkStream stream = client.GetStream();
             StreamReader reader = new StreamReader(stream, Encoding.ASCII);
             string request = reader.ReadLine() ?? string.Empty;
+            Interlocked.Increment(ref HttpRequests);
             bool authorized = false;
             for (string line; !string.IsNullOrEmpty(line = reader.ReadLine());)
                 authorized |= line.Equals("Authorization: Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("lutron:integration")), StringComparison.OrdinalIgnoreCase);
