@@ -37,6 +37,8 @@ public static class Program {
                 return 1;
             Console.WriteLine(errors == null ? "Linking..." : "Linking again in the background...");
             ended.Wait();
+            // The shades come online once the telnet session has logged in and their levels are reported.
+            SpinWait.SpinUntil(() => platform.PairedDevices.Values.All(p => Equals(p.GetPropertyValue("IsAvailable"), true)), 10000);
             List(platform);
 
             for (string line; (line = Console.ReadLine()) != null;) {
