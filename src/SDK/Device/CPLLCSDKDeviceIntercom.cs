@@ -524,8 +524,8 @@ namespace SOLNOTEC.SDK.Device
                     "EventIntercomRinging",
                     "EventIntercomConnected",
                     "EventIntercomIdle",
-                    "CPLLCSDKIntercomPagingEnable", "CPLLCSDKIntercomPagingDisable",
-                    "CPLLCSDKIntercomMonitoringEnable", "CPLLCSDKIntercomMonitoringDisable",
+                    "EventIntercomPagingOn", "EventIntercomPagingOff",
+                    "EventIntercomMonitoringOn", "EventIntercomMonitoringOff",
                 };
                 // Events with these names are removed before any are redefined, so establishEvents
                 // can run again without leaving earlier definitions behind.

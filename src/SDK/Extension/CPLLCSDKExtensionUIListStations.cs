@@ -64,7 +64,7 @@ namespace SOLNOTEC.SDK.Extension
             _SOLNOTECDebugRequireNotNull(type);
             _SOLNOTECDebugRequireNotNull(id);
 
-
+            setOwner(owner);
             Prefix     = "intercomStations";
             hasVisible = false;
             hasEnable  = false;

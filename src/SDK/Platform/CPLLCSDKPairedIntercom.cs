@@ -22,6 +22,36 @@ namespace SOLNOTEC.SDK.Platform
 
 		public System.Action<CPLLCSDKPairedIntercom> onApplied;
 
+		public CPLLCSDKPairedIntercom(CPLLCSDKPlatform owner, SOLNOTECIntercomDevice device, bool testing = false)
+			: base(owner, device.ID)
+		{
+			Device = device;
+			_device = device;
+			Base = this;
+			Entity = this;
+
+			disposeWrapper = this.Dispose;
+			_module = Tags.SOLNOTEC_SDK_SOURCE_INTERCOM;
+			isTesting = testing;
+			Settings.isTesting = testing;
+
+			Settings.uiTitle = "Intercom";
+			Settings.isDevice = true;
+			Settings.hasActions = true;
+			Settings.hasEvents = true;
+			// The screen's prompts (CPLLCSDKExtensionUIScreen) and the pin (CPLLCSDKExtensionUIPinCode).
+			Settings.promptScreen = true;
+			Settings.promptFields = true;
+			Settings.promptTileOnly = true;
+			Settings.promptPin = true;
+			Settings.defRoom = true;
+
+			_intercom = new CPLLCSDKDeviceIntercom(Base, _device);
+
+			_intercom.establishAttributes(ApplyConfigurationItems);
+			_intercom.establishProperties();
+		}
+
 		SOLNOTECIntercomDevice _device_get() { return _device; }
 		void _device_set(SOLNOTECIntercomDevice value) { _device = value; }
 
@@ -93,6 +123,11 @@ namespace SOLNOTEC.SDK.Platform
 		public override void onUpdate()
 		{
 			_intercom.updateUI();
+		}
+
+		void Dispose()
+		{
+			_intercom?.Dispose();
 		}
 	}
 }
