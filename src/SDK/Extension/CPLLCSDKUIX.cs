@@ -52,7 +52,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public static string uiHeader(bool hasHome, bool hasRoom, bool hasClick = false, bool hasTileOnly = false, bool hasPin = false)
         {
-            return string.Format("<ui home=\"{0}\" room=\"{1}\" click=\"{2}\" tileOnly=\"{3}\" pin=\"{4}\">\n", hasHome, hasRoom, hasClick, hasTileOnly, hasPin).ToLowerInvariant();
+            return string.Format("<ui home=\"{0}\" room=\"{1}\" click=\"{2}\" tileOnly=\"{3}\" pin=\"{4}\">\n", hasHome, hasRoom, hasClick, hasTileOnly, hasPin).Replace("True", "true").Replace("False", "false");
         }
 
         public static string uiPageBegin(string title, bool isMain)
