@@ -147,7 +147,7 @@ namespace SOLNOTEC.Device.Lutron
         /// </summary>
         internal void InitInformation(string name, string area, string outputType)
         {
-            onConsole?.Invoke(string.Format("LutronShade({0}).setAttributes( '{1}', '{2}', '{3}' )", this.IntegrationID, name, area, outputType));
+            onConsole?.Invoke(string.Format("LutronShade({0}).InitInformation( '{1}', '{2}', '{3}' )", this.IntegrationID, name, area, outputType));
 
             // Null attributes become empty strings. An output type that matches no constant leaves
             // both flags false, keeps position enabled and gives the model "Shade PlaceHolder".
@@ -173,7 +173,7 @@ namespace SOLNOTEC.Device.Lutron
         /// </summary>
         internal void InitInformation(string name, string area, List<int> members, bool isListed, bool isBlindOutput)
         {
-            onConsole?.Invoke(string.Format("LutronShade({0}).setAttributes( '{1}', '{2}', '{3}', '{4}', '{5}' )", this.IntegrationID, name, area, members?.Count, isListed, isBlindOutput));
+            onConsole?.Invoke(string.Format("LutronShade({0}).InitInformation( '{1}', '{2}', '{3}', '{4}', '{5}' )", this.IntegrationID, name, area, members?.Count, isListed, isBlindOutput));
 
             setOutputType(string.Empty);
             setArea(area ?? string.Empty);
@@ -217,7 +217,7 @@ namespace SOLNOTEC.Device.Lutron
         /// </summary>
         internal bool UpdateLift(double raw)
         {
-            onConsole?.Invoke(string.Format("LutronShade.initPosition( {1} ) for {0}", Name, raw));
+            onConsole?.Invoke(string.Format("LutronShade.UpdateLift( {1} ) for {0}", Name, raw));
 
             double value = clampPosition(raw / 100.0);
             // The first value always counts as a change. After that, a step under 0.005, half a
@@ -240,7 +240,7 @@ namespace SOLNOTEC.Device.Lutron
         /// </summary>
         internal bool UpdateTilt(double raw)
         {
-            onConsole?.Invoke(string.Format("LutronShade.initTilt( {1} ) for {0}", Name, raw));
+            onConsole?.Invoke(string.Format("LutronShade.UpdateTilt( {1} ) for {0}", Name, raw));
 
             // Raw 25 and raw 75 both give 0.5, raw 60 gives 0.8 and raw 100 gives 0.0. There is no
             // first-value rule here, so a first tilt equal to the held one reports no change.
@@ -255,7 +255,7 @@ namespace SOLNOTEC.Device.Lutron
         /// </summary>
         internal bool OnlineTracking(bool value)
         {
-            onConsole?.Invoke(string.Format("LutronShade.initAvailable( {1} ) for {0}", Name, value));
+            onConsole?.Invoke(string.Format("LutronShade.OnlineTracking( {1} ) for {0}", Name, value));
 
             bool changed = (value != isAvailable);
             isAvailable = value;

@@ -426,7 +426,7 @@ namespace SOLNOTEC.Device.Lutron {
         }
 
         internal void setLevel(LutronShade sh,int newLift) {
-            onConsole?.Invoke($"LutronShades UpdateShadeLift {sh.Name} {newLift}");
+            onConsole?.Invoke($"LutronShades setLevel {sh.Name} {newLift}");
             sendTx($"#OUTPUT,{GroupSpecification(sh)},{sh.IntegrationID},{1},{newLift}");
             if (sh.isGroup)
                 UpdateGroup(sh);
@@ -451,7 +451,7 @@ namespace SOLNOTEC.Device.Lutron {
         }
 
         internal void setLevel(LutronShade sh) {
-            onConsole?.Invoke($"LutronShades UpdateBlindTiltStop {sh.Name}");
+            onConsole?.Invoke($"LutronShades setLevel {sh.Name}");
             sendTx($"#OUTPUT,{GroupSpecification(sh)},{sh.IntegrationID},{(sh.isGroup? cGroupTiltStop : cTiltStop)}");
             // For a single shade, the tilt is queried afterwards to learn where it stopped.
             if(!sh.isGroup)
