@@ -2,22 +2,28 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using Crestron.DeviceDrivers.EntityModel;
 using Crestron.DeviceDrivers.EntityModel.Data;
 using Crestron.DeviceDrivers.SDK;
 using Crestron.DeviceDrivers.SDK.EntityModel;
 using Lutron.HomeWorksQS;
+using SOLNOTEC.License;
 using SOLNOTEC.SDK;
 using SOLNOTEC.SDK.Platform;
+using SOLNOTEC.Support;
 using Xunit;
-using static LutronTests;
+using static SOLNOTEC.Tests.TestDriver;
 using Platform = SOLNOTEC.SDK.Lutron.HomeWorksQS.Platform;
 
 /// <summary>
-/// The platform as example/ joins it: created by the host, configured through its
+/// Jobs 1-6: the platform as example/ joins it: created by the host, configured through its
 /// ConfigurationController, with the processor stand-in on a loopback address.
 /// </summary>
 public class HomeWorksTests {
+
+    private static readonly string Sample = Path.Combine(AppContext.BaseDirectory, "sample", "DbXmlInfo.xml");
 
     private static Platform Create() {
         string data = Path.Combine(Path.GetTempPath(), "hwqs-tests-" + Guid.NewGuid().ToString("N"));
@@ -42,7 +48,7 @@ public class HomeWorksTests {
         Platform platform = Create();
         Assert.Null(Apply(platform, ip));
         Assert.Equal(CPLLCSDKLinkState.Linked, platform.LinkState);
-        WaitFor(() => platform.PairedDevices.Count == 8 && platform.PairedDevices.Values.All(d => (bool)d.GetPropertyValue("IsAvailable")), "8 pairings online");
+        waitFor(() => platform.PairedDevices.Count == 8 && platform.PairedDevices.Values.All(d => (bool)d.GetPropertyValue("IsAvailable")), "8 pairings online");
         return (p, platform);
     }
 
@@ -61,7 +67,8 @@ public class HomeWorksTests {
             Assert.Contains("SetTilt", Paired(platform, "Light-006").CommandNames);
             Assert.Contains("SetTilt", Paired(platform, "Shade-Group-021").CommandNames);
             Assert.Equal(new[] { "Open", "Close", "Stop", "SetPosition" }, Paired(platform, "Shade-Group-020").CommandNames);
-            Assert.Equal("Blind", Paired(platform, "Light-006").Device.Model);
+            Assert.Equal(new[] { "Motorized Shade", "Blind", "Front Loading Motorized Shade", "Shade PlaceHolder", "Shade PlaceHolder", "SHADE GROUP", "SHADE GROUP", "SHADE GROUP" },
+                platform.PairedDevices.Values.OrderBy(d => d.Id).Select(d => d.Device.Model));
         }
     }
 
@@ -70,14 +77,14 @@ public class HomeWorksTests {
         var (p, platform) = Linked("127.0.2.2");
         using (p)
         using (platform) {
-            Paired(platform, "Light-007").ExecuteCommand("SetPosition", new Dictionary<string, DriverEntityValue> { ["value"] = 40L });
-            Paired(platform, "Light-007").ExecuteCommand("SetTilt", new Dictionary<string, DriverEntityValue> { ["value"] = 20L });
+            Paired(platform, "Light-007").ExecuteCommand("SetPosition", args(("value", 40L)));
+            Paired(platform, "Light-007").ExecuteCommand("SetTilt", args(("value", 20L)));
             Paired(platform, "Light-007").ExecuteCommand("Stop");
             Paired(platform, "Light-005").ExecuteCommand("Close");
             Paired(platform, "Shade-Group-021").ExecuteCommand("TiltOpen");
             Paired(platform, "Shade-Group-020").ExecuteCommand("Open");
             string[] sent = { "#OUTPUT,2,7,1,40", "#OUTPUT,2,7,9,10", "#OUTPUT,2,7,4", "#OUTPUT,2,7,13", "#OUTPUT,2,5,3", "#OUTPUT,11,21,14,50", "#OUTPUT,11,20,1,100" };
-            WaitFor(() => sent.All(p.Received.Contains), "the commands at the stand-in");
+            waitFor(() => sent.All(p.Received.Contains), "the commands at the stand-in");
         }
     }
 
@@ -86,36 +93,44 @@ public class HomeWorksTests {
         var (p, platform) = Linked("127.0.2.3");
         using (p)
         using (platform) {
-            Paired(platform, "Light-007").ExecuteCommand("SetPosition", new Dictionary<string, DriverEntityValue> { ["value"] = 40L });
-            WaitFor(() => Equals(Get(platform, "Light-007", "ShadePosition"), 40L) && Equals(Get(platform, "Light-007", "ShadeState"), "stop"), "position 40 reported");
-            WaitFor(() => Equals(Get(platform, "Shade-Group-020", "ShadePosition"), 20L), "group at the average of 40 and 0");
+            Paired(platform, "Light-007").ExecuteCommand("SetPosition", args(("value", 40L)));
+            waitFor(() => Equals(Get(platform, "Light-007", "ShadePosition"), 40L) && Equals(Get(platform, "Light-007", "ShadeState"), "stop"), "position 40 reported");
+            waitFor(() => Equals(Get(platform, "Shade-Group-020", "ShadePosition"), 20L), "group at the average of 40 and 0");
 
             int offline = 0;
             foreach (var d in platform.PairedDevices.Values)
                 d.PropertyChanged += (name, value) => { if (name == "IsAvailable" && Equals(value, false)) System.Threading.Interlocked.Increment(ref offline); };
             p.DropSessions();
-            WaitFor(() => offline == 8, "all unavailable");
-            WaitFor(() => platform.PairedDevices.Values.All(d => (bool)d.GetPropertyValue("IsAvailable")), "online again after a new login");
+            waitFor(() => offline == 8, "all unavailable");
+            waitFor(() => platform.PairedDevices.Values.All(d => (bool)d.GetPropertyValue("IsAvailable")), "online again after a new login");
             Assert.Equal(2, p.Received.Count(f => f == "#MONITORING,3,1"));
         }
     }
 
     [Fact]
     public void Job5_DebugFlagFile_TurnsConsoleOnAndOff() {
-        string flag = Path.Combine(SOLNOTEC.License.SOLNOTECLicensePaths.cDebug, typeof(Platform).Assembly.GetName().Name);
-        var (p, platform) = Linked("127.0.2.4");
-        using (p)
-        using (platform) {
-            Assert.False(platform.isTesting);
-            Directory.CreateDirectory(Path.GetDirectoryName(flag));
-            File.WriteAllText(flag, string.Empty);
-            try {
-                WaitFor(() => platform.isTesting && platform.onConsole != null && platform.PairedDevices.Values.All(d => d.isTesting && d.onConsole != null), "debug on");
-            }
-            finally {
+        string flag = Path.Combine(SOLNOTECLicensePaths.cDebug, typeof(Platform).Assembly.GetName().Name);
+        // The first folder of the debug path that is missing is removed again at the end.
+        string made = SOLNOTECLicensePaths.cDebug;
+        while (!Directory.Exists(Path.GetDirectoryName(made)))
+            made = Path.GetDirectoryName(made);
+        made = Directory.Exists(made) ? null : made;
+        Directory.CreateDirectory(SOLNOTECLicensePaths.cDebug);
+        try {
+            var (p, platform) = Linked("127.0.2.4");
+            using (p)
+            using (platform) {
+                Assert.False(platform.isTesting);
+                File.WriteAllText(flag, string.Empty);
+                waitFor(() => platform.isTesting && platform.onConsole != null && platform.PairedDevices.Values.All(d => d.isTesting && d.onConsole != null), "debug on");
                 File.Delete(flag);
+                waitFor(() => !platform.isTesting && platform.onConsole == null && platform.PairedDevices.Values.All(d => !d.isTesting), "debug off");
             }
-            WaitFor(() => !platform.isTesting && platform.onConsole == null && platform.PairedDevices.Values.All(d => !d.isTesting), "debug off");
+        }
+        finally {
+            File.Delete(flag);
+            if (made != null)
+                Directory.Delete(made, true);
         }
     }
 
@@ -151,7 +166,7 @@ public class HomeWorksTests {
                 Assert.Equal(CPLLCSDKLinkState.InvalidIPAddress, platform.LinkState);
                 Assert.True(errors.Errors.ContainsKey("IP_Address"));
                 using (Start("127.0.2.7"))
-                    WaitFor(() => platform.PairedDevices.Count == 8, "paired once the processor answers");
+                    waitFor(() => platform.PairedDevices.Count == 8, "paired once the processor answers");
             }
         }
         finally {
@@ -169,7 +184,7 @@ public class HomeWorksTests {
             using (Processor p = Start("127.0.2.8", bad))
             using (Platform platform = Create()) {
                 Assert.Null(Apply(platform, "127.0.2.8"));
-                WaitFor(() => p.HttpRequests >= 2, "the database asked for again");
+                waitFor(() => p.HttpRequests >= 2, "the database asked for again");
                 Assert.Empty(platform.PairedDevices);
                 Assert.Empty(p.Received);
             }
@@ -177,6 +192,25 @@ public class HomeWorksTests {
         finally {
             CPLLCIO.startLinkDelay = delay;
             File.Delete(bad);
+        }
+    }
+
+    [Fact]
+    public void Tcp_UnansweredHeartbeat_DropsTheLinkAndConnectsAgain() {
+        TcpListener silent = new TcpListener(IPAddress.Parse("127.0.2.9"), 2323);
+        silent.Start();
+        try {
+            using (SOLNOTECTcp tcp = new SOLNOTECTcp { autoReconnect = true, heartbeatInterval = 1, heartbeatTimeout = 1 }) {
+                int beats = 0, drops = 0, connects = 0;
+                tcp.onHeartbeat = () => beats++;
+                tcp.onDisconnected = () => drops++;
+                tcp.onConnected = () => connects++;
+                Assert.True(tcp.Link("127.0.2.9", 2323, true));
+                waitFor(() => beats >= 1 && drops >= 1 && connects >= 2, "heartbeat, drop and a new connection");
+            }
+        }
+        finally {
+            silent.Stop();
         }
     }
 }

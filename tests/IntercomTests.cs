@@ -1,45 +1,17 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using Crestron.DeviceDrivers.EntityModel;
-using Crestron.DeviceDrivers.EntityModel.Data;
-using Crestron.DeviceDrivers.SDK;
-using Crestron.DeviceDrivers.SDK.EntityModel;
 using SOLNOTEC.BaseClass;
 using SOLNOTEC.SDK;
-using SOLNOTEC.SDK.Definitions;
 using SOLNOTEC.SDK.Device;
 using SOLNOTEC.SDK.Owner;
 using SOLNOTEC.SDK.Platform;
 using Xunit;
+using static SOLNOTEC.Tests.TestDriver;
 
 namespace SOLNOTEC.Tests
 {
     public class IntercomTests : IDisposable
     {
-        /// <summary>
-        /// The driver: pairs intercoms and passes their updates on; the licence stays as the
-        /// platform decided it (unlicensed, no key exists).
-        /// </summary>
-        private class TestPlatform : CPLLCSDKPlatform
-        {
-            public TestPlatform(string folder) : base(new DriverControllerCreationArgs("intercoms"), new DriverImplementationResources(folder), new SOLNOTECBaseDevice() { Name = "Test" }, "Maker", "Model")
-            {
-            }
-
-            public CPLLCSDKPairedIntercom pair(SOLNOTECIntercomDevice device)
-            {
-                var paired = new CPLLCSDKPairedIntercom(this, device, true);
-                establishPairedDevice(paired, device, DeviceUxCategory.Sensor);
-                return paired;
-            }
-
-            public void update(SOLNOTECBaseDevice device)
-            {
-                onUpdate(device);
-            }
-        }
-
         /// <summary>
         /// An intercom that notes what reaches it.
         /// </summary>
@@ -55,47 +27,30 @@ namespace SOLNOTEC.Tests
             public override void setCanMonitor(bool on) { canMonitor = on; }
         }
 
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "intercom-" + Guid.NewGuid().ToString("N"));
-        private readonly TestPlatform platform;
+        private readonly TestDriver driver = new TestDriver();
         private readonly TestIntercom device;
         private readonly CPLLCSDKPairedIntercom paired;
         private readonly List<string> raised = new List<string>();
 
         public IntercomTests()
         {
-            platform = new TestPlatform(folder);
             device = new TestIntercom() { ID = "ic1", Name = "Front Door", isAvailable = true, hasStatus = true, hasPaging = true, hasMonitoring = true, hasDial = true };
             device.stations.Add(new SOLNOTECIntercomStation() { id = "s1", name = "Kitchen", canPage = true, canMonitor = true });
             device.stations.Add(new SOLNOTECIntercomStation() { id = "s2", name = "Garage & Shop", canPage = false });
-            paired = platform.pair(device);
+            paired = driver.pair(new CPLLCSDKPairedIntercom(driver, device, true));
             paired.EventRaised += (name) => raised.Add(name);
-            Assert.Null(apply());
+            Assert.Null(apply(paired, (CPLLCSDKDeviceIntercom.ioCanMonitor, true)));
             device.sent.Clear();
         }
 
         public void Dispose()
         {
-            platform.Dispose();
-            if (Directory.Exists(folder))
-            {
-                Directory.Delete(folder, true);
-            }
+            driver.Dispose();
         }
 
-        private ConfigurationItemErrors apply()
+        private void run(string command, object value = null)
         {
-            var values = new Dictionary<string, DriverEntityValue?>() { [CPLLCSDKDeviceIntercom.ioCanMonitor] = new DriverEntityValue(true) };
-            return paired.ConfigurationController.ApplyConfigurationItems(DataDrivenConfigurationController.ApplyConfigurationAction.Apply, CPLLCIO.cStepDefault, values);
-        }
-
-        private void run(string command, DriverEntityValue? value = null)
-        {
-            var parameters = new Dictionary<string, DriverEntityValue>();
-            if (value != null)
-            {
-                parameters[SOLNOTECAction.cValue] = value.Value;
-            }
-            paired.ExecuteCommand(command, parameters);
+            paired.ExecuteCommand(command, value == null ? args() : args((SOLNOTECAction.cValue, value)));
         }
 
         [Fact]
@@ -154,7 +109,7 @@ namespace SOLNOTEC.Tests
             {
                 device.call = call;
                 device.stations.Add(new SOLNOTECIntercomStation() { id = "x" + call, name = "New " + call });
-                platform.update(device);
+                driver.update(device);
             }
 
             Assert.Empty(raised);
@@ -170,7 +125,7 @@ namespace SOLNOTEC.Tests
             Assert.Contains("EventIntercomMonitoringOff", paired.EventNames.Keys);
 
             paired.Settings.hasEvents = false;
-            Assert.Null(apply());
+            Assert.Null(apply(paired, (CPLLCSDKDeviceIntercom.ioCanMonitor, true)));
 
             Assert.DoesNotContain(paired.EventNames.Keys, (name) => name.StartsWith("EventIntercom"));
         }

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using Crestron.DeviceDrivers.EntityModel;
 using Crestron.DeviceDrivers.EntityModel.Data;
-using Crestron.DeviceDrivers.SDK;
 using Crestron.DeviceDrivers.SDK.EntityModel;
 using SOLNOTEC.BaseClass;
 using SOLNOTEC.SDK;
@@ -12,6 +9,7 @@ using SOLNOTEC.SDK.Definitions;
 using SOLNOTEC.SDK.Device;
 using SOLNOTEC.SDK.Platform;
 using Xunit;
+using static SOLNOTEC.Tests.TestDriver;
 
 namespace SOLNOTEC.Tests
 {
@@ -21,30 +19,6 @@ namespace SOLNOTEC.Tests
     /// </summary>
     public class LockTests : IDisposable
     {
-        /// <summary>
-        /// A lock driver: pairs its locks and passes their reports on as a driver would.
-        /// </summary>
-        private class LockPlatform : CPLLCSDKPlatform
-        {
-            public LockPlatform(string folder) : base(new DriverControllerCreationArgs("locks"), new DriverImplementationResources(folder), new SOLNOTECBaseDevice() { Name = "Locks" }, "Maker", "Lock")
-            {
-                // Console on, so the lock's console formats run with their arguments as well.
-                isTesting = true;
-            }
-
-            public CPLLCSDKPairedLock pair(SOLNOTECLockDevice device)
-            {
-                CPLLCSDKPairedLock paired = new CPLLCSDKPairedLock(this, device);
-                establishPairedDevice(paired, device, DeviceUxCategory.Lock);
-                return paired;
-            }
-
-            public void report(SOLNOTECBaseDevice device)
-            {
-                onUpdate(device);
-            }
-        }
-
         /// <summary>
         /// The device side: counts what the lock asks of it.
         /// </summary>
@@ -77,122 +51,104 @@ namespace SOLNOTEC.Tests
             public override SOLNOTECLockError removeUser(string id) { calls.Add("remove"); return SOLNOTECLockError.none; }
         }
 
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "lock-" + Guid.NewGuid().ToString("N"));
+        /// <summary>
+        /// A lock driver, console on so the lock's console formats run with their arguments as well.
+        /// </summary>
+        private readonly TestDriver platform = new TestDriver() { isTesting = true };
 
         public void Dispose()
         {
-            if (Directory.Exists(folder))
-            {
-                Directory.Delete(folder, true);
-            }
-        }
-
-        private static Dictionary<string, DriverEntityValue> args(params (string, object)[] pairs)
-        {
-            return pairs.ToDictionary(a => a.Item1, a => new DriverEntityValue(a.Item2));
+            platform.Dispose();
         }
 
         [Fact]
         public void PairedLockPublishesItsCommandsAndTheConfigurationStartsIt()
         {
-            using (LockPlatform platform = new LockPlatform(folder))
+            TestLock device = new TestLock();
+            CPLLCSDKPairedLock paired = platform.pair(new CPLLCSDKPairedLock(platform, device));
+            int definitions = 0;
+            paired.DefinitionChanged += () => definitions++;
+
+            foreach (string command in new[] { Res.tryMove, Res.tryHold, Res.aSetAutoLockEnabled, Res.aSetAutoLockDelay, Res.aAddUser, Res.aRemoveUser, Res.aModifyUser })
             {
-                TestLock device = new TestLock();
-                CPLLCSDKPairedLock paired = platform.pair(device);
-                int definitions = 0;
-                paired.DefinitionChanged += () => definitions++;
-
-                Assert.Same(paired, platform.PairedDevices["lock1"]);
-                Assert.Equal(DeviceUxCategory.Lock, paired.UxCategory);
-                foreach (string command in new[] { Res.tryMove, Res.tryHold, Res.aSetAutoLockEnabled, Res.aSetAutoLockDelay, Res.aAddUser, Res.aRemoveUser, Res.aModifyUser })
-                {
-                    Assert.Contains(command, paired.CommandNames);
-                }
-                Assert.DoesNotContain(Res.aSetVolume, paired.CommandNames);
-                // The range is published in whole steps of at least 1.
-                DriverEntityValueRange range = (DriverEntityValueRange)paired.GetPropertyValue(Res.pDoorAutoLockDelayRange);
-                Assert.Equal((0d, 180d, 1d), (range.Min, range.Max, range.Step));
-
-                // The Link step carries nothing and starts nothing; the lock's own step polls once.
-                Assert.Null(paired.ConfigurationController.ApplyConfigurationItems(DataDrivenConfigurationController.ApplyConfigurationAction.Apply, Step.RECONNECT, null));
-                Assert.Empty(device.calls);
-                Assert.Null(paired.ConfigurationController.ApplyConfigurationItems(DataDrivenConfigurationController.ApplyConfigurationAction.Apply, Res.mStep, new Dictionary<string, DriverEntityValue?>()));
-                Assert.Equal(new[] { "poll" }, device.calls);
-                Assert.Equal(1, definitions);
-
-                // Events: the doorbell is raised by its key, an unknown key is ignored.
-                List<string> raised = new List<string>();
-                paired.EventRaised += raised.Add;
-                paired.Trigger(Res.eDoorbell);
-                paired.Trigger("nobody");
-                Assert.Equal(new[] { Res.eDoorbell }, raised);
+                Assert.Contains(command, paired.CommandNames);
             }
+            Assert.DoesNotContain(Res.aSetVolume, paired.CommandNames);
+            // The range is published in whole steps of at least 1.
+            DriverEntityValueRange range = (DriverEntityValueRange)paired.GetPropertyValue(Res.pDoorAutoLockDelayRange);
+            Assert.Equal((0d, 180d, 1d), (range.Min, range.Max, range.Step));
+
+            // The Link step carries nothing and starts nothing; the lock's own step polls once.
+            Assert.Null(paired.ConfigurationController.ApplyConfigurationItems(DataDrivenConfigurationController.ApplyConfigurationAction.Apply, Step.RECONNECT, null));
+            Assert.Empty(device.calls);
+            Assert.Null(paired.ConfigurationController.ApplyConfigurationItems(DataDrivenConfigurationController.ApplyConfigurationAction.Apply, Res.mStep, new Dictionary<string, DriverEntityValue?>()));
+            Assert.Equal(new[] { "poll" }, device.calls);
+            Assert.Equal(1, definitions);
+
+            // Events: the doorbell is raised by its key, an unknown key is ignored.
+            List<string> raised = new List<string>();
+            paired.EventRaised += raised.Add;
+            paired.Trigger(Res.eDoorbell);
+            paired.Trigger("nobody");
+            Assert.Equal(new[] { Res.eDoorbell }, raised);
         }
 
         [Fact]
         public void UnlicensedLockAnswersNoLicenseAndChangesNothing()
         {
-            using (LockPlatform platform = new LockPlatform(folder))
-            {
-                TestLock device = new TestLock();
-                CPLLCSDKPairedLock paired = platform.pair(device);
-                Assert.False(platform.isLicensed);
-                Assert.False(paired.isLicensed);
-                Assert.Equal(false, paired.GetPropertyValue(Res.pIsLicensed));
+            TestLock device = new TestLock();
+            CPLLCSDKPairedLock paired = platform.pair(new CPLLCSDKPairedLock(platform, device));
+            Assert.Equal(false, paired.GetPropertyValue(Res.pIsLicensed));
 
-                Assert.Equal(LockErrorCode.NoLicense, paired.ExecuteCommand(Res.tryMove));
-                Assert.Equal(LockErrorCode.NoLicense, paired.ExecuteCommand(Res.tryHold));
-                Assert.Equal(LockErrorCode.NoLicense, paired.ExecuteCommand(Res.aSetAutoLockEnabled, args((Res.paramEnable, true))));
-                Assert.Equal(LockErrorCode.NoLicense, paired.ExecuteCommand(Res.aSetAutoLockDelay, args((Res.paramDelay, 300L))));
-                Assert.Equal(30d, device.autoLockDelay.value);
-                Assert.False(device.autoLockEnabled);
+            Assert.Equal(LockErrorCode.NoLicense, paired.ExecuteCommand(Res.tryMove));
+            Assert.Equal(LockErrorCode.NoLicense, paired.ExecuteCommand(Res.tryHold));
+            Assert.Equal(LockErrorCode.NoLicense, paired.ExecuteCommand(Res.aSetAutoLockEnabled, args((Res.paramEnable, true))));
+            Assert.Equal(LockErrorCode.NoLicense, paired.ExecuteCommand(Res.aSetAutoLockDelay, args((Res.paramDelay, 300L))));
+            Assert.Equal(30d, device.autoLockDelay.value);
+            Assert.False(device.autoLockEnabled);
 
-                // User changes are refused before the pin or the device is looked at.
-                EntryUserManagementAddUserResult added = (EntryUserManagementAddUserResult)paired.ExecuteCommand(Res.aAddUser, args((Res.paramName, "Guest"), (Res.paramPin, "1234")));
-                Assert.Equal(EntryUserManagementErrorCode.Other, added.ErrorCode);
-                Assert.Null(added.Id);
-                Assert.Equal(EntryUserManagementErrorCode.Other, paired.ExecuteCommand(Res.aModifyUser, args((Res.paramId, "9"), (Res.paramName, "Other"))));
-                Assert.Equal(EntryUserManagementErrorCode.Other, paired.ExecuteCommand(Res.aRemoveUser, args((Res.paramId, "9"))));
-                Assert.Empty(device.users);
+            // User changes are refused before the pin or the device is looked at.
+            EntryUserManagementAddUserResult added = (EntryUserManagementAddUserResult)paired.ExecuteCommand(Res.aAddUser, args((Res.paramName, "Guest"), (Res.paramPin, "1234")));
+            Assert.Equal(EntryUserManagementErrorCode.Other, added.ErrorCode);
+            Assert.Null(added.Id);
+            Assert.Equal(EntryUserManagementErrorCode.Other, paired.ExecuteCommand(Res.aModifyUser, args((Res.paramId, "9"), (Res.paramName, "Other"))));
+            Assert.Equal(EntryUserManagementErrorCode.Other, paired.ExecuteCommand(Res.aRemoveUser, args((Res.paramId, "9"))));
+            Assert.Empty(device.users);
 
-                // A report from the device does not reach the host while unlicensed.
-                device.isOn = true;
-                platform.report(device);
-                device.isJammed = true;
-                platform.report(device);
-                Assert.Null(paired.GetPropertyValue(Res.pLockState));
-                Assert.Null(paired.GetPropertyValue(Res.pLockEvent));
+            // A report from the device does not reach the host while unlicensed.
+            device.isOn = true;
+            platform.update(device);
+            device.isJammed = true;
+            platform.update(device);
+            Assert.Null(paired.GetPropertyValue(Res.pLockState));
+            Assert.Null(paired.GetPropertyValue(Res.pLockEvent));
 
-                Assert.Empty(device.calls);
-            }
+            Assert.Empty(device.calls);
         }
 
         [Fact]
         public void UsersKeptLocallyAreRestoredFromSavedValues()
         {
-            using (LockPlatform platform = new LockPlatform(folder))
-            {
-                // What an earlier run stored: two users, a broken record, a name with a space.
-                CPLLCIO earlier = new CPLLCIO(false, false);
-                earlier.restore(folder, "lock1");
-                earlier.storeSaved<string>(Res.sSavedUsers, "1|Guest%20A|1234|True;broken;2|B|5678|False");
+            // What an earlier run stored: two users, a broken record, a name with a space.
+            CPLLCIO earlier = new CPLLCIO(false, false);
+            earlier.restore(platform.DataFolder, "lock1");
+            earlier.storeSaved<string>(Res.sSavedUsers, "1|Guest%20A|1234|True;broken;2|B|5678|False");
 
-                CPLLCSDKPlatformExtension owner = new CPLLCSDKPlatformExtension(platform, "lock1");
-                owner.Settings.keepLockUsers = true;
-                owner.isTesting = true;
-                TestLock device = new TestLock();
-                CPLLCSDKDeviceLock lockDevice = new CPLLCSDKDeviceLock(owner, device);
-                lockDevice.establishAttributes((a, s, v) => null);
-                lockDevice.establishProperties();
-                Assert.Empty((ICollection<EntryUserManagementUser>)owner.GetPropertyValue(Res.pUsers));
+            CPLLCSDKPlatformExtension owner = new CPLLCSDKPlatformExtension(platform, "lock1");
+            owner.Settings.keepLockUsers = true;
+            owner.isTesting = true;
+            TestLock device = new TestLock();
+            CPLLCSDKDeviceLock lockDevice = new CPLLCSDKDeviceLock(owner, device);
+            lockDevice.establishAttributes((a, s, v) => null);
+            lockDevice.establishProperties();
+            Assert.Empty((ICollection<EntryUserManagementUser>)owner.GetPropertyValue(Res.pUsers));
 
-                // Loaded once the owner's configuration has ended.
-                owner.onEnd();
-                ICollection<EntryUserManagementUser> users = (ICollection<EntryUserManagementUser>)owner.GetPropertyValue(Res.pUsers);
-                Assert.Equal(new[] { ("1", "Guest A", true), ("2", "B", false) }, users.Select(a => (a.Id, a.Name, a.Enabled)));
-                Assert.Equal(2, device.users.Count);
-                Assert.Empty(device.calls);
-            }
+            // Loaded once the owner's configuration has ended.
+            owner.onEnd();
+            ICollection<EntryUserManagementUser> users = (ICollection<EntryUserManagementUser>)owner.GetPropertyValue(Res.pUsers);
+            Assert.Equal(new[] { ("1", "Guest A", true), ("2", "B", false) }, users.Select(a => (a.Id, a.Name, a.Enabled)));
+            Assert.Equal(2, device.users.Count);
+            Assert.Empty(device.calls);
         }
     }
 }

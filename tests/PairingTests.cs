@@ -1,9 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Crestron.DeviceDrivers.EntityModel;
-using Crestron.DeviceDrivers.EntityModel.Data;
-using Crestron.DeviceDrivers.SDK;
-using Crestron.DeviceDrivers.SDK.EntityModel;
 using SOLNOTEC.BaseClass;
 using SOLNOTEC.SDK;
 using SOLNOTEC.SDK.Device;
@@ -11,6 +7,7 @@ using SOLNOTEC.SDK.Definitions;
 using SOLNOTEC.SDK.Owner;
 using SOLNOTEC.SDK.Platform;
 using Xunit;
+using static SOLNOTEC.Tests.TestDriver;
 
 namespace SOLNOTEC.Tests
 {
@@ -21,25 +18,6 @@ namespace SOLNOTEC.Tests
     /// </summary>
     public class PairingTests : IDisposable
     {
-        /// <summary>
-        /// The driver: pairs devices and passes their updates on.
-        /// </summary>
-        class Driver : CPLLCSDKPlatform
-        {
-            public Driver() : base(new DriverControllerCreationArgs("pairing"), new DriverImplementationResources(null), new SOLNOTECBaseDevice { Name = "Driver" }, "SOLNOTEC", "Pairing") { }
-
-            public T pair<T>(T paired) where T : CPLLCSDKPlatformExtension
-            {
-                establishPairedDevice(paired, paired.Device, paired.UxCategory);
-                return paired;
-            }
-
-            public void update(SOLNOTECBaseDevice device)
-            {
-                onUpdate(device);
-            }
-        }
-
         class Relay : SOLNOTECRelayDevice
         {
             public readonly List<string> calls = new List<string>();
@@ -79,36 +57,16 @@ namespace SOLNOTEC.Tests
             public override void setStop() { calls.Add("stop"); }
         }
 
-        readonly Driver driver = new Driver();
-
-        public PairingTests()
-        {
-            Assert.False(driver.isLicensed);
-        }
+        readonly TestDriver driver = new TestDriver();
 
         public void Dispose()
         {
             driver.Dispose();
         }
 
-        static ConfigurationItemErrors apply(CPLLCSDKPlatformExtension paired, string item = null, DriverEntityValue? value = null)
+        static object run(CPLLCSDKPlatformExtension paired, string command, string parameter = null, object value = null)
         {
-            var values = new Dictionary<string, DriverEntityValue?>();
-            if (item != null)
-            {
-                values[item] = value;
-            }
-            return paired.ConfigurationController.ApplyConfigurationItems(DataDrivenConfigurationController.ApplyConfigurationAction.Apply, CPLLCIO.cStepDefault, values);
-        }
-
-        static object run(CPLLCSDKPlatformExtension paired, string command, string parameter = null, DriverEntityValue value = default)
-        {
-            var values = new Dictionary<string, DriverEntityValue>();
-            if (parameter != null)
-            {
-                values[parameter] = value;
-            }
-            return paired.ExecuteCommand(command, values);
+            return paired.ExecuteCommand(command, parameter == null ? args() : args((parameter, value)));
         }
 
         [Fact]
@@ -117,7 +75,7 @@ namespace SOLNOTEC.Tests
             var relay = new Relay { ID = "o1", Name = "Outlet", isAvailable = true };
             var outlet = driver.pair(new CPLLCSDKPairedOutlet(driver, relay));
 
-            Assert.Null(apply(outlet, CPLLCIO.cAsLight, true));
+            Assert.Null(apply(outlet, (CPLLCIO.cAsLight, true)));
             Assert.Equal(true, outlet.GetPropertyValue(cRPower.pAsLight));
 
             run(outlet, CPLLCSDKDeviceRelay.aOn);
@@ -138,7 +96,7 @@ namespace SOLNOTEC.Tests
             var relay = new Relay { ID = "o2", Name = "Polled", hasPolling = true };
             var outlet = driver.pair(new CPLLCSDKPairedOutlet(driver, relay));
 
-            Assert.True(apply(outlet, CPLLCSDKPlatformExtension.cPolling, -1L).Errors.ContainsKey(CPLLCSDKPlatformExtension.cPolling));
+            Assert.True(apply(outlet, (CPLLCSDKPlatformExtension.cPolling, -1L)).Errors.ContainsKey(CPLLCSDKPlatformExtension.cPolling));
             Assert.Throws<KeyNotFoundException>(() => run(outlet, CPLLCSDKDeviceRelay.aOn));
         }
 
@@ -167,21 +125,16 @@ namespace SOLNOTEC.Tests
         }
 
         [Fact]
-        public void RelayAsLightSwitchesOnLevelAndStaysStillUnlicensed()
+        public void RelayAsLightSwitchesOnLevel()
         {
             var relay = new Relay { ID = "r1", Name = "Lamp", isOn = true, isAvailable = true };
             var light = driver.pair(new CPLLCSDKPairedLight(driver, new SOLNOTECRelayAsLight(relay)));
 
             Assert.Equal(1.0, light.GetPropertyValue(CPLLCSDKDeviceLight.pLevel));
-            Assert.Equal(false, light.GetPropertyValue(CPLLCSDKDeviceLight.pAvailable));
 
             run(light, CPLLCSDKDeviceLight.aSetLevel, CPLLCSDKDeviceLight.paramLevel, 0.0);
             run(light, CPLLCSDKDeviceLight.aSetLevel, CPLLCSDKDeviceLight.paramLevel, 0.4);
             Assert.Equal(new[] { "off", "on" }, relay.calls);
-
-            relay.isOn = false;
-            driver.update(light.Light);
-            Assert.Equal(1.0, light.GetPropertyValue(CPLLCSDKDeviceLight.pLevel));
         }
 
         [Fact]

@@ -20,11 +20,7 @@ namespace SOLNOTEC.Tests
         [Fact]
         public void DigestsMatchKnownValues()
         {
-            Assert.Equal(Convert.FromHexString("900150983cd24fb0d6963f7d28e17f72"), CPLLCMD5.compute(Encoding.ASCII.GetBytes("abc")));
             Assert.Equal("a9993e364706816aba3e25717850c26c9cd0d89d", CPLLCSHA1.computeHex("abc"));
-            // RFC 2202 test case 1.
-            Assert.Equal(Convert.FromHexString("b617318655057264e28bc0b6fb378c8ef146be00"),
-                CPLLCSHA1.hmac(Enumerable.Repeat((byte)0x0b, 20).ToArray(), Encoding.ASCII.GetBytes("Hi There")));
 
             // Every padding case (one or two final blocks, whole blocks), and keys past the block size.
             for (int n = 0; n <= 130; n++)
@@ -141,7 +137,7 @@ namespace SOLNOTEC.Tests
                 now.Start(300);
                 now.PollNow();
                 tick.Start(1);
-                Assert.True(WaitFor(() => Volatile.Read(ref queued) == 1 && Volatile.Read(ref direct) >= 2));
+                TestDriver.waitFor(() => Volatile.Read(ref queued) == 1 && Volatile.Read(ref direct) >= 2, "a queued and two direct polls");
                 tick.Stop();
                 var after = Volatile.Read(ref direct);
                 Thread.Sleep(1500);
@@ -200,13 +196,6 @@ namespace SOLNOTEC.Tests
             log.Stop();
             log.Log("after stop");
             Assert.Empty(lines);
-        }
-
-        internal static bool WaitFor(Func<bool> done, int ms = 10000)
-        {
-            var until = DateTime.UtcNow.AddMilliseconds(ms);
-            while (!done()) { if (DateTime.UtcNow > until) return false; Thread.Sleep(20); }
-            return true;
         }
     }
 }

@@ -1,15 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using Crestron.DeviceDrivers.EntityModel;
 using Crestron.DeviceDrivers.EntityModel.Data;
-using Crestron.DeviceDrivers.SDK;
 using SOLNOTEC.BaseClass;
 using SOLNOTEC.SDK;
-using SOLNOTEC.SDK.Definitions;
 using SOLNOTEC.SDK.Extension;
 using SOLNOTEC.SDK.Platform;
 using Xunit;
+using static SOLNOTEC.Tests.TestDriver;
 
 namespace SOLNOTEC.Tests
 {
@@ -19,21 +16,6 @@ namespace SOLNOTEC.Tests
     /// </summary>
     public class ThermostatTests : IDisposable
     {
-        private class Driver : CPLLCSDKPlatform
-        {
-            public Driver(string folder) : base(new DriverControllerCreationArgs("thermostats"), new DriverImplementationResources(folder), new SOLNOTECBaseDevice() { Name = "Thermostats" }, "SOLNOTEC", "Thermostats")
-            {
-            }
-
-            public Pairing pair(CPLLCHVACDevice device, bool useSaveState)
-            {
-                Pairing paired = new Pairing(this, device.ID);
-                paired.Settings.useSaveState = useSaveState;
-                establishPairedDevice(paired, device, DeviceUxCategory.Sensor);
-                return paired;
-            }
-        }
-
         /// <summary>
         /// Runs the thermostat's life cycle as a device extension would when linked.
         /// </summary>
@@ -59,15 +41,13 @@ namespace SOLNOTEC.Tests
             }
         }
 
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "thermostat-" + Guid.NewGuid().ToString("N"));
-        private readonly List<Driver> drivers = new List<Driver>();
+        private TestDriver driver = new TestDriver();
         private readonly List<string> events = new List<string>();
         private readonly Dictionary<string, object> seen = new Dictionary<string, object>();
 
         public void Dispose()
         {
-            drivers.ForEach(a => a.Dispose());
-            try { Directory.Delete(folder, true); } catch (Exception) { }
+            driver.Dispose();
         }
 
         private static CPLLCHVACDevice hvac()
@@ -87,9 +67,9 @@ namespace SOLNOTEC.Tests
 
         private Pairing pair(CPLLCHVACDevice device, bool useSaveState = false)
         {
-            Driver driver = new Driver(folder);
-            drivers.Add(driver);
-            Pairing paired = driver.pair(device, useSaveState);
+            Pairing paired = new Pairing(driver, device.ID);
+            paired.Settings.useSaveState = useSaveState;
+            driver.pair(paired, device);
             paired.EventRaised += (name) => events.Add(name.Substring(p(paired).Length));
             paired.PropertyChanged += (name, value) => seen[name] = value;
             return paired;
@@ -110,7 +90,7 @@ namespace SOLNOTEC.Tests
 
         private static void set(Pairing paired, string setpoint, double value)
         {
-            paired.ExecuteCommand(CPLLCSDKExtensionUIBase.setCommand(p(paired) + setpoint), new Dictionary<string, DriverEntityValue>() { [SOLNOTECAction.cValue] = value });
+            paired.ExecuteCommand(CPLLCSDKExtensionUIBase.setCommand(p(paired) + setpoint), args((SOLNOTECAction.cValue, value)));
         }
 
         [Fact]
@@ -181,7 +161,7 @@ namespace SOLNOTEC.Tests
             set(first, "setHeat", 71);
             first.T.setMode("cool");
             set(first, "setCool", 74);
-            drivers.ForEach(a => a.Dispose());
+            driver = driver.restart();
 
             CPLLCHVACDevice device = hvac();
             Pairing paired = pair(device, useSaveState: true);
@@ -206,7 +186,7 @@ namespace SOLNOTEC.Tests
             set(paired, "setHeat", 77);
             Assert.Equal(25.0, celsius.heat.value, 6);
             Assert.Equal(25.0, paired.nd.getSaved<double>(p(paired) + "storeHeatSetpointState", 0.0), 6);
-            drivers.ForEach(a => a.Dispose());
+            driver = driver.restart();
 
             celsius.heat.value = 20;
             Pairing again = pair(view(), useSaveState: true);
