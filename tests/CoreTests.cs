@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using Crestron.DeviceDrivers.SDK.EntityModel;
 using SOLNOTEC.BaseClass;
 using SOLNOTEC.SDK;
@@ -73,6 +74,10 @@ namespace SOLNOTEC.Tests
             paired.nd.addSaved<long>("level", 7);
             Assert.Equal(7, paired.nd.getSaved<long>("level", 0));
             paired.nd.storeSaved<long>("level", 42);
+            // A value equal to the stored one writes nothing; a new one writes them all.
+            File.Delete(Path.Combine(driver.DataFolder, "dev_1.json"));
+            paired.nd.storeSaved<long>("level", 42);
+            Assert.False(File.Exists(Path.Combine(driver.DataFolder, "dev_1.json")));
             paired.nd.storeSaved<string>("users", "a|b");
 
             driver = driver.restart();

@@ -361,13 +361,19 @@ namespace SOLNOTEC.SDK
         }
 
         /// <summary>
-        /// Stores the value and writes the entity's file at once.
+        /// Stores the value and writes the entity's file at once; a value equal to the stored one
+        /// writes nothing.
         /// </summary>
         public void storeSaved<T>(string name, T value)
         {
             lock (sync)
             {
-                saved[name] = JsonSerializer.SerializeToElement(value);
+                JsonElement element = JsonSerializer.SerializeToElement(value);
+                if (saved.TryGetValue(name, out JsonElement stored) && stored.GetRawText() == element.GetRawText())
+                {
+                    return;
+                }
+                saved[name] = element;
 
                 if (savedFile == null)
                 {
