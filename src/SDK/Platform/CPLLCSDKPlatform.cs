@@ -73,8 +73,6 @@ namespace SOLNOTEC.SDK.Platform
             {
                 onException($"{_name}::debug", ex);
             }
-
-            handleDebug();
         }
 
         public string Id { get; private set; }
@@ -160,7 +158,8 @@ namespace SOLNOTEC.SDK.Platform
 
         /// <summary>
         /// Follows the debug switch: console output and isTesting on while it is on, off while it
-        /// is off, for the platform and its paired devices.
+        /// is off, for the platform and its paired devices. Start raises it at once when a flag
+        /// file is there; off is how the platform starts.
         /// </summary>
         protected virtual void handleDebug()
         {
