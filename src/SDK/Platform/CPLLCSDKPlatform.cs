@@ -172,10 +172,15 @@ namespace SOLNOTEC.SDK.Platform
 
             foreach (CPLLCSDKPlatformExtension paired in _paired.Values)
             {
-                paired.isTesting = on;
-                paired.Settings.isTesting = on;
-                paired.onConsole = on ? paired.toConsole : (Action<string>)null;
+                debug(paired, on);
             }
+        }
+
+        private static void debug(CPLLCSDKPlatformExtension paired, bool on)
+        {
+            paired.isTesting = on;
+            paired.Settings.isTesting = on;
+            paired.onConsole = on ? paired.toConsole : (Action<string>)null;
         }
 
         #endregion
@@ -348,9 +353,7 @@ namespace SOLNOTEC.SDK.Platform
             {
                 paired.Device = device;
             }
-            paired.isTesting = isTesting;
-            paired.Settings.isTesting = isTesting;
-            paired.onConsole = isTesting ? paired.toConsole : (Action<string>)null;
+            debug(paired, isTesting);
 
             _paired[device.ID] = paired;
 
