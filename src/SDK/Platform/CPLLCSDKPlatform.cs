@@ -393,10 +393,11 @@ namespace SOLNOTEC.SDK.Platform
                 {
                     return false;
                 }
+                key = SOLNOTECLicenseFiles.fileKey(key);
 
                 foreach (SkuKey entry in SOLNOTECLicenseFiles.list(SOLNOTECLicensePaths.cExtensions))
                 {
-                    if (entry.isEntry && entry.sku == name && string.Equals(entry.key, SOLNOTECLicenseFiles.fileKey(key), StringComparison.Ordinal))
+                    if (entry.isEntry && entry.sku == name && string.Equals(entry.key, key, StringComparison.Ordinal))
                     {
                         return true;
                     }
