@@ -1,5 +1,4 @@
 using System;
-using Crestron.DeviceDrivers.SDK.EntityModel;
 
 namespace SOLNOTEC.SDK
 {
@@ -23,7 +22,7 @@ namespace SOLNOTEC.SDK
             IsListed = isListed;
 
             owner.Events[id] = this;
-            entity(owner).AddEvent(id, name);
+            owner.Entity.AddEvent(id, name);
         }
 
         public string Id { get; private set; }
@@ -36,7 +35,7 @@ namespace SOLNOTEC.SDK
 
             try
             {
-                entity(owner).RaiseEvent(Id);
+                owner.Entity.RaiseEvent(Id);
             }
             catch (Exception ex)
             {
@@ -50,12 +49,7 @@ namespace SOLNOTEC.SDK
         public static void Remove(ICPLLCOwner owner, string id)
         {
             owner.Events.Remove(id);
-            entity(owner).RemoveEvent(id);
-        }
-
-        private static BaseDriverEntity entity(ICPLLCOwner owner)
-        {
-            return owner.Entity ?? owner.Base;
+            owner.Entity.RemoveEvent(id);
         }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Crestron.DeviceDrivers.EntityModel.Data;
-using Crestron.DeviceDrivers.SDK.EntityModel;
 
 namespace SOLNOTEC.SDK
 {
@@ -32,11 +31,11 @@ namespace SOLNOTEC.SDK
             Description = description;
 
             owner.Properties[name] = this;
-            entity.SetPropertyValue(name, value);
+            owner.Entity.SetPropertyValue(name, value);
 
             if (!viewOnly)
             {
-                entity.AddCommand(SOLNOTECAction.setCommand(name), set);
+                owner.Entity.AddCommand(SOLNOTECAction.setCommand(name), set);
             }
         }
 
@@ -53,13 +52,8 @@ namespace SOLNOTEC.SDK
             set
             {
                 this.value = value;
-                entity.SetPropertyValue(Name, value);
+                owner.Entity.SetPropertyValue(Name, value);
             }
-        }
-
-        private BaseDriverEntity entity
-        {
-            get { return owner.Entity ?? owner.Base; }
         }
 
         private object set(IDictionary<string, DriverEntityValue> formats)

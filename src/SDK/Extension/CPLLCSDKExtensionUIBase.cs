@@ -1,6 +1,5 @@
 using System;
 using Crestron.DeviceDrivers.EntityModel.Data;
-using Crestron.DeviceDrivers.SDK.EntityModel;
 using SOLNOTEC.BaseClass;
 
 namespace SOLNOTEC.SDK.Extension
@@ -188,21 +187,21 @@ namespace SOLNOTEC.SDK.Extension
             }
             else
             {
-                entity().SetPropertyValue(name, value);
+                _owner.Entity.SetPropertyValue(name, value);
             }
         }
 
         protected void removeProperty(string name)
         {
             _owner.Properties.Remove(name);
-            entity().RemoveProperty(name);
-            entity().RemoveCommand(setCommand(name));
+            _owner.Entity.RemoveProperty(name);
+            _owner.Entity.RemoveCommand(setCommand(name));
         }
 
         protected void removeAction(string name)
         {
             _owner.Actions.Remove(name);
-            entity().RemoveCommand(name);
+            _owner.Entity.RemoveCommand(name);
         }
 
         /// <summary>
@@ -281,11 +280,6 @@ namespace SOLNOTEC.SDK.Extension
         protected DriverEntityAvailableValue _DriverEntityCreateAvailableValue(string value)
         {
             return new DriverEntityAvailableValue(value, value);
-        }
-
-        private BaseDriverEntity entity()
-        {
-            return _owner.Entity ?? _owner.Base;
         }
 
         #endregion
