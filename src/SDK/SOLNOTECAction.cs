@@ -28,9 +28,6 @@ namespace SOLNOTEC.SDK
 
         public object returnedValue;
 
-        public string Label;
-        public string Description;
-
         private readonly ICPLLCOwner owner;
         private readonly List<string> parameters = new List<string>();
 
@@ -38,17 +35,9 @@ namespace SOLNOTEC.SDK
         {
             this.owner = owner;
             Name = name;
-            Label = name;
         }
 
         public string Name { get; private set; }
-
-        /// <summary>
-        /// Declared parameters: name to type.
-        /// </summary>
-        public Dictionary<string, Type> Parameters { get; } = new Dictionary<string, Type>();
-
-        public Type ReturnType { get; private set; }
 
         /// <summary>
         /// The command name that sets property.
@@ -58,18 +47,22 @@ namespace SOLNOTEC.SDK
             return "Set" + property;
         }
 
+        /// <summary>
+        /// Declares a parameter; the first one's value is the text execute hands on.
+        /// </summary>
         public void AddParameter<T>(string name, string rangeProperty = null, object p2 = null, object p3 = null, bool isOptional = false, bool isNullable = false, string description = null)
         {
-            Parameters[name] = typeof(T);
             if (!parameters.Contains(name))
             {
                 parameters.Add(name);
             }
         }
 
+        /// <summary>
+        /// Nothing keeps the declared type: the result is what execute returns.
+        /// </summary>
         public void AddReturn<T>()
         {
-            ReturnType = typeof(T);
         }
 
         /// <summary>

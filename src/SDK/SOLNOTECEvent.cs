@@ -13,21 +13,16 @@ namespace SOLNOTEC.SDK
 
         private readonly ICPLLCOwner owner;
 
-        /// <param name="isListed">Listed to the host with its name.</param>
         public SOLNOTECEvent(ICPLLCOwner owner, string id, string name, bool isListed)
         {
             this.owner = owner;
             Id = id;
-            Name = name;
-            IsListed = isListed;
 
             owner.Events[id] = this;
             owner.Entity.AddEvent(id, name);
         }
 
         public string Id { get; private set; }
-        public string Name { get; private set; }
-        public bool IsListed { get; private set; }
 
         public void Trigger()
         {

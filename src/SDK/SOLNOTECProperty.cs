@@ -17,18 +17,12 @@ namespace SOLNOTEC.SDK
         private readonly ICPLLCOwner owner;
         private T value;
 
-        /// <param name="valuesProperty">Name of the property holding the available values.</param>
-        /// <param name="isListed">Listed to the host with its description.</param>
         /// <param name="viewOnly">The host reads it only.</param>
         public SOLNOTECProperty(ICPLLCOwner owner, string name, string rangeProperty = null, object valuesProperty = null, object p4 = null, object p5 = null, bool isListed = false, bool viewOnly = false, bool p8 = false, object p9 = null, object p10 = null, object p11 = null, object p12 = null, string description = null)
         {
             this.owner = owner;
             Name = name;
             RangeProperty = rangeProperty;
-            ValuesProperty = valuesProperty as string;
-            IsListed = isListed;
-            ViewOnly = viewOnly;
-            Description = description;
 
             owner.Properties[name] = this;
             owner.Entity.SetPropertyValue(name, value);
@@ -41,10 +35,6 @@ namespace SOLNOTEC.SDK
 
         public string Name { get; private set; }
         public string RangeProperty { get; private set; }
-        public string ValuesProperty { get; private set; }
-        public bool IsListed { get; private set; }
-        public bool ViewOnly { get; private set; }
-        public string Description { get; private set; }
 
         public T Value
         {

@@ -209,7 +209,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         protected void addSequenceAction<T>(string id, string label, string description, Action<T> handler, string valueType, string rangeProperty, string valuesProperty)
         {
-            addAction<T>(id, label, description, handler, rangeProperty, valuesProperty);
+            addAction<T>(id, handler);
         }
 
         /// <summary>
@@ -218,18 +218,17 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         protected void addSetAction<T>(string property, Action<T> handler)
         {
-            string range = (_owner.Properties.TryGetValue(property, out object p) ? p as SOLNOTECProperty<T> : null)?.RangeProperty;
-            addAction<T>(setCommand(property), property, null, handler, range, null);
+            addAction<T>(setCommand(property), handler);
         }
 
-        private void addAction<T>(string id, string label, string description, Action<T> handler, string rangeProperty, string valuesProperty)
+        private void addAction<T>(string id, Action<T> handler)
         {
             onConsole?.Invoke($"{Prefix}{Id}: addAction {id}");
 
-            SOLNOTECAction action = new SOLNOTECAction(_owner, id) { Label = label, Description = description };
+            SOLNOTECAction action = new SOLNOTECAction(_owner, id);
             action.onConsole = onConsole;
             action.onException = onException;
-            action.AddParameter<T>(SOLNOTECAction.cValue, rangeProperty, valuesProperty);
+            action.AddParameter<T>(SOLNOTECAction.cValue);
             action.onExecuted = (sValue, formats) => handler(SOLNOTECAction.getType<T>(formats, SOLNOTECAction.cValue));
             _owner.Actions[id] = action;
             action.Create();
