@@ -48,17 +48,12 @@ namespace SOLNOTEC.SDK
         private string stepCurrent;
 
         /// <summary>
-        /// The two modes are kept for the driver; the IP step is the same in every mode.
+        /// The IP step is the same in every mode.
         /// </summary>
         public CPLLCIO(bool ipModeRS232, bool ipModeInverted)
         {
-            this.ipModeRS232 = ipModeRS232;
-            this.ipModeInverted = ipModeInverted;
             Args = new DataDrivenConfigurationControllerArgs(new ConfigurationDefinition());
         }
-
-        public bool ipModeRS232 { get; private set; }
-        public bool ipModeInverted { get; private set; }
 
         public DataDrivenConfigurationControllerArgs Args { get; private set; }
 

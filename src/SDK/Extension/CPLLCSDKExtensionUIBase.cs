@@ -19,8 +19,6 @@ namespace SOLNOTEC.SDK.Extension
         private ICPLLCOwner _owner;
         private SOLNOTECBaseDevice _device;
         private CPLLCSDKDeviceSettings _settings;
-        private string _coverType = string.Empty;
-        private int _maximum;
         private bool _linked;
         private bool _enabled = true;
         private bool _eventsEstablished;
@@ -85,9 +83,11 @@ namespace SOLNOTEC.SDK.Extension
 
         #region Setup
 
+        /// <summary>
+        /// The list keeps its own Maximum; the base needs none.
+        /// </summary>
         protected void privateMaximum(int value)
         {
-            _maximum = value;
         }
 
         protected void privateHasAction(bool value)
@@ -125,9 +125,11 @@ namespace SOLNOTEC.SDK.Extension
             return _settings ?? _owner?.Settings;
         }
 
+        /// <summary>
+        /// The base's markup does not depend on the cover type.
+        /// </summary>
         protected void setCoverType(string coverType)
         {
-            _coverType = coverType ?? string.Empty;
         }
 
         protected void setId(int id)

@@ -55,9 +55,6 @@ namespace SOLNOTEC.SDK.Platform
         {
             Id = args?.Id ?? string.Empty;
             DataFolder = resources?.DataFolder;
-            Info = info;
-            Manufacturer = manufacturer;
-            Model = model;
             _name = string.IsNullOrEmpty(info?.Name) ? model : info.Name;
 
             isLicensed = decideLicensed(GetType().Assembly);
@@ -77,9 +74,6 @@ namespace SOLNOTEC.SDK.Platform
 
         public string Id { get; private set; }
         public string DataFolder { get; private set; }
-        public SOLNOTECBaseDevice Info { get; private set; }
-        public string Manufacturer { get; private set; }
-        public string Model { get; private set; }
 
         public bool isTesting { get; set; }
         public bool ipModeRS232 { get; set; }

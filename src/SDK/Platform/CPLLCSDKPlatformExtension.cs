@@ -121,9 +121,6 @@ namespace SOLNOTEC.SDK.Platform
         /// </summary>
         public bool isEnabled { get; private set; }
 
-        public bool alertRemoval { get; private set; }
-        public bool includeStatus { get; private set; }
-
         public void toConsole(string message)
         {
             CrestronConsole.PrintLine("{0} {1}", _name, message);
@@ -186,8 +183,6 @@ namespace SOLNOTEC.SDK.Platform
         {
             onConsole?.Invoke($"CPLLCSDKPlatformExtension::beginExtension {_name} {alertRemoval} {includeStatus}");
 
-            this.alertRemoval = alertRemoval;
-            this.includeStatus = includeStatus;
             nd.clear();
         }
 
