@@ -88,8 +88,6 @@ namespace SOLNOTEC.SDK.Platform {
                 addCommand(cTiltClose, () => paired.setTiltClose());
                 addCommand(cSetTilt, true, f => paired.setTiltPosition(f / 100.0));
             }
-
-            Update();
         }
 
         private SOLNOTECCoverDevice paired {
