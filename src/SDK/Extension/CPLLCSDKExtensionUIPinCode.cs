@@ -37,11 +37,6 @@ namespace SOLNOTEC.SDK.Extension
             get { return mPin.Length > 0; }
         }
 
-        public bool isLocked
-        {
-            get { return mLocked; }
-        }
-
         public string prLocked
         {
             get { return propertyPrefix() + "Locked"; }
