@@ -20,11 +20,6 @@ namespace SOLNOTEC.SDK.Extension
             mLines = lines;
         }
 
-        public string Text
-        {
-            get { return mText; }
-        }
-
         public string prText
         {
             get { return propertyPrefix() + "Text"; }
