@@ -69,18 +69,18 @@ namespace SOLNOTEC.SDK.Extension
         }
 
         /// <summary>
-        /// The attributes after the id: text, icon, the press command and the navigation target.
+        /// The press command (with hasAction) and the navigation target (with hasNavigation).
         /// </summary>
         protected string uiButton()
         {
-            return string.Format(" text=\"{0}\" icon=\"{1}\"", Value.text, Value.icon)
-                + (hasAction ? CPLLCSDKUIX.uiBound("press", prPress) : string.Empty)
+            return (hasAction ? CPLLCSDKUIX.uiBound("press", prPress) : string.Empty)
                 + (Value.hasNavigation ? CPLLCSDKUIX.uiBound("navigation", Value.navigation) : string.Empty);
         }
 
         public override string createUI(int indent = 12)
         {
-            return CPLLCSDKUIX.uiBeginOfLine("button", indent) + CPLLCSDKUIX.uiId(Id) + uiButton() + uiCommon() + CPLLCSDKUIX.uiEndofLine(true);
+            return CPLLCSDKUIX.uiBeginOfLine("button", indent) + CPLLCSDKUIX.uiId(Id) + string.Format(" text=\"{0}\" icon=\"{1}\"", Value.text, Value.icon)
+                + uiButton() + uiCommon() + CPLLCSDKUIX.uiEndofLine(true);
         }
     }
 }

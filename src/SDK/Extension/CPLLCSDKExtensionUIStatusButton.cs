@@ -77,9 +77,7 @@ namespace SOLNOTEC.SDK.Extension
                 + CPLLCSDKUIX.uiBound("status", prStatus)
                 + CPLLCSDKUIX.uiBound("button", prButton)
                 + (Value.hasStatusIcon ? CPLLCSDKUIX.uiBound("icon", prIcon) : string.Empty)
-                + (hasAction ? CPLLCSDKUIX.uiBound("press", prPress) : string.Empty)
-                + (Value.hasNavigation ? CPLLCSDKUIX.uiBound("navigation", Value.navigation) : string.Empty)
-                + uiCommon() + CPLLCSDKUIX.uiEndofLine(true);
+                + uiButton() + uiCommon() + CPLLCSDKUIX.uiEndofLine(true);
         }
     }
 }
