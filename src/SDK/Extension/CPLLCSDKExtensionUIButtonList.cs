@@ -25,7 +25,6 @@ namespace SOLNOTEC.SDK.Extension
             _SOLNOTECDebugRequireNotNull(owner);
 
             setOwner(owner);
-            setCoverType(type);
             setId(id);
             Prefix = "buttonList";
 
