@@ -35,7 +35,6 @@ namespace SOLNOTEC.Support
         private readonly object txLock = new object();
         private Socket socket;
         private Thread runner;
-        private volatile bool linked;
         private ManualResetEvent stopped = new ManualResetEvent(false);
         private DateTime lastRx;
         private DateTime heartbeatAt;
@@ -70,15 +69,11 @@ namespace SOLNOTEC.Support
             lock (sync)
             {
                 stopped = stop;
-                linked = true;
                 if (wait)
                     socket = Connect(endPoint);
                 first = socket != null;
                 if (!first && !autoReconnect && wait)
-                {
-                    linked = false;
                     return false;
-                }
                 runner = new Thread(() => Run(endPoint, stop, first)) { IsBackground = true, Name = "SOLNOTECTcp " + endPoint };
                 runner.Start();
             }
@@ -93,7 +88,6 @@ namespace SOLNOTEC.Support
             Thread th;
             lock (sync)
             {
-                linked = false;
                 stopped.Set();
                 th = runner;
                 runner = null;
@@ -166,7 +160,7 @@ namespace SOLNOTEC.Support
         {
             int sessions = 0;
             byte[] buffer = new byte[4096];
-            while (linked && !stop.WaitOne(0))
+            while (!stop.WaitOne(0))
             {
                 if (!connected)
                 {
