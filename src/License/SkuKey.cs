@@ -14,10 +14,5 @@ namespace SOLNOTEC.License
         /// False when the name was not an entry name; sku then holds the whole name.
         /// </summary>
         public bool isEntry;
-
-        public override string ToString()
-        {
-            return string.Format("SkuKey(sku=\"{0}\", key=\"{1}\", id=\"{2}\", version=\"{3}\", bundle=\"{4}\", isEntry={5})", sku, key, id, version, bundle, isEntry);
-        }
     }
 }
