@@ -71,10 +71,6 @@ namespace Lutron.HomeWorksQS {
             motion = new Timer(_ => Move(), null, 100, 100);
         }
 
-        public int Level(int id) { lock (sync) return level.TryGetValue(id, out int l) ? l : GroupLevel(id); }
-
-        public int Tilt(int id) { lock (sync) return tilt.TryGetValue(id, out int t) ? t : -1; }
-
         /// <summary>Closes every telnet session, as when the processor drops its connections.</summary>
         public void DropSessions() {
             lock (sync) {
@@ -179,11 +175,9 @@ namespace Lutron.HomeWorksQS {
         }
 
         /// <summary>
-        /// #OUTPUT,2,id,action[,value] sets an output and #OUTPUT,11,id,action[,value] a group, as
-        /// SOLNOTECLutron sends them; #OUTPUT,id,action,value[,fade] also sets an output (so
-        /// output ids 2 and 11 are not used). #OUTPUT,id,action and ?OUTPUT,id,action query.
-        /// Actions: 1 level, 2 raise, 3 lower, 4 stop, 9/14 tilt, 10/15 lift and tilt, 13/18 stop
-        /// tilt (the second of each pair for groups).
+        /// #OUTPUT,2,id,action[,value] sets an output and #OUTPUT,11,id,action[,value] a group, and
+        /// #OUTPUT,id,action queries, as SOLNOTECLutron sends them. Actions: 1 level, 2 raise,
+        /// 3 lower, 4 stop, 9/14 tilt, 13/18 stop tilt (the second of each pair for groups).
         /// </summary>
         private void Command(Session session, string line) {
             string[] f = line.Split(',');
@@ -191,12 +185,10 @@ namespace Lutron.HomeWorksQS {
                 session.prompt = f[1] != "0";
             else if (f[0] == "#PING")
                 Send(session, "~PING\r\n");
-            else if ((f[0] == "?OUTPUT" || f[0] == "#OUTPUT") && f.Length == 3 && int.TryParse(f[1], out int qid) && int.TryParse(f[2], out int qaction))
+            else if (f[0] == "#OUTPUT" && f.Length == 3 && int.TryParse(f[1], out int qid) && int.TryParse(f[2], out int qaction))
                 Query(qid, qaction);
             else if (f[0] == "#OUTPUT" && f.Length >= 4 && (f[1] == "2" || f[1] == "11"))
                 Set(f[1] == "11", int.Parse(f[2]), int.Parse(f[3]), f.Skip(4).Select(double.Parse).ToArray());
-            else if (f[0] == "#OUTPUT" && f.Length >= 4)
-                Set(false, int.Parse(f[1]), int.Parse(f[2]), f.Skip(3).Take(1).Select(double.Parse).ToArray());
         }
 
         private void Query(int id, int action) {
@@ -204,24 +196,23 @@ namespace Lutron.HomeWorksQS {
                 if (level.ContainsKey(id))
                     Report(id, action == 9 ? 9 : 1);
                 else if (groups.ContainsKey(id))
-                    ReportGroup(id, action == 9 || action == 14 ? 14 : 1);
+                    ReportGroup(id, 1);
             }
         }
 
         private void Set(bool group, int id, int action, double[] values) {
             lock (sync) {
                 List<int> outputs = group ? (groups.TryGetValue(id, out List<int> m) ? m : new List<int>()) : level.ContainsKey(id) ? new List<int> { id } : new List<int>();
-                int lift = values.Length > 0 ? Clamp(values[0]) : -1;
-                int tiltTo = action == 10 || action == 15 ? (values.Length > 1 ? Clamp(values[1]) : -1) : lift;
+                int value = values.Length > 0 ? Clamp(values[0]) : -1;
                 foreach (int o in outputs) {
                     if (action == 2 || action == 3)
                         moving[o] = action == 2 ? 5 : -5;
-                    else if (action == 4 || action == 1 || action == 10 || action == 15)
+                    else if (action == 4 || action == 1)
                         moving.Remove(o);
-                    if ((action == 1 || action == 10 || action == 15) && lift >= 0)
-                        level[o] = lift;
-                    if ((action == 9 || action == 14 || action == 10 || action == 15) && tiltTo >= 0)
-                        tilt[o] = tiltTo;
+                    if (action == 1 && value >= 0)
+                        level[o] = value;
+                    if ((action == 9 || action == 14) && value >= 0)
+                        tilt[o] = value;
                     if (action != 2 && action != 3)
                         Report(o, action == 9 || action == 14 || action == 13 || action == 18 ? 9 : 1);
                 }
