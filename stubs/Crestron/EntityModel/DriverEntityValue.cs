@@ -13,8 +13,6 @@ namespace Crestron.DeviceDrivers.EntityModel.Data {
 
         public object Value { get; }
 
-        public bool HasValue => Value != null;
-
         /// <summary>
         /// The value converted to T: enums by name or number, numbers and booleans by
         /// Convert, strings by their invariant text.

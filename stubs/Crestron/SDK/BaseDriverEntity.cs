@@ -45,10 +45,6 @@ namespace Crestron.DeviceDrivers.SDK.EntityModel {
             get { lock (sync) return new Dictionary<string, string>(events); }
         }
 
-        public bool HasProperty(string name) {
-            lock (sync) return values.ContainsKey(name);
-        }
-
         public object GetPropertyValue(string name) {
             lock (sync) return values.TryGetValue(name, out var value) ? value : null;
         }
@@ -126,7 +122,7 @@ namespace Crestron.DeviceDrivers.SDK.EntityModel {
         /// </summary>
         public IDisposable StartBatchedUpdate(bool notify = true) {
             lock (sync) depth++;
-            return new Batch(this, notify);
+            return new Batch(this);
         }
 
         internal void Changed(string name, object value) {
@@ -139,7 +135,7 @@ namespace Crestron.DeviceDrivers.SDK.EntityModel {
             owner.NotifyPropertyChanged(name, value);
         }
 
-        private void End(bool notify) {
+        private void End() {
             List<KeyValuePair<string, object>> send;
             lock (sync) {
                 if (--depth > 0) {
@@ -155,15 +151,13 @@ namespace Crestron.DeviceDrivers.SDK.EntityModel {
 
         private sealed class Batch : IDisposable {
             private BatchPropertyChangeTracker tracker;
-            private readonly bool notify;
 
-            public Batch(BatchPropertyChangeTracker tracker, bool notify) {
+            public Batch(BatchPropertyChangeTracker tracker) {
                 this.tracker = tracker;
-                this.notify = notify;
             }
 
             public void Dispose() {
-                tracker?.End(notify);
+                tracker?.End();
                 tracker = null;
             }
         }

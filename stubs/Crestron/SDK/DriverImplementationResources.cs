@@ -1,6 +1,6 @@
 // Stand-in for the Crestron host's driver resources (Crestron.DeviceDrivers.SDK): the folder
-using System.Collections.Generic;
 // where the host keeps this driver instance's data.
+using System.Collections.Generic;
 namespace Crestron.DeviceDrivers.SDK {
 
     public class DriverImplementationResources {

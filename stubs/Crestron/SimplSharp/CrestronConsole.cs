@@ -9,7 +9,7 @@ namespace Crestron.SimplSharp {
         /// <summary>
         /// The version line the stand-in host reports for "status comm 1".
         /// </summary>
-        public static string HostVersionLine = "Asm Core: 2.8001.00043 checksum 0x1A2B3C4D";
+        private const string HostVersionLine = "Asm Core: 2.8001.00043 checksum 0x1A2B3C4D";
 
         public static void PrintLine(string message, params object[] args) {
             Console.WriteLine(args == null || args.Length == 0 ? message : string.Format(message, args));
