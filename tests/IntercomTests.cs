@@ -27,7 +27,7 @@ namespace SOLNOTEC.Tests
             public override void setCanMonitor(bool on) { canMonitor = on; }
         }
 
-        private readonly TestDriver driver = new TestDriver();
+        private TestDriver driver = new TestDriver();
         private readonly TestIntercom device;
         private readonly CPLLCSDKPairedIntercom paired;
         private readonly List<string> raised = new List<string>();
@@ -79,6 +79,21 @@ namespace SOLNOTEC.Tests
             Assert.Equal(new[] { "paging True", "monitoring False", "status pagingDisabled", "dial 201", "call s1 call", "call s1 monitor" }, device.sent);
             Assert.Equal(SOLNOTECIntercomStatus.pagingDisabled, device.status);
             Assert.True(device.allowPaging);
+        }
+
+        [Fact]
+        public void SavedPagingIsSentAndShownAfterARestart()
+        {
+            run("SettoggleSwitch40_Value", true);
+            device.allowPaging = false;
+
+            driver = driver.restart();
+            var again = driver.pair(new CPLLCSDKPairedIntercom(driver, device, true));
+            device.sent.Clear();
+            Assert.Null(apply(again, (CPLLCSDKDeviceIntercom.ioCanMonitor, true)));
+
+            Assert.Contains("paging True", device.sent);
+            Assert.Equal(true, again.GetPropertyValue("toggleSwitch40_Value"));
         }
 
         [Fact]

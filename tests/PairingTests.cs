@@ -234,6 +234,10 @@ namespace SOLNOTEC.Tests
             run(button, CPLLCSDKDeviceButton.aPress);
             Assert.Equal(new[] { CPLLCSDKDeviceButton.ePressed }, raised);
             Assert.Equal(1, device.presses);
+
+            device.isAvailable = true;
+            driver.update(device);
+            Assert.Equal(true, button.GetPropertyValue(CPLLCSDKProperties.pnIsAvailable));
         }
 
         [Fact]

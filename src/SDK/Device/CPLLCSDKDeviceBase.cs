@@ -282,10 +282,11 @@ namespace SOLNOTEC.SDK.Device
         }
 
         /// <summary>
-        /// Publishes the tile's state text.
+        /// Publishes the tile's state text and the device's availability.
         /// </summary>
         public virtual void updateUI()
         {
+            setProperty<bool>(this.availableProperty, available());
             setProperty<string>(CPLLCSDKProperties.pnUISubTitle, kind(status()));
         }
 

@@ -75,12 +75,12 @@ namespace SOLNOTEC.SDK.Device
         }
 
         /// <summary>
-        /// Publishes the state and the tile.
+        /// Publishes the state and the tile with its title.
         /// </summary>
         public void Update()
         {
             update();
-            updateUI();
+            updateUIInitialize();
         }
     }
 }

@@ -49,7 +49,7 @@ namespace SOLNOTEC.SDK.Extension
         {
             if (hasSave)
             {
-                Value = getSaved<bool>(prValue, Value);
+                setValue(getSaved<bool>(prValue, Value));
             }
         }
 

@@ -110,7 +110,7 @@ namespace SOLNOTEC.SDK.Platform
         }
 
         /// <summary>
-        /// True while a configuration is being applied.
+        /// True while the host's values are being taken (the base ApplyConfigurationItems).
         /// </summary>
         public bool initializing { get; private set; }
 
@@ -121,8 +121,15 @@ namespace SOLNOTEC.SDK.Platform
         /// </summary>
         public bool isEnabled { get; private set; }
 
+        /// <summary>
+        /// Prints only while the pairing is in debug state (isTesting).
+        /// </summary>
         public void toConsole(string message)
         {
+            if (!isTesting)
+            {
+                return;
+            }
             CrestronConsole.PrintLine("{0} {1}", _name, message);
         }
 
@@ -286,7 +293,7 @@ namespace SOLNOTEC.SDK.Platform
                 }
             }
 
-            return errors();
+            return handleApplyConfigurationItemsReturn();
         }
 
         /// <summary>
