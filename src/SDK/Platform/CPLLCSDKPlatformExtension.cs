@@ -303,22 +303,16 @@ namespace SOLNOTEC.SDK.Platform
         {
             initializing = false;
             _hasError = eDict.Count > 0;
-            return errors();
-        }
-
-        private ConfigurationItemErrors errors()
-        {
-            return eDict.Count > 0 ? new ConfigurationItemErrors(eDict) : null;
+            return _hasError ? new ConfigurationItemErrors(eDict) : null;
         }
 
         /// <summary>
-        /// The configuration has been applied: ends initializing, runs onEnded, then onInitialize.
+        /// The configuration has been applied: runs onEnded, then onInitialize.
         /// </summary>
         public void onEnd()
         {
             onConsole?.Invoke($"CPLLCSDKPlatformExtension::onEnd {_name}");
 
-            initializing = false;
             try
             {
                 onEnded?.Invoke();
