@@ -174,24 +174,30 @@ namespace SOLNOTEC.Tests
         [Fact]
         public void ScaledDeviceIsSavedInItsOwnUnitsAndShownInTheView()
         {
-            // A Celsius device (heat 10-30, cool 15-35) shown in Fahrenheit (50-86, 59-95).
+            // A Celsius device (heat 10-30, cool 15-35) shown in Fahrenheit (50-86, 59-95); its auto
+            // (10-30) is shown in a range of its own (40-80).
             CPLLCHVACDevice celsius = hvac();
             celsius.isCentigrade = true;
             celsius.heat = new SOLNOTECRange() { min = 10, max = 30, step = 0.5, value = 20 };
             celsius.cool = new SOLNOTECRange() { min = 15, max = 35, step = 0.5, value = 25 };
-            Func<CPLLCSDKHVACScaled> view = () => new CPLLCSDKHVACScaled(celsius, new SOLNOTECRange() { min = 50, max = 86, step = 1 }, new SOLNOTECRange() { min = 59, max = 95, step = 1 }, new SOLNOTECRange() { min = 50, max = 86, step = 1 });
+            celsius.auto = new SOLNOTECRange() { min = 10, max = 30, step = 0.5, value = 20 };
+            Func<CPLLCSDKHVACScaled> view = () => new CPLLCSDKHVACScaled(celsius, new SOLNOTECRange() { min = 50, max = 86, step = 1 }, new SOLNOTECRange() { min = 59, max = 95, step = 1 }, new SOLNOTECRange() { min = 40, max = 80, step = 1 });
 
             Pairing paired = pair(view());
             Assert.Equal(68.0, get(paired, "setHeat"));
             set(paired, "setHeat", 77);
             Assert.Equal(25.0, celsius.heat.value, 6);
             Assert.Equal(25.0, paired.nd.getSaved<double>(p(paired) + "storeHeatSetpointState", 0.0), 6);
+            paired.T.setMode("auto");
+            set(paired, "setAuto", 60);
+            Assert.Equal(20.0, paired.nd.getSaved<double>(p(paired) + "storeAutoSetpointState", 0.0), 6);
             driver = driver.restart();
 
             celsius.heat.value = 20;
             Pairing again = pair(view(), useSaveState: true);
             Assert.Equal(77.0, (double)get(again, "setHeat"), 6);
             Assert.Equal(25.0, celsius.heat.value, 6);
+            Assert.Equal(60.0, (double)get(again, "setAuto"), 6);
         }
 
         [Fact]

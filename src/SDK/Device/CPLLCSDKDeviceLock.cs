@@ -859,7 +859,10 @@ namespace SOLNOTEC.SDK.Device
 
                 // Added only when no user with that id is listed yet, so the id is never listed
                 // twice.
-                if (this.userWithId(user.id) == null) this.entry.users.Add(user);
+                lock (this._users)
+                {
+                    if (this.userWithId(user.id) == null) this.entry.users.Add(user);
+                }
 
                 this.usersModified();
 
@@ -891,7 +894,10 @@ namespace SOLNOTEC.SDK.Device
                 EntryUserManagementErrorCode errorCode = userErrorCode(this.entry.removeUser(id));
                 if (errorCode != EntryUserManagementErrorCode.None) return errorCode;
 
-                this.entry.users.RemoveAll(a => a.id == id);
+                lock (this._users)
+                {
+                    this.entry.users.RemoveAll(a => a.id == id);
+                }
 
                 this.usersModified();
 
@@ -923,7 +929,7 @@ namespace SOLNOTEC.SDK.Device
                 if (schedule != null && this.isScheduleValid(schedule) == false) return EntryUserManagementErrorCode.Other;
 
                 // users kept locally are not submitted to the device
-                if (this.useUsers() == true) return this.userModifyLocal(id, name, pin, enabled);
+                if (this.useUsers() == true) return this.userModifyLocal(id, name, pin, schedule, enabled);
 
                 EntryUserManagementErrorCode errorCode = userErrorCode(this.entry.modifyUser(id, name, pin, schedule, enabled));
                 if (errorCode != EntryUserManagementErrorCode.None) return errorCode;
@@ -1078,9 +1084,8 @@ namespace SOLNOTEC.SDK.Device
 
                 user.id = i.ToString();
                 this._users[user.id] = sPin;
+                this.entry.users.Add(user);
             }
-
-            this.entry.users.Add(user);
 
             this.usersPersist();
 
@@ -1096,9 +1101,8 @@ namespace SOLNOTEC.SDK.Device
             lock (this._users)
             {
                 this._users.Remove(id);
+                this.entry.users.RemoveAll(a => a.id == id);
             }
-
-            this.entry.users.RemoveAll(a => a.id == id);
 
             this.usersPersist();
 
@@ -1114,9 +1118,10 @@ namespace SOLNOTEC.SDK.Device
         /// <param name="id"></param>
         /// <param name="name"></param>
         /// <param name="pin"></param>
+        /// <param name="schedule"></param>
         /// <param name="enabled"></param>
         /// <returns></returns>
-        private EntryUserManagementErrorCode userModifyLocal(string id, string name, string pin, bool? enabled)
+        private EntryUserManagementErrorCode userModifyLocal(string id, string name, string pin, SOLNOTECLockSchedule schedule, bool? enabled)
         {
             this.onConsole?.Invoke(String.Format(Res.userModify, Res.prefix, this.entry.Name, id, name, enabled));
 
@@ -1129,6 +1134,7 @@ namespace SOLNOTEC.SDK.Device
             SOLNOTECLockUser user = this.userWithId(id);
 
             if (name != null) user.name = name;
+            if (schedule != null) user.schedule = schedule;
             if (enabled != null) user.enabled = enabled.Value;
 
             // update pin code list against id

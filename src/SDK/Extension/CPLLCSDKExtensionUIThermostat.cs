@@ -213,7 +213,7 @@ namespace SOLNOTEC.SDK.Extension
                 double positionAutoValue = readSavedSetpoint(storeAutoKey());
                 heatSetpoint = toValue(scaledDevice()?.toShownSetpoint(positionHeatValue, actualDevice().heat) ?? positionHeatValue);
                 coolSetpoint = toValue(scaledDevice()?.toShownSetpoint(positionCoolValue, actualDevice().cool) ?? positionCoolValue);
-                autoSetpoint = toValue(scaledDevice()?.toShownSetpoint(positionAutoValue, actualDevice().heat) ?? positionAutoValue);
+                autoSetpoint = toValue(scaledDevice()?.toShownSetpoint(positionAutoValue, actualDevice().auto) ?? positionAutoValue);
                 actualDevice().heat.value = positionHeatValue;
                 actualDevice().cool.value = positionCoolValue;
                 actualDevice().auto.value = positionAutoValue;
