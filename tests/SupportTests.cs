@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
@@ -86,6 +87,13 @@ namespace SOLNOTEC.Tests
                             Assert.True(x.HasPrivateKey);
                             Assert.Equal(self.Thumbprint, x.Thumbprint);
                             Assert.True(rsa.VerifyData(data, key.SignData(data, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
+                        }
+
+                        // Where the host's native helper is missing, this runtime takes combine().
+                        var combine = typeof(SOLNOTECPem).GetMethod("combine", BindingFlags.NonPublic | BindingFlags.Static);
+                        using (var x = (X509Certificate2)combine.Invoke(null, new object[] { SOLNOTECPem.der(certPem, "CERTIFICATE"), SOLNOTECPem.rsaKey(keyPem), null }))
+                        {
+                            Assert.True(x.HasPrivateKey);
                         }
                     }
 

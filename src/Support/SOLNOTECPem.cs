@@ -9,8 +9,8 @@ namespace SOLNOTEC.Support
     /// <summary>
     /// Parses a PEM client certificate and RSA private key into an X509Certificate2
     /// that carries the key, for client certificate authentication. The key is
-    /// attached through the Crestron SDK's native helper when it is present, through
-    /// a CSP container on other runtimes, or by exporting and re-importing a PKCS#12
+    /// attached through the Crestron SDK's native helper when it is present, with
+    /// CopyWithPrivateKey on other runtimes, or by exporting and re-importing a PKCS#12
     /// on .NET Framework.
     /// </summary>
     public static partial class SOLNOTECPem
@@ -24,8 +24,8 @@ namespace SOLNOTEC.Support
                 byte[] cert = der(certificatePem, "CERTIFICATE");
                 RSAParameters key = rsaKey(privateKeyPem);
                 // The order of checks matters. The Crestron SDK's native helper wins whenever its
-                // type resolves. Otherwise, a core library not named mscorlib takes the CSP path,
-                // and mscorlib takes the PKCS#12 round trip.
+                // type resolves. Otherwise, a core library not named mscorlib takes the
+                // CopyWithPrivateKey path, and mscorlib takes the PKCS#12 round trip.
                 if (Type.GetType("Crestron.SimplSharp.NativeCode, Crestron.DeviceDrivers.SDK") != null) return combineWindows(cert, key, onConsole);
                 if (typeof(object).Assembly.GetName().Name != "mscorlib") return combine(cert, key, onConsole);
                 return combineDotNet(cert, key, onConsole);
@@ -43,11 +43,11 @@ namespace SOLNOTEC.Support
         {
             if (onConsole != null) onConsole("combine()");
             var x = new X509Certificate2(cert);
-            // The container name comes from the thumbprint, so the same certificate always maps to
-            // the same named container. PersistKeyInCsp keeps the imported key in that container.
-            var rsa = new RSACryptoServiceProvider(new CspParameters { KeyContainerName = "SOLNOTEC " + x.Thumbprint }) { PersistKeyInCsp = true };
+            // CopyWithPrivateKey works on every runtime; the PrivateKey setter and named CSP
+            // containers are Windows-only and throw elsewhere.
+            var rsa = RSA.Create();
             rsa.ImportParameters(key);
-            x.PrivateKey = rsa;
+            x = x.CopyWithPrivateKey(rsa);
             if (onConsole != null) onConsole(string.Format("certificate: {0} key {1}", x.Subject, x.HasPrivateKey));
             return x;
         }

@@ -58,9 +58,10 @@ namespace SOLNOTEC.Support
                         break;
                     case 2: // LengthDelimited
                         // A length above long.MaxValue turns negative through the cast and is
-                        // rejected by the check below.
+                        // rejected by the check below, which compares with what is left so it
+                        // cannot overflow.
                         var length_ = (long)varint(bytes, ref at, end);
-                        if (length_ < 0 || at + length_ > end) throw new InvalidDataException("SOLNOTECProto length-delimited field truncated.");
+                        if (length_ < 0 || length_ > end - at) throw new InvalidDataException("SOLNOTECProto length-delimited field truncated.");
                         var raw = new byte[length_];
                         // The int cast cannot overflow because length_ is at most end - at.
                         Buffer.BlockCopy(bytes, at, raw, 0, (int)length_);
@@ -208,7 +209,7 @@ namespace SOLNOTEC.Support
             foreach (var pair in fields_)
                 foreach (var value in pair.Value)
                 {
-                    if (sb.Length > 1) sb.Append(' ');
+                    if (sb.Length > "Proto{".Length) sb.Append(' ');
                     sb.Append(pair.Key).Append('=');
                     var bytes = value as byte[];
                     if (bytes != null)
