@@ -19,9 +19,9 @@ namespace SOLNOTEC.Tests
         /// <summary>
         /// Runs the thermostat's life cycle as a device extension would when linked.
         /// </summary>
-        private class Pairing : CPLLCSDKPlatformExtension
+        private class Pairing<V> : CPLLCSDKPlatformExtension
         {
-            public CPLLCSDKExtensionUIThermostat<double> T;
+            public CPLLCSDKExtensionUIThermostat<V> T;
 
             public Pairing(CPLLCSDKPlatform owner, string id) : base(owner, id)
             {
@@ -30,7 +30,7 @@ namespace SOLNOTEC.Tests
             public override void Link()
             {
                 CPLLCHVACDevice device = (CPLLCHVACDevice)Device;
-                T = new CPLLCSDKExtensionUIThermostat<double>(this, device, Settings, 1);
+                T = new CPLLCSDKExtensionUIThermostat<V>(this, device, Settings, 1);
                 T.Link();
                 T.establishAttributes();
                 T.establishProperties(device.heat, device.cool);
@@ -38,6 +38,13 @@ namespace SOLNOTEC.Tests
                 T.establishEvents();
                 T.retrieveAttributes();
                 T.updateUI();
+            }
+        }
+
+        private class Pairing : Pairing<double>
+        {
+            public Pairing(CPLLCSDKPlatform owner, string id) : base(owner, id)
+            {
             }
         }
 
@@ -122,6 +129,15 @@ namespace SOLNOTEC.Tests
             paired.T.setMode("dual");
             Assert.Equal(82.0, device.cool.value);
             Assert.Equal(82.0, get(paired, "setCool"));
+
+            // The device reports other setpoints; the same correction reaches it again.
+            device.currentMode = "dual";
+            device.heat.value = 70;
+            device.cool.value = 75;
+            paired.T.updateDeviceValues();
+            set(paired, "setHeat", 81);
+            paired.T.updateDeviceValues();
+            Assert.Equal(82.0, device.cool.value);
         }
 
         [Fact]
@@ -198,6 +214,15 @@ namespace SOLNOTEC.Tests
             Assert.Equal(77.0, (double)get(again, "setHeat"), 6);
             Assert.Equal(25.0, celsius.heat.value, 6);
             Assert.Equal(60.0, (double)get(again, "setAuto"), 6);
+
+            // Whole-number setpoints: cool 92 is saved as 33.33 and comes back as 92.
+            again.T.setMode("cool");
+            set(again, "setCool", 92);
+            driver = driver.restart();
+            Pairing<long> whole = new Pairing<long>(driver, "hvac1");
+            whole.Settings.useSaveState = true;
+            driver.pair(whole, view());
+            Assert.Equal(92L, whole.GetPropertyValue(whole.T.Prefix + "1_setCool"));
         }
 
         [Fact]

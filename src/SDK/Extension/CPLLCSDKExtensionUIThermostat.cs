@@ -246,11 +246,12 @@ namespace SOLNOTEC.SDK.Extension
         }
         /// <summary>
         /// For long T the double is cast first, truncating toward zero: 72.9 gives 72. convertTo
-        /// alone would round it to 73.
+        /// alone would round it to 73. It is rounded to six places first, so a converted 91.99999999
+        /// stays 92.
         /// </summary>
         private T toValue(double b)
         {
-            return (!isLongType()) ? convertTo(b) : convertTo((long)b);
+            return (!isLongType()) ? convertTo(b) : convertTo((long)Math.Round(b, 6));
         }
         private double readSavedSetpoint(string b)
         {
@@ -806,6 +807,8 @@ namespace SOLNOTEC.SDK.Extension
             autoSetpoint = convertTo(Device.auto.value);
             heatSetpoint = convertTo(Device.heat.value);
             coolSetpoint = convertTo(Device.cool.value);
+            // The device's cool replaces the last one notified, so a dual correction reaches it again.
+            lastCoolValue = double.NaN;
             setMode(Device.currentMode, false);
             checkCondition();
         }
