@@ -14,7 +14,7 @@ namespace SOLNOTEC.Support
             }
 
             /// <summary>One INTEGER, without its leading zero sign bytes.</summary>
-            public byte[] int1()
+            public byte[] integer()
             {
                 var value = raw(0x02);
                 int skip = 0;

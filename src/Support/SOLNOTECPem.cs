@@ -125,7 +125,7 @@ namespace SOLNOTEC.Support
                 // These steps follow the PKCS#8 order in sequence: outer SEQUENCE, version,
                 // AlgorithmIdentifier, then the OCTET STRING holding the PKCS#1 key.
                 outer.read(0x30);
-                outer.int1();
+                outer.integer();
                 outer.seq();
                 body = outer.raw(4);
             }
@@ -134,8 +134,8 @@ namespace SOLNOTEC.Support
             // This skips the PKCS#1 version. The reads that follow must keep the RFC 8017 order:
             // modulus, public exponent, private exponent, prime1, prime2, exponent1, exponent2,
             // coefficient.
-            reader.int1();
-            byte[] modulus = reader.int1(), exponent = reader.int1(), d = reader.int1(), p = reader.int1(), q = reader.int1(), dp = reader.int1(), dq = reader.int1(), iq = reader.int1();
+            reader.integer();
+            byte[] modulus = reader.integer(), exponent = reader.integer(), d = reader.integer(), p = reader.integer(), q = reader.integer(), dp = reader.integer(), dq = reader.integer(), iq = reader.integer();
             // Half the modulus length, rounded up. For example, a 256-byte modulus pads D to 256
             // bytes and P, Q, DP, DQ and InverseQ to 128 bytes.
             int half = (modulus.Length + 1) / 2;
