@@ -18,7 +18,7 @@ namespace SOLNOTEC.Support
         private PCQueue<string> msgQ;
         private readonly object sync = new object();
         private SOLNOTECFileFlag flagWatcher;          // watches the enable-flag file; its onChanged calls Reset
-        private volatile FileInfo filQ;             // set to null by the logging thread when the file reaches maxFileBytes
+        private volatile FileInfo logFile;             // set to null by the logging thread when the file reaches maxFileBytes
 
         private long written;
 
@@ -56,7 +56,7 @@ namespace SOLNOTEC.Support
                 var q = msgQ; msgQ = null;
                 q?.Dispose();
                 flagWatcher?.Dispose(); flagWatcher = null;
-                filQ = null;
+                logFile = null;
             }
         }
 
@@ -66,15 +66,15 @@ namespace SOLNOTEC.Support
         {
             try
             {
-                if (!isFileLogging) { filQ = null; return; }            // off — the worker writes nothing to the file
+                if (!isFileLogging) { logFile = null; return; }            // off — the worker writes nothing to the file
                 Directory.CreateDirectory(ap.le(995160875)); // safety
                 var exth = System.Reflection.Assembly.GetExecutingAssembly().GetName().Name;
                 PruneOldLogs(exth);
                 // The size count restarts with each new file, so maxFileBytes applies per file.
                 written = 0;
-                filQ = new FileInfo(string.Format(ap.le(995161075), ap.le(995160875), exth, DateTime.Now));
+                logFile = new FileInfo(string.Format(ap.le(995161075), ap.le(995160875), exth, DateTime.Now));
             }
-            catch (Exception) { filQ = null; }
+            catch (Exception) { logFile = null; }
         }
 
         // True while the enable-flag file exists.
@@ -97,7 +97,7 @@ namespace SOLNOTEC.Support
         // Logging-thread callback: append to the file (marking and dropping it once over the limit), then display.
         private void WriteMessage(string message)
         {
-            var filS = filQ;
+            var filS = logFile;
             if (filS != null)
             {
                 try
@@ -110,7 +110,7 @@ namespace SOLNOTEC.Support
                     written += message.Length + 2;
                     // After this, lines only reach displayMessage until a later Reset assigns a
                     // new file.
-                    if (full) filQ = null;       // limit reached — stop writing to this file
+                    if (full) logFile = null;       // limit reached — stop writing to this file
                 }
                 catch (Exception) { }
             }
