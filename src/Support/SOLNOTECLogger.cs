@@ -97,8 +97,8 @@ namespace SOLNOTEC.Support
         // Logging-thread callback: append to the file (marking and dropping it once over the limit), then display.
         private void WriteMessage(string message)
         {
-            var filS = logFile;
-            if (filS != null)
+            var file = logFile;
+            if (file != null)
             {
                 try
                 {
@@ -106,7 +106,7 @@ namespace SOLNOTEC.Support
                     // bytes. With written = 10,485,700 and a 75-char message, 10,485,777 ≥
                     // 10,485,760, so this line carries the limit note and is the last one written.
                     var full = written + message.Length + 2 >= maxFileBytes;
-                    using (var w = filS.AppendText()) w.WriteLine(full ? string.Format(ap.le(995160148), message, maxFileBytes) : message);
+                    using (var w = file.AppendText()) w.WriteLine(full ? string.Format(ap.le(995160148), message, maxFileBytes) : message);
                     written += message.Length + 2;
                     // After this, lines only reach displayMessage until a later Reset assigns a
                     // new file.
