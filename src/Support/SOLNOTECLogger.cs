@@ -68,11 +68,11 @@ namespace SOLNOTEC.Support
             {
                 if (!isFileLogging) { logFile = null; return; }            // off — the worker writes nothing to the file
                 Directory.CreateDirectory(ap.le(995160875)); // safety
-                var exth = System.Reflection.Assembly.GetExecutingAssembly().GetName().Name;
-                PruneOldLogs(exth);
+                var assemblyName = System.Reflection.Assembly.GetExecutingAssembly().GetName().Name;
+                PruneOldLogs(assemblyName);
                 // The size count restarts with each new file, so maxFileBytes applies per file.
                 written = 0;
-                logFile = new FileInfo(string.Format(ap.le(995161075), ap.le(995160875), exth, DateTime.Now));
+                logFile = new FileInfo(string.Format(ap.le(995161075), ap.le(995160875), assemblyName, DateTime.Now));
             }
             catch (Exception) { logFile = null; }
         }
@@ -86,11 +86,11 @@ namespace SOLNOTEC.Support
         { get { try { var fi = new FileInfo(ap.le(995160982)); return fi.Exists ? (DateTime?)fi.LastWriteTime : null; } catch (Exception) { return null; } } }
 
         // Keep only the `keepFiles - 1` newest log files, leaving room for the new one; older ones deleted.
-        private static void PruneOldLogs(string exth)
+        private static void PruneOldLogs(string assemblyName)
         {
             // Newest is decided by file name order, not by timestamp. With keepFiles = 3, the two
             // highest-named files survive and the new file makes three.
-            try { foreach (var f in new DirectoryInfo(ap.le(995160875)).GetFiles(exth + ap.le(995161001)).OrderByDescending(f => f.Name).Skip(Math.Max(keepFiles - 1, 0))) f.Delete(); }
+            try { foreach (var f in new DirectoryInfo(ap.le(995160875)).GetFiles(assemblyName + ap.le(995161001)).OrderByDescending(f => f.Name).Skip(Math.Max(keepFiles - 1, 0))) f.Delete(); }
             catch (Exception) { }
         }
 
