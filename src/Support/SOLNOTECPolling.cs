@@ -30,7 +30,7 @@ namespace SOLNOTEC.Support
         private int delay;                     // base delay in seconds
         private int consecutive;               // consecutive failures
         private volatile bool scheduled;
-        private int base_;                     // interval of the scheduled timer
+        private int interval;                     // interval of the scheduled timer
         /// <summary>
         /// Only Interlocked.Exchange claims it, so at most one poll is queued or running per
         /// instance.
@@ -110,7 +110,7 @@ namespace SOLNOTEC.Support
                 // Does nothing when not started. Restarting the timer here keeps it from firing
                 // right after the immediate poll.
                 if (!scheduled) return;
-                reschedule(base_);
+                reschedule(interval);
             }
             // The forced poll runs on the thread pool, so the caller never waits for onTimedout.
             ThreadPool.QueueUserWorkItem(pollNowCallback);
@@ -238,7 +238,7 @@ namespace SOLNOTEC.Support
             var delay = retryDelay();
             // Skipping an unchanged interval keeps repeated failures at the maximum from
             // restarting the timer each time.
-            if (delay == base_) return;
+            if (delay == interval) return;
             onConsole?.Invoke(string.Format("adjournPending() delay: {0}", delay));
             reschedule(delay);
         }
@@ -268,7 +268,7 @@ namespace SOLNOTEC.Support
         {
             onConsole?.Invoke(string.Format("reschedule({0})", delay));
             cancelTimer();
-            base_ = delay;
+            interval = delay;
             if (delay <= 0) return generation;
             var number = generation;
             timer = new SOLNOTECTimer(new SOLNOTECTimer.onElapsed(delegate { onInterval(number); }), delay, true, false);
