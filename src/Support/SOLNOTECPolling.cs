@@ -51,9 +51,9 @@ namespace SOLNOTEC.Support
         public static int stuckSeconds = 300;
         private static readonly object sync = new object();
         private static readonly object empty = new object(); // key for released or null scopes
-        private sealed class Outer { public PCQueue<Action> queue; public int occupied, since; }
+        private sealed class ScopeQueue { public PCQueue<Action> queue; public int occupied, since; }
 
-        private static readonly Dictionary<object, Outer> byScope = new Dictionary<object, Outer>();
+        private static readonly Dictionary<object, ScopeQueue> byScope = new Dictionary<object, ScopeQueue>();
         /// <summary>
         /// Weak keys, so marking a scope released does not keep it alive.
         /// </summary>
@@ -117,17 +117,17 @@ namespace SOLNOTEC.Support
         }
 
         /// <summary>The queue (and its worker thread) for this poll's scope, created on first use.</summary>
-        private static Outer outer(object scope)
+        private static ScopeQueue outer(object scope)
         {
             // Re-entrant: enqueue and reapStuck already hold sync when they call this.
             lock (sync)
             {
                 var key = resolve(scope);
-                Outer value;
+                ScopeQueue value;
 
                 if (byScope.TryGetValue(key, out value)) return value;
 
-                value = new Outer();
+                value = new ScopeQueue();
 
                 var wasAmbient = ambient;
 
@@ -181,7 +181,7 @@ namespace SOLNOTEC.Support
         /// <summary>Busy for longer than stuckSeconds - replace the queue, moving its waiting items onto a fresh one.</summary>
         private static bool reapStuck(object scope)
         {
-            Outer value = null;
+            ScopeQueue value = null;
 
             lock (sync)
             {
