@@ -117,7 +117,7 @@ namespace SOLNOTEC.Support
         }
 
         /// <summary>The queue (and its worker thread) for this poll's scope, created on first use.</summary>
-        private static ScopeQueue outer(object scope)
+        private static ScopeQueue queueFor(object scope)
         {
             // Re-entrant: enqueue and reapStuck already hold sync when they call this.
             lock (sync)
@@ -154,7 +154,7 @@ namespace SOLNOTEC.Support
         {
             lock (sync)
             {
-                return outer(scope).queue.TryEnqueue(action);
+                return queueFor(scope).queue.TryEnqueue(action);
             }
         }
 
@@ -196,7 +196,7 @@ namespace SOLNOTEC.Support
 
                 // A fresh queue is created under the same key and the waiting actions move to it.
                 // The action still running stays on the old worker.
-                var replacement = outer(scope);
+                var replacement = queueFor(scope);
 
                 while (value.queue.TryTake(out var action)) replacement.queue.TryEnqueue(action);
 
