@@ -185,14 +185,14 @@ namespace SOLNOTEC.Support
 
             lock (sync)
             {
-                var address = resolve(scope);
+                var key = resolve(scope);
 
-                if (!byScope.TryGetValue(address, out value) || Volatile.Read(ref value.occupied) == 0) return false;
+                if (!byScope.TryGetValue(key, out value) || Volatile.Read(ref value.occupied) == 0) return false;
                 // The int subtraction stays correct across the TickCount wrap. With the default of
                 // 300 s, a worker busy for 300000 ms or more is replaced.
                 if ((Environment.TickCount - Volatile.Read(ref value.since)) / 1000 < stuckSeconds) return false;
 
-                byScope.Remove(address);
+                byScope.Remove(key);
 
                 // A fresh queue is created under the same key and the waiting actions move to it.
                 // The action still running stays on the old worker.
