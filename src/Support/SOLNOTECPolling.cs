@@ -248,13 +248,13 @@ namespace SOLNOTEC.Support
         {
             onConsole?.Invoke("retryDelay()");
             var failures = consecutive;
-            var base1 = delay <= 0;
+            var noBase = delay <= 0;
             // Worked example with delay 30 and backoffMaximum 300, for failures 0 to 5: 30, 30,
             // 60, 120, 240, 300. The first failure does not double the interval. A delay above
             // backoffMaximum never grows.
-            if (base1 && failures == 0) return 0;
+            if (noBase && failures == 0) return 0;
 
-            var delay1 = base1 ? minimum : delay;
+            var delay1 = noBase ? minimum : delay;
             var maximum = Math.Max(delay1, backoffMaximum);
 
             var delay_ = delay1;
