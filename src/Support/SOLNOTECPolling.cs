@@ -254,10 +254,10 @@ namespace SOLNOTEC.Support
             // backoffMaximum never grows.
             if (noBase && failures == 0) return 0;
 
-            var delay1 = noBase ? minimum : delay;
-            var maximum = Math.Max(delay1, backoffMaximum);
+            var initial = noBase ? minimum : delay;
+            var maximum = Math.Max(initial, backoffMaximum);
 
-            var delay_ = delay1;
+            var delay_ = initial;
 
             for (var increment = 1; increment < failures && delay_ < maximum; delay_ = Math.Min(maximum, delay_ * 2), increment++) ;
             return delay_;
