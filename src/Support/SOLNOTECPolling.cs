@@ -257,10 +257,10 @@ namespace SOLNOTEC.Support
             var initial = noBase ? minimum : delay;
             var maximum = Math.Max(initial, backoffMaximum);
 
-            var delay_ = initial;
+            var backoff = initial;
 
-            for (var increment = 1; increment < failures && delay_ < maximum; delay_ = Math.Min(maximum, delay_ * 2), increment++) ;
-            return delay_;
+            for (var increment = 1; increment < failures && backoff < maximum; backoff = Math.Min(maximum, backoff * 2), increment++) ;
+            return backoff;
         }
 
         /// <summary>Cancels the current timer and, for delay &gt; 0, starts a new one.</summary>
