@@ -188,8 +188,7 @@ namespace SOLNOTEC.Support
             {
                 if (value is ulong)
                 {
-                    var value_ = (ulong)value;
-                    list.Add(value_);
+                    list.Add((ulong)value);
                     continue;
                 }
                 var bytes = value as byte[];
