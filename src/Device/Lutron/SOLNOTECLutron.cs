@@ -21,14 +21,14 @@ namespace SOLNOTEC.Device.Lutron {
         private int LoginAttempts;
 
         /// <summary>
-        /// Guards Blinds, Handlers, PendingQuery, RaiseLower and Refresher.
+        /// Guards Blinds, GroupsById, PendingQuery, RaiseLower and Refresher.
         /// </summary>
         private readonly object Locker=new object();
         private readonly SOLNOTECTcp Comm=new SOLNOTECTcp {autoReconnect=true};
         private readonly PCQueue<string> RxQueue=new PCQueue<string>($"{nameof(Lutron)}Rx", ThreadPriority.Normal, 100);
         private readonly PCQueue<string> TxQueue=new PCQueue<string>($"{nameof(Lutron)}Tx", ThreadPriority.Normal, 2000);
         private readonly Dictionary<int,LutronShade> Blinds=new Dictionary<int,LutronShade>();
-        private readonly Dictionary<int,LutronShade> Handlers=new Dictionary<int,LutronShade>();
+        private readonly Dictionary<int,LutronShade> GroupsById=new Dictionary<int,LutronShade>();
         private readonly HashSet<int> PendingQuery=new HashSet<int>();
         private readonly HashSet<int> RaiseLower=new HashSet<int>();
         private string hostIP=string.Empty;
@@ -53,14 +53,14 @@ namespace SOLNOTEC.Device.Lutron {
         public List<LutronShade> Groups {
             get {
                 lock (Locker)
-                    return Handlers.Values.ToList();
+                    return GroupsById.Values.ToList();
             }
         }
 
         private List<LutronShade> Handles {
             get {
                 lock (Locker)
-                    return Blinds.Values.Concat(Handlers.Values).ToList();
+                    return Blinds.Values.Concat(GroupsById.Values).ToList();
             }
         }
 
@@ -232,9 +232,9 @@ namespace SOLNOTEC.Device.Lutron {
                         allNoTilt=members.Count>0 && members.All(f => !f.isBlind);
                         // Existing objects are reused by id, so a reload keeps the same instances
                         // callers already hold.
-                        if(!Handlers.TryGetValue(id, out LutronShade handle)) {
+                        if(!GroupsById.TryGetValue(id, out LutronShade handle)) {
                             handle=new LutronShade(this,id,true);
-                            Handlers[id]=handle;
+                            GroupsById[id]=handle;
                         }
 
                         handle.onConsole=onConsole;
@@ -251,7 +251,7 @@ namespace SOLNOTEC.Device.Lutron {
                 lock (Locker) {
                     foreach (LutronShade sr in Blinds.Values)
                         sr.setIsListed(foundVI.Contains(sr.IntegrationID));
-                    foreach (LutronShade sr in Handlers.Values)
+                    foreach (LutronShade sr in GroupsById.Values)
                         sr.setIsListed(foundI.Contains(sr.IntegrationID));
                 }
 
@@ -774,7 +774,7 @@ namespace SOLNOTEC.Device.Lutron {
 
             LutronShade sh;
             lock (Locker) {
-                Handlers.TryGetValue(id, out sh);
+                GroupsById.TryGetValue(id, out sh);
                 // Marks the group as reporting its own lift, after which Refresh no longer
                 // averages it. The mark lasts until StopRefresh.
                 if(sh!=null && single>=0)
@@ -831,8 +831,8 @@ namespace SOLNOTEC.Device.Lutron {
 
         #region Helper
         private LutronShade GetShade(int id) => Blinds[id];
-        private bool HandlerContains(int id) => Handlers.ContainsKey(id);
-        private LutronShade Handler(int id) => Handlers[id];
+        private bool HandlerContains(int id) => GroupsById.ContainsKey(id);
+        private LutronShade Handler(int id) => GroupsById[id];
         #endregion
     }
 }
