@@ -21,13 +21,13 @@ namespace SOLNOTEC.Device.Lutron {
         private int LoginAttempts;
 
         /// <summary>
-        /// Guards Blinds, GroupsById, PendingQuery, RaiseLower and Refresher.
+        /// Guards ShadesById, GroupsById, PendingQuery, RaiseLower and Refresher.
         /// </summary>
         private readonly object Locker=new object();
         private readonly SOLNOTECTcp Comm=new SOLNOTECTcp {autoReconnect=true};
         private readonly PCQueue<string> RxQueue=new PCQueue<string>($"{nameof(Lutron)}Rx", ThreadPriority.Normal, 100);
         private readonly PCQueue<string> TxQueue=new PCQueue<string>($"{nameof(Lutron)}Tx", ThreadPriority.Normal, 2000);
-        private readonly Dictionary<int,LutronShade> Blinds=new Dictionary<int,LutronShade>();
+        private readonly Dictionary<int,LutronShade> ShadesById=new Dictionary<int,LutronShade>();
         private readonly Dictionary<int,LutronShade> GroupsById=new Dictionary<int,LutronShade>();
         private readonly HashSet<int> PendingQuery=new HashSet<int>();
         private readonly HashSet<int> RaiseLower=new HashSet<int>();
@@ -46,7 +46,7 @@ namespace SOLNOTEC.Device.Lutron {
         public List<LutronShade> Shades {
             get {
                 lock (Locker)
-                    return Blinds.Values.ToList();
+                    return ShadesById.Values.ToList();
             }
         }
 
@@ -60,7 +60,7 @@ namespace SOLNOTEC.Device.Lutron {
         private List<LutronShade> Handles {
             get {
                 lock (Locker)
-                    return Blinds.Values.Concat(GroupsById.Values).ToList();
+                    return ShadesById.Values.Concat(GroupsById.Values).ToList();
             }
         }
 
@@ -227,7 +227,7 @@ namespace SOLNOTEC.Device.Lutron {
                     lock (Locker) {
                         // Members are nested ids that are shades found in this parse. allTilt and
                         // allNoTilt are both false for an empty member list.
-                        members=nested.Where(f => foundVI.Contains(f) && Blinds.ContainsKey(f)).Select(GetShade).ToList();
+                        members=nested.Where(f => foundVI.Contains(f) && ShadesById.ContainsKey(f)).Select(GetShade).ToList();
                         allTilt=members.Count>0 && members.All(f => f.isBlind);
                         allNoTilt=members.Count>0 && members.All(f => !f.isBlind);
                         // Existing objects are reused by id, so a reload keeps the same instances
@@ -249,7 +249,7 @@ namespace SOLNOTEC.Device.Lutron {
                 // Entries missing from this database stay in the dictionaries. setIsListed is
                 // told whether each id was found this time.
                 lock (Locker) {
-                    foreach (LutronShade sr in Blinds.Values)
+                    foreach (LutronShade sr in ShadesById.Values)
                         sr.setIsListed(foundVI.Contains(sr.IntegrationID));
                     foreach (LutronShade sr in GroupsById.Values)
                         sr.setIsListed(foundI.Contains(sr.IntegrationID));
@@ -271,9 +271,9 @@ namespace SOLNOTEC.Device.Lutron {
             if(!int.TryParse(xmlElement.GetAttribute("IntegrationID"),out int res)) return false;
             if(unsorted.Contains(res)) return false;
             lock (Locker) {
-                if(!Blinds.TryGetValue(res, out LutronShade handle)) {
+                if(!ShadesById.TryGetValue(res, out LutronShade handle)) {
                     handle=new LutronShade(this,res,false);
-                    Blinds[res]=handle;
+                    ShadesById[res]=handle;
                 }
 
                 handle.onConsole=onConsole;
@@ -734,7 +734,7 @@ namespace SOLNOTEC.Device.Lutron {
                 return;
             LutronShade sh;
             lock (Locker) 
-                Blinds.TryGetValue(id, out sh);
+                ShadesById.TryGetValue(id, out sh);
             if(sh==null)
                 return;
             bool update1=single>=0 && sh.OnlineTracking(true);
@@ -830,7 +830,7 @@ namespace SOLNOTEC.Device.Lutron {
         }
 
         #region Helper
-        private LutronShade GetShade(int id) => Blinds[id];
+        private LutronShade GetShade(int id) => ShadesById[id];
         private bool HandlerContains(int id) => GroupsById.ContainsKey(id);
         private LutronShade Handler(int id) => GroupsById[id];
         #endregion
