@@ -57,7 +57,7 @@ namespace SOLNOTEC.Device.Lutron {
             }
         }
 
-        private List<LutronShade> Handles {
+        private List<LutronShade> ShadesAndGroups {
             get {
                 lock (Locker)
                     return ShadesById.Values.Concat(GroupsById.Values).ToList();
@@ -127,10 +127,10 @@ namespace SOLNOTEC.Device.Lutron {
                 hostIP = ip;
                 this.username=username??string.Empty;
                 this.password=password??string.Empty;
-                // Marks every handle offline before connecting. Handles go online again as level
+                // Marks every shade and group offline before connecting. They go online again as level
                 // reports arrive.
                 OnLocalDisconnected();
-                foreach (LutronShade s in Handles.Where(f => f.isListed))
+                foreach (LutronShade s in ShadesAndGroups.Where(f => f.isListed))
                     onAdd?.Invoke(s);
 
                 onEnd?.Invoke();
@@ -301,7 +301,7 @@ namespace SOLNOTEC.Device.Lutron {
 
         public void setConsole(Action<string> console) {
             onConsole=console;
-            foreach (LutronShade sh in Handles)
+            foreach (LutronShade sh in ShadesAndGroups)
                 sh.onConsole=console;
         }
 
@@ -331,7 +331,7 @@ namespace SOLNOTEC.Device.Lutron {
             onConsole?.Invoke("ControlLAN OnLocalDisconnected");
             LoginStage=0;
             StopRefresh();
-            foreach (LutronShade sh in Handles) {
+            foreach (LutronShade sh in ShadesAndGroups) {
                 if(sh.OnlineTracking(false))
                     onUpdate?.Invoke(sh);
             }
