@@ -485,7 +485,7 @@ namespace SOLNOTEC.Device.Lutron {
             lock (Locker) {
                 Refresher?.Dispose();
                 Refresher=null;
-                update=PendingQuery.Where(HandlerContains).Select(Handler).ToList();
+                update=PendingQuery.Where(HasGroup).Select(GetGroup).ToList();
                 PendingQuery.Clear();
             }
 
@@ -831,8 +831,8 @@ namespace SOLNOTEC.Device.Lutron {
 
         #region Helper
         private LutronShade GetShade(int id) => ShadesById[id];
-        private bool HandlerContains(int id) => GroupsById.ContainsKey(id);
-        private LutronShade Handler(int id) => GroupsById[id];
+        private bool HasGroup(int id) => GroupsById.ContainsKey(id);
+        private LutronShade GetGroup(int id) => GroupsById[id];
         #endregion
     }
 }
