@@ -232,16 +232,16 @@ namespace SOLNOTEC.Device.Lutron {
                         allNoTilt=members.Count>0 && members.All(f => !f.isBlind);
                         // Existing objects are reused by id, so a reload keeps the same instances
                         // callers already hold.
-                        if(!GroupsById.TryGetValue(id, out LutronShade handle)) {
-                            handle=new LutronShade(this,id,true);
-                            GroupsById[id]=handle;
+                        if(!GroupsById.TryGetValue(id, out LutronShade group)) {
+                            group=new LutronShade(this,id,true);
+                            GroupsById[id]=group;
                         }
 
-                        handle.onConsole=onConsole;
-                        handle.onException=onException;
+                        group.onConsole=onConsole;
+                        group.onException=onException;
                         // The group overload takes (isListed, isBlindOutput): allNoTilt stands in for
                         // isListed until setIsListed below, so only a group whose members all tilt is a blind group.
-                        handle.InitInformation(xmlElement.GetAttribute("Name"),area,nested,allNoTilt,allTilt);
+                        group.InitInformation(xmlElement.GetAttribute("Name"),area,nested,allNoTilt,allTilt);
                     }
                     foundI.Add(id);
                 }
@@ -271,14 +271,14 @@ namespace SOLNOTEC.Device.Lutron {
             if(!int.TryParse(xmlElement.GetAttribute("IntegrationID"),out int res)) return false;
             if(unsorted.Contains(res)) return false;
             lock (Locker) {
-                if(!ShadesById.TryGetValue(res, out LutronShade handle)) {
-                    handle=new LutronShade(this,res,false);
-                    ShadesById[res]=handle;
+                if(!ShadesById.TryGetValue(res, out LutronShade shade)) {
+                    shade=new LutronShade(this,res,false);
+                    ShadesById[res]=shade;
                 }
 
-                handle.onConsole=onConsole;
-                handle.onException=onException;
-                handle.InitInformation(xmlElement.GetAttribute("Name"),area,xmlElement.GetAttribute("DeviceType"));
+                shade.onConsole=onConsole;
+                shade.onException=onException;
+                shade.InitInformation(xmlElement.GetAttribute("Name"),area,xmlElement.GetAttribute("DeviceType"));
             }
 
             unsorted.Add(res);
@@ -495,18 +495,18 @@ namespace SOLNOTEC.Device.Lutron {
             // through ~DEVICE keeps that value. Any other group gets the average member lift:
             // members at 0, 50 and 100 give 50. A group with no known members keeps its lift
             // unchanged.
-            foreach (LutronShade handle in update.Where(f => f.isListed)) {
-                sendTx($"#OUTPUT,{handle.IntegrationID},{1}"); 
+            foreach (LutronShade group in update.Where(f => f.isListed)) {
+                sendTx($"#OUTPUT,{group.IntegrationID},{1}"); 
                 lock (Locker) {
-                    if(RaiseLower.Contains(handle.IntegrationID))
+                    if(RaiseLower.Contains(group.IntegrationID))
                         continue;
                 }
-                List<double> sets=Shades.Where(f => handle.Members.Contains(f.IntegrationID)).Select(f => f.Lift).ToList();
-                onConsole?.Invoke($"LutronShades Refresher Group {handle.Name} {sets.Count}");
-                bool update1=handle.OnlineTracking(true);
-                bool update2 = sets.Count > 0 && handle.UpdateLift(sets.Average());
+                List<double> sets=Shades.Where(f => group.Members.Contains(f.IntegrationID)).Select(f => f.Lift).ToList();
+                onConsole?.Invoke($"LutronShades Refresher Group {group.Name} {sets.Count}");
+                bool update1=group.OnlineTracking(true);
+                bool update2 = sets.Count > 0 && group.UpdateLift(sets.Average());
                 if(update1 || update2)
-                    onUpdate?.Invoke(handle);
+                    onUpdate?.Invoke(group);
             }
         }
 
@@ -530,8 +530,8 @@ namespace SOLNOTEC.Device.Lutron {
                     sendTx($"#OUTPUT,{blind.IntegrationID},{cTilt}");
             }
 
-            foreach (LutronShade handle in Groups.Where(f => f.isListed))
-                UpdateGroup(handle);
+            foreach (LutronShade group in Groups.Where(f => f.isListed))
+                UpdateGroup(group);
         }
 
         public void sendTx(string command) {
@@ -747,8 +747,8 @@ namespace SOLNOTEC.Device.Lutron {
             // Groups are recomputed only when a lift actually changed. That covers groups listing
             // this id and groups with no member list at all. No level query is sent here
             // (sendLevel false); Refresh sends it.
-            foreach (LutronShade handle in Groups.Where(f => f.isListed && (f.Members.Count==0 || f.Members.Contains(id)))) 
-                UpdateGroup(handle,false);
+            foreach (LutronShade group in Groups.Where(f => f.isListed && (f.Members.Count==0 || f.Members.Contains(id)))) 
+                UpdateGroup(group,false);
         }
 
         private const int GroupLevel=1;
