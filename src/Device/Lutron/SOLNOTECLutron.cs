@@ -21,7 +21,7 @@ namespace SOLNOTEC.Device.Lutron {
         private int LoginAttempts;
 
         /// <summary>
-        /// Guards ShadesById, GroupsById, PendingQuery, RaiseLower and Refresher.
+        /// Guards ShadesById, GroupsById, PendingQuery, ReportingGroups and Refresher.
         /// </summary>
         private readonly object Locker=new object();
         private readonly SOLNOTECTcp Comm=new SOLNOTECTcp {autoReconnect=true};
@@ -30,7 +30,7 @@ namespace SOLNOTEC.Device.Lutron {
         private readonly Dictionary<int,LutronShade> ShadesById=new Dictionary<int,LutronShade>();
         private readonly Dictionary<int,LutronShade> GroupsById=new Dictionary<int,LutronShade>();
         private readonly HashSet<int> PendingQuery=new HashSet<int>();
-        private readonly HashSet<int> RaiseLower=new HashSet<int>();
+        private readonly HashSet<int> ReportingGroups=new HashSet<int>();
         private string hostIP=string.Empty;
         private string username=string.Empty;
         private string password=string.Empty;
@@ -498,7 +498,7 @@ namespace SOLNOTEC.Device.Lutron {
             foreach (LutronShade group in update.Where(f => f.isListed)) {
                 sendTx($"#OUTPUT,{group.IntegrationID},{1}"); 
                 lock (Locker) {
-                    if(RaiseLower.Contains(group.IntegrationID))
+                    if(ReportingGroups.Contains(group.IntegrationID))
                         continue;
                 }
                 List<double> sets=Shades.Where(f => group.Members.Contains(f.IntegrationID)).Select(f => f.Lift).ToList();
@@ -516,7 +516,7 @@ namespace SOLNOTEC.Device.Lutron {
                 Refresher?.Dispose();
                 Refresher=null;
                 PendingQuery.Clear();
-                RaiseLower.Clear();
+                ReportingGroups.Clear();
             }
         }
 
@@ -778,7 +778,7 @@ namespace SOLNOTEC.Device.Lutron {
                 // Marks the group as reporting its own lift, after which Refresh no longer
                 // averages it. The mark lasts until StopRefresh.
                 if(sh!=null && single>=0)
-                    RaiseLower.Add(id);
+                    ReportingGroups.Add(id);
             }
 
             if(sh==null)
