@@ -34,7 +34,7 @@ namespace SOLNOTEC.Device.Lutron {
         private string hostIP=string.Empty;
         private string username=string.Empty;
         private string password=string.Empty;
-        private string pBufferLogin=string.Empty;
+        private string pPartialLine=string.Empty;
         private Decoder pTelnetDecoder=Encoding.UTF8.GetDecoder();
 
         private static readonly string[] Prompts={"GNET>", "QNET>"};
@@ -314,7 +314,7 @@ namespace SOLNOTEC.Device.Lutron {
             onConsole?.Invoke("ControlLAN OnLocalConnected");
             LoginStage=0;
             LoginAttempts=0;
-            pBufferLogin=string.Empty;
+            pPartialLine=string.Empty;
             pTelnetDecoder=Encoding.UTF8.GetDecoder();
             RxQueue.Clear();
             TxQueue.Clear();
@@ -578,8 +578,8 @@ namespace SOLNOTEC.Device.Lutron {
             // two packets still decodes. A new decoder is made on every connection.
             char[] text=new char[pTelnetDecoder.GetCharCount(bytes, 0, bytes.Length)];
             int actual=pTelnetDecoder.GetChars(bytes,0,bytes.Length,text,0);
-            string packet=pBufferLogin+new string(text,0,actual);
-            pBufferLogin=string.Empty;
+            string packet=pPartialLine+new string(text,0,actual);
+            pPartialLine=string.Empty;
             int lastTerminal=packet.LastIndexOf('\n');
             string partial=packet.Substring(lastTerminal+1);
             if(lastTerminal>=0)
@@ -594,7 +594,7 @@ namespace SOLNOTEC.Device.Lutron {
             if(process.EndsWith("login:",StringComparison.OrdinalIgnoreCase) || process.EndsWith("password:",StringComparison.OrdinalIgnoreCase) || Prompts.Any(process.Contains)) 
                 EnqueueRx(process);
             else if(partial.Length<=512) 
-                pBufferLogin=partial;
+                pPartialLine=partial;
             else onConsole?.Invoke($"Lutron Rx Bad Buffer Chars {partial.Length}");
         }
 
