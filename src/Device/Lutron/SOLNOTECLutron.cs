@@ -700,7 +700,7 @@ namespace SOLNOTEC.Device.Lutron {
                 if (line.StartsWith("~OUTPUT"))
                     ProcOut(line);
                 else if (line.StartsWith("~DEVICE"))
-                    ProxDevice(line);
+                    ProcDevice(line);
                 else if (line.StartsWith("~SYSTEM"))
                     onConsole?.Invoke($"LutronShades ProcRx System Skipped {line}");
             }
@@ -754,7 +754,7 @@ namespace SOLNOTEC.Device.Lutron {
         private const int GroupLevel=1;
         private const int GroupTilt=14;
         private const int GroupLiftTilt=15;
-        private void ProxDevice(string line) {
+        private void ProcDevice(string line) {
             onConsole?.Invoke("LutronShades ProcDevice "+line);
             string[] sections=line.Split(',');
             if(sections.Length<4 || !int.TryParse(sections[1],out int id) || 
