@@ -717,14 +717,14 @@ namespace SOLNOTEC.Device.Lutron {
             string[] sections = line.Split(',');
             // Parsed with the invariant culture so a decimal point reads the same under any system
             // locale.
-            if (sections.Length < 4 || !int.TryParse(sections[1],out int id) || !int.TryParse(sections[2],out int action) || !double.TryParse(sections[3],NumberStyles.Float,CultureInfo.InvariantCulture,out double single))
+            if (sections.Length < 4 || !int.TryParse(sections[1],out int id) || !int.TryParse(sections[2],out int action) || !double.TryParse(sections[3],NumberStyles.Float,CultureInfo.InvariantCulture,out double lift))
                 return;
             double tilt=-1;
             // Action 9 reports tilt only, and 10 reports lift followed by tilt. A value of -1
             // marks a field not reported; only values of 0 or more are applied below.
             if (action == cTilt) {
-                tilt=single;
-                single=-1;
+                tilt=lift;
+                lift=-1;
             }
             else if (action == cLiftTilt) {
                 if (sections.Length < 5 || !double.TryParse(sections[4],NumberStyles.Float,CultureInfo.InvariantCulture,out tilt))
@@ -737,8 +737,8 @@ namespace SOLNOTEC.Device.Lutron {
                 ShadesById.TryGetValue(id, out sh);
             if(sh==null)
                 return;
-            bool update1=single>=0 && sh.OnlineTracking(true);
-            bool update2=single>=0 && sh.UpdateLift(single);
+            bool update1=lift>=0 && sh.OnlineTracking(true);
+            bool update2=lift>=0 && sh.UpdateLift(lift);
             bool update3=tilt>=0 && sh.isBlind && sh.UpdateTilt(tilt);
             if(update1 || update2 || update3)
                 onUpdate?.Invoke(sh);
@@ -760,12 +760,12 @@ namespace SOLNOTEC.Device.Lutron {
             if(sections.Length<4 || !int.TryParse(sections[1],out int id) || 
                !int.TryParse(sections[2],out int action) || 
                (action!=GroupLevel && action!=GroupTilt && action!=GroupLiftTilt) || 
-               !double.TryParse(sections[3],NumberStyles.Float,CultureInfo.InvariantCulture,out double single))
+               !double.TryParse(sections[3],NumberStyles.Float,CultureInfo.InvariantCulture,out double lift))
                 return;
             double tilt=-1;
             if (action == GroupTilt) {
-                tilt=single;
-                single=-1;
+                tilt=lift;
+                lift=-1;
             }
             else if (action == GroupLiftTilt) {
                 if (sections.Length < 5 || !double.TryParse(sections[4],NumberStyles.Float,CultureInfo.InvariantCulture,out tilt))
@@ -777,14 +777,14 @@ namespace SOLNOTEC.Device.Lutron {
                 GroupsById.TryGetValue(id, out sh);
                 // Marks the group as reporting its own lift, after which Refresh no longer
                 // averages it. The mark lasts until StopRefresh.
-                if(sh!=null && single>=0)
+                if(sh!=null && lift>=0)
                     ReportingGroups.Add(id);
             }
 
             if(sh==null)
                 return;
-            bool update1=single>=0 && sh.OnlineTracking(true);
-            bool update2=single>=0 && sh.UpdateLift(single);
+            bool update1=lift>=0 && sh.OnlineTracking(true);
+            bool update2=lift>=0 && sh.UpdateLift(lift);
             bool update3=tilt>=0 && sh.isBlind && sh.UpdateTilt(tilt);
             if(update1 || update2 || update3)
                 onUpdate?.Invoke(sh);
