@@ -503,9 +503,9 @@ namespace SOLNOTEC.Device.Lutron {
                 }
                 List<double> sets=Shades.Where(f => group.Members.Contains(f.IntegrationID)).Select(f => f.Lift).ToList();
                 onConsole?.Invoke($"LutronShades Refresher Group {group.Name} {sets.Count}");
-                bool update1=group.OnlineTracking(true);
-                bool update2 = sets.Count > 0 && group.UpdateLift(sets.Average());
-                if(update1 || update2)
+                bool onlineChanged=group.OnlineTracking(true);
+                bool liftChanged = sets.Count > 0 && group.UpdateLift(sets.Average());
+                if(onlineChanged || liftChanged)
                     onUpdate?.Invoke(group);
             }
         }
@@ -737,12 +737,12 @@ namespace SOLNOTEC.Device.Lutron {
                 ShadesById.TryGetValue(id, out sh);
             if(sh==null)
                 return;
-            bool update1=lift>=0 && sh.OnlineTracking(true);
-            bool update2=lift>=0 && sh.UpdateLift(lift);
-            bool update3=tilt>=0 && sh.isBlind && sh.UpdateTilt(tilt);
-            if(update1 || update2 || update3)
+            bool onlineChanged=lift>=0 && sh.OnlineTracking(true);
+            bool liftChanged=lift>=0 && sh.UpdateLift(lift);
+            bool tiltChanged=tilt>=0 && sh.isBlind && sh.UpdateTilt(tilt);
+            if(onlineChanged || liftChanged || tiltChanged)
                 onUpdate?.Invoke(sh);
-            if(!update2)
+            if(!liftChanged)
                 return;
             // Groups are recomputed only when a lift actually changed. That covers groups listing
             // this id and groups with no member list at all. No level query is sent here
@@ -783,10 +783,10 @@ namespace SOLNOTEC.Device.Lutron {
 
             if(sh==null)
                 return;
-            bool update1=lift>=0 && sh.OnlineTracking(true);
-            bool update2=lift>=0 && sh.UpdateLift(lift);
-            bool update3=tilt>=0 && sh.isBlind && sh.UpdateTilt(tilt);
-            if(update1 || update2 || update3)
+            bool onlineChanged=lift>=0 && sh.OnlineTracking(true);
+            bool liftChanged=lift>=0 && sh.UpdateLift(lift);
+            bool tiltChanged=tilt>=0 && sh.isBlind && sh.UpdateTilt(tilt);
+            if(onlineChanged || liftChanged || tiltChanged)
                 onUpdate?.Invoke(sh);
         }
         #endregion
