@@ -501,10 +501,10 @@ namespace SOLNOTEC.Device.Lutron {
                     if(ReportingGroups.Contains(group.IntegrationID))
                         continue;
                 }
-                List<double> sets=Shades.Where(f => group.Members.Contains(f.IntegrationID)).Select(f => f.Lift).ToList();
-                onConsole?.Invoke($"LutronShades Refresher Group {group.Name} {sets.Count}");
+                List<double> lifts=Shades.Where(f => group.Members.Contains(f.IntegrationID)).Select(f => f.Lift).ToList();
+                onConsole?.Invoke($"LutronShades Refresher Group {group.Name} {lifts.Count}");
                 bool onlineChanged=group.OnlineTracking(true);
-                bool liftChanged = sets.Count > 0 && group.UpdateLift(sets.Average());
+                bool liftChanged = lifts.Count > 0 && group.UpdateLift(lifts.Average());
                 if(onlineChanged || liftChanged)
                     onUpdate?.Invoke(group);
             }
