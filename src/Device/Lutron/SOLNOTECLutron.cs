@@ -659,13 +659,13 @@ namespace SOLNOTEC.Device.Lutron {
             onConsole?.Invoke("LutronShade Proc RX "+command);
             try {
                 string line=command.Trim();
-                bool loginV2=false;
-                string login;
+                bool sawPrompt=false;
+                string prompt;
                 // Strips any number of leading prompts. For example, "GNET> GNET> ~OUTPUT,5,1,50"
                 // becomes "~OUTPUT,5,1,50". Seeing one counts as reaching the logged-in prompt.
-                while((login=Prompts.FirstOrDefault(line.StartsWith))!=null) {
-                    line=line.Substring(login.Length).Trim();
-                    loginV2=true;
+                while((prompt=Prompts.FirstOrDefault(line.StartsWith))!=null) {
+                    line=line.Substring(prompt.Length).Trim();
+                    sawPrompt=true;
                 }
                 if(line.EndsWith("login:",StringComparison.OrdinalIgnoreCase)) {
                     // A login prompt after the password was sent (stage 2) means the credentials
@@ -687,7 +687,7 @@ namespace SOLNOTEC.Device.Lutron {
                     return;
                 }
 
-                if(loginV2 || Prompts.Any(line.Contains)) {
+                if(sawPrompt || Prompts.Any(line.Contains)) {
                     if(LoginStage!=3) {
                         // Stage 3 must be set before OnLoginSuccess, because OnTxQueued drops
                         // every command while the stage is not 3. Success runs once per
