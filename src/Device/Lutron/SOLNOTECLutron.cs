@@ -181,14 +181,14 @@ namespace SOLNOTEC.Device.Lutron {
                 // XmlDocument.LoadXml fails on a byte order mark or whitespace before the XML
                 // declaration.
                 database.LoadXml(answer.TrimStart('\uFEFF',' ','\r','\n','\t'));
-                HashSet<int> foundVI=new HashSet<int>();
+                HashSet<int> foundShades=new HashSet<int>();
                 List<KeyValuePair<XmlElement, string>> areaLessZones=new List<KeyValuePair<XmlElement, string>>();
                 int badEntries=0;
                 foreach (XmlElement xmlElement in database.GetElementsByTagName("DeviceType")) {
                     if(DeviceTypes.Contains(xmlElement.GetAttribute("DeviceType"))) {
                         string area=Parantage(xmlElement, "Device");
                         if(area!=null)
-                            AddDatabaseInformation(xmlElement,area,foundVI); 
+                            AddDatabaseInformation(xmlElement,area,foundShades); 
                         else if(xmlElement.ParentNode?.ParentNode is XmlElement parent && parent.Name=="Zone" && (xmlElement.ParentNode as XmlElement)?.Name=="Device") {
                             string per=Parantage(parent,"Area");
                             if(per!=null)
@@ -205,7 +205,7 @@ namespace SOLNOTEC.Device.Lutron {
                 // AddDatabaseInformation skips ids already seen, so an id found both ways keeps
                 // its area-level entry.
                 foreach (KeyValuePair<XmlElement, string> pair in areaLessZones)
-                    AddDatabaseInformation(pair.Key, pair.Value, foundVI);
+                    AddDatabaseInformation(pair.Key, pair.Value, foundShades);
 
                 HashSet<int> foundI=new HashSet<int>();
                 foreach (XmlElement xmlElement in database.GetElementsByTagName("Zone")) {
@@ -227,7 +227,7 @@ namespace SOLNOTEC.Device.Lutron {
                     lock (Locker) {
                         // Members are nested ids that are shades found in this parse. allTilt and
                         // allNoTilt are both false for an empty member list.
-                        members=nested.Where(f => foundVI.Contains(f) && ShadesById.ContainsKey(f)).Select(GetShade).ToList();
+                        members=nested.Where(f => foundShades.Contains(f) && ShadesById.ContainsKey(f)).Select(GetShade).ToList();
                         allTilt=members.Count>0 && members.All(f => f.isBlind);
                         allNoTilt=members.Count>0 && members.All(f => !f.isBlind);
                         // Existing objects are reused by id, so a reload keeps the same instances
@@ -250,12 +250,12 @@ namespace SOLNOTEC.Device.Lutron {
                 // told whether each id was found this time.
                 lock (Locker) {
                     foreach (LutronShade sr in ShadesById.Values)
-                        sr.setIsListed(foundVI.Contains(sr.IntegrationID));
+                        sr.setIsListed(foundShades.Contains(sr.IntegrationID));
                     foreach (LutronShade sr in GroupsById.Values)
                         sr.setIsListed(foundI.Contains(sr.IntegrationID));
                 }
 
-                onConsole?.Invoke($"Lutron Database Parsed VI {foundVI.Count} G {foundI.Count} B {badEntries}");
+                onConsole?.Invoke($"Lutron Database Parsed VI {foundShades.Count} G {foundI.Count} B {badEntries}");
                 return true;
             }
             catch (Exception ex) {
@@ -266,10 +266,10 @@ namespace SOLNOTEC.Device.Lutron {
             return false;
         }
 
-        private bool AddDatabaseInformation(XmlElement xmlElement,string area,HashSet<int> unsorted) {
+        private bool AddDatabaseInformation(XmlElement xmlElement,string area,HashSet<int> foundShades) {
             onConsole?.Invoke($"LutronShades AddDatabaseInformation {xmlElement.GetAttribute("IntegrationID")} {area}");
             if(!int.TryParse(xmlElement.GetAttribute("IntegrationID"),out int res)) return false;
-            if(unsorted.Contains(res)) return false;
+            if(foundShades.Contains(res)) return false;
             lock (Locker) {
                 if(!ShadesById.TryGetValue(res, out LutronShade shade)) {
                     shade=new LutronShade(this,res,false);
@@ -281,7 +281,7 @@ namespace SOLNOTEC.Device.Lutron {
                 shade.InitInformation(xmlElement.GetAttribute("Name"),area,xmlElement.GetAttribute("DeviceType"));
             }
 
-            unsorted.Add(res);
+            foundShades.Add(res);
             return true;
         }
 
