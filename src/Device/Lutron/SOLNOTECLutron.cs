@@ -207,7 +207,7 @@ namespace SOLNOTEC.Device.Lutron {
                 foreach (KeyValuePair<XmlElement, string> pair in areaLessZones)
                     AddDatabaseInformation(pair.Key, pair.Value, foundShades);
 
-                HashSet<int> foundI=new HashSet<int>();
+                HashSet<int> foundGroups=new HashSet<int>();
                 foreach (XmlElement xmlElement in database.GetElementsByTagName("Zone")) {
                     string area=Parantage(xmlElement,"Area");
                     if(area==null||!int.TryParse(xmlElement.GetAttribute("IntegrationID"), out int id)) {
@@ -243,7 +243,7 @@ namespace SOLNOTEC.Device.Lutron {
                         // isListed until setIsListed below, so only a group whose members all tilt is a blind group.
                         group.InitInformation(xmlElement.GetAttribute("Name"),area,nested,allNoTilt,allTilt);
                     }
-                    foundI.Add(id);
+                    foundGroups.Add(id);
                 }
 
                 // Entries missing from this database stay in the dictionaries. setIsListed is
@@ -252,10 +252,10 @@ namespace SOLNOTEC.Device.Lutron {
                     foreach (LutronShade sr in ShadesById.Values)
                         sr.setIsListed(foundShades.Contains(sr.IntegrationID));
                     foreach (LutronShade sr in GroupsById.Values)
-                        sr.setIsListed(foundI.Contains(sr.IntegrationID));
+                        sr.setIsListed(foundGroups.Contains(sr.IntegrationID));
                 }
 
-                onConsole?.Invoke($"Lutron Database Parsed VI {foundShades.Count} G {foundI.Count} B {badEntries}");
+                onConsole?.Invoke($"Lutron Database Parsed VI {foundShades.Count} G {foundGroups.Count} B {badEntries}");
                 return true;
             }
             catch (Exception ex) {
