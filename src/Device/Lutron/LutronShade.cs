@@ -298,12 +298,12 @@ namespace SOLNOTEC.Device.Lutron
         public override void setStop()
         {
             onConsole?.Invoke(string.Format("LutronShade<{0}>.setStop() ...", Name, isBlind));
-            // The stop command goes to every output type; a blind output then also gets setLevel
-            // with no level given.
+            // The stop command goes to every output type; a blind output then also gets
+            // stopTilt.
             device.setMotorized(this, 4);
             if (isBlindOutput)
             {
-                device.setLevel(this);
+                device.stopTilt(this);
             }
         }
 

@@ -450,7 +450,7 @@ namespace SOLNOTEC.Device.Lutron {
                 onUpdate?.Invoke(sh);
         }
 
-        internal void setLevel(LutronShade sh) {
+        internal void stopTilt(LutronShade sh) {
             onConsole?.Invoke($"LutronShades setLevel {sh.Name}");
             sendTx($"#OUTPUT,{GroupSpecification(sh)},{sh.IntegrationID},{(sh.isGroup? cGroupTiltStop : cTiltStop)}");
             // For a single shade, the tilt is queried afterwards to learn where it stopped.
