@@ -443,10 +443,10 @@ namespace SOLNOTEC.Device.Lutron {
         /// Tilt is applied locally at once and reported through onUpdate. Lift instead waits for
         /// the processor's report.
         /// </summary>
-        internal void setTilt(LutronShade sh,int newLift) {
-            onConsole?.Invoke($"LutronShades UpdateBlindTilt {sh.Name} {newLift}");
-            sendTx($"#OUTPUT,{GroupSpecification(sh)},{sh.IntegrationID},{(sh.isGroup? cGroupTilt : cTilt)},{newLift}");
-            if(sh.UpdateTilt(newLift)) 
+        internal void setTilt(LutronShade sh,int newTilt) {
+            onConsole?.Invoke($"LutronShades UpdateBlindTilt {sh.Name} {newTilt}");
+            sendTx($"#OUTPUT,{GroupSpecification(sh)},{sh.IntegrationID},{(sh.isGroup? cGroupTilt : cTilt)},{newTilt}");
+            if(sh.UpdateTilt(newTilt)) 
                 onUpdate?.Invoke(sh);
         }
 
