@@ -427,7 +427,7 @@ namespace SOLNOTEC.Device.Lutron {
 
         internal void setLevel(LutronShade sh,int newLift) {
             onConsole?.Invoke($"LutronShades setLevel {sh.Name} {newLift}");
-            sendTx($"#OUTPUT,{GroupSpecification(sh)},{sh.IntegrationID},{1},{newLift}");
+            sendTx($"#OUTPUT,{GroupSpecification(sh)},{sh.IntegrationID},{cLevel},{newLift}");
             if (sh.isGroup)
                 UpdateGroup(sh);
         }
@@ -471,7 +471,7 @@ namespace SOLNOTEC.Device.Lutron {
         private void UpdateGroup(LutronShade sh,bool sendLevel=true) {
             onConsole?.Invoke($"LutronShades Update Group {sh.Name} Level {sendLevel}");
             if(sendLevel)
-                sendTx($"#OUTPUT,{sh.IntegrationID},{1}");
+                sendTx($"#OUTPUT,{sh.IntegrationID},{cLevel}");
             lock (Locker) {
                 PendingQuery.Add(sh.IntegrationID);
                 Refresher?.Dispose();
@@ -496,7 +496,7 @@ namespace SOLNOTEC.Device.Lutron {
             // members at 0, 50 and 100 give 50. A group with no known members keeps its lift
             // unchanged.
             foreach (LutronShade group in update.Where(f => f.isListed)) {
-                sendTx($"#OUTPUT,{group.IntegrationID},{1}"); 
+                sendTx($"#OUTPUT,{group.IntegrationID},{cLevel}"); 
                 lock (Locker) {
                     if(ReportingGroups.Contains(group.IntegrationID))
                         continue;
@@ -525,7 +525,7 @@ namespace SOLNOTEC.Device.Lutron {
             if(LoginStage!=3)
                 return;
             foreach (LutronShade blind in Shades.Where(f => f.isListed)) {
-                sendTx($"#OUTPUT,{blind.IntegrationID},{1}");
+                sendTx($"#OUTPUT,{blind.IntegrationID},{cLevel}");
                 if(blind.isBlind)
                     sendTx($"#OUTPUT,{blind.IntegrationID},{cTilt}");
             }
