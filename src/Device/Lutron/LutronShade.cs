@@ -274,7 +274,7 @@ namespace SOLNOTEC.Device.Lutron
             // 100 here and 0 in setClose.
             if (isMotorized)
             {
-                device.setMotorized(this, 2);
+                device.setMotorized(this, SOLNOTECLutron.cRaise);
             }
             else
             {
@@ -287,7 +287,7 @@ namespace SOLNOTEC.Device.Lutron
             onConsole?.Invoke(string.Format("LutronShade<{0}>.setClose() ...", Name, isMotor));
             if (isMotorized)
             {
-                device.setMotorized(this, 3);
+                device.setMotorized(this, SOLNOTECLutron.cLower);
             }
             else
             {
@@ -300,7 +300,7 @@ namespace SOLNOTEC.Device.Lutron
             onConsole?.Invoke(string.Format("LutronShade<{0}>.setStop() ...", Name, isBlind));
             // The stop command goes to every output type; a blind output then also gets
             // stopTilt.
-            device.setMotorized(this, 4);
+            device.setMotorized(this, SOLNOTECLutron.cStop);
             if (isBlindOutput)
             {
                 device.stopTilt(this);
