@@ -186,11 +186,11 @@ namespace SOLNOTEC.Device.Lutron {
                 int badEntries=0;
                 foreach (XmlElement xmlElement in database.GetElementsByTagName("DeviceType")) {
                     if(DeviceTypes.Contains(xmlElement.GetAttribute("DeviceType"))) {
-                        string area=Parantage(xmlElement, "Device");
+                        string area=AreaName(xmlElement, "Device");
                         if(area!=null)
                             AddDatabaseInformation(xmlElement,area,foundShades); 
                         else if(xmlElement.ParentNode?.ParentNode is XmlElement parent && parent.Name=="Zone" && (xmlElement.ParentNode as XmlElement)?.Name=="Device") {
-                            string per=Parantage(parent,"Area");
+                            string per=AreaName(parent,"Area");
                             if(per!=null)
                                 areaLessZones.Add(new KeyValuePair<XmlElement, string>(xmlElement,per));
                             else
@@ -209,7 +209,7 @@ namespace SOLNOTEC.Device.Lutron {
 
                 HashSet<int> foundGroups=new HashSet<int>();
                 foreach (XmlElement xmlElement in database.GetElementsByTagName("Zone")) {
-                    string area=Parantage(xmlElement,"Area");
+                    string area=AreaName(xmlElement,"Area");
                     if(area==null||!int.TryParse(xmlElement.GetAttribute("IntegrationID"), out int id)) {
                         badEntries++;
                         continue;
@@ -290,7 +290,7 @@ namespace SOLNOTEC.Device.Lutron {
         /// "Areas", otherwise null. An absent Name yields an empty string, which still counts as
         /// found.
         /// </summary>
-        private string Parantage(XmlElement element,string tag) {
+        private string AreaName(XmlElement element,string tag) {
             onConsole?.Invoke($"LutronShades Parantage {element.Name} {tag}");
             XmlElement par=element.ParentNode as XmlElement;
             XmlElement par2=par?.ParentNode as XmlElement;
