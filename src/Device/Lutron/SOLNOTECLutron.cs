@@ -90,7 +90,7 @@ namespace SOLNOTEC.Device.Lutron {
             Comm.heartbeatTimeout=5;
             Comm.onHeartbeat=OnLoginPoll;
             RxQueue.onDequeued=ProcessRx;
-            TxQueue.onDequeued=OnTxQueued;
+            TxQueue.onDequeued=OnTxDequeued;
         }
 
         /// <summary>
@@ -544,7 +544,7 @@ namespace SOLNOTEC.Device.Lutron {
         /// Commands dequeued before login completes are dropped, not held. The username and
         /// password go through SendLogin, which skips this check.
         /// </summary>
-        private void OnTxQueued(string command) {
+        private void OnTxDequeued(string command) {
             onConsole?.Invoke("LutronShade Send > "+command);
             try {
                 if(LoginStage!=3)
@@ -689,7 +689,7 @@ namespace SOLNOTEC.Device.Lutron {
 
                 if(sawPrompt || Prompts.Any(line.Contains)) {
                     if(LoginStage!=3) {
-                        // Stage 3 must be set before OnLoginSuccess, because OnTxQueued drops
+                        // Stage 3 must be set before OnLoginSuccess, because OnTxDequeued drops
                         // every command while the stage is not 3. Success runs once per
                         // connection.
                         LoginStage=3;
