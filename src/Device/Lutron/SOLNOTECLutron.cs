@@ -81,7 +81,7 @@ namespace SOLNOTEC.Device.Lutron {
         public SOLNOTECLutron() {
             Comm.onConsole=WriteDebug;
             Comm.onException=WriteException;
-            Comm.onInvalidAddress=f => WriteException(f);
+            Comm.onInvalidAddress=f => OnInvalidAddress(f);
             Comm.onConnected= OnLocalConnected;
             Comm.onReconnected=OnReconnected;
             Comm.onDisconnected=OnDisconnected;
@@ -806,7 +806,7 @@ namespace SOLNOTEC.Device.Lutron {
         /// <summary>
         /// Any invalid-address exception from Comm is reported as a bad IP.
         /// </summary>
-        private void WriteException(Exception ex) {
+        private void OnInvalidAddress(Exception ex) {
             onConsole?.Invoke("LutronShades Invalid IP "+ex.Message);
             onInvalidIP?.Invoke();
         }
