@@ -178,13 +178,13 @@ namespace SOLNOTEC.SDK.Lutron.HomeWorksQS {
             // The login probe runs outside lockCheck so a slow network call never holds that lock.
             // A false result means the credentials were rejected, null is reported as an
             // unreachable address, and true goes on to link.
-            bool? testCheck = client.checkLogin(ipAddress, ipPort, ipUser, ipPass);
+            bool? loginResult = client.checkLogin(ipAddress, ipPort, ipUser, ipPass);
 
-            onConsole?.Invoke($"{_name}::checkLogin({ipAddress}:{ipPort}@{ipUser}) => {testCheck}");
+            onConsole?.Invoke($"{_name}::checkLogin({ipAddress}:{ipPort}@{ipUser}) => {loginResult}");
 
             // A rejected login leaves ipChecked and ipCurrent unchanged, so the same values are
             // checked again on the next Apply or Next.
-            if (testCheck == false) {
+            if (loginResult == false) {
                 //Fail: Invalid username or password
                 linkDone();
                 invalidUsernamePassword();
@@ -204,7 +204,7 @@ namespace SOLNOTEC.SDK.Lutron.HomeWorksQS {
 
             linkDone();
 
-            if (testCheck == null) {
+            if (loginResult == null) {
                 invalidIPAddress();
 
                 //Lutron uses the connection when bad IP is entered and keeps going after restart so linking again should be successful.
