@@ -21,20 +21,20 @@ namespace SOLNOTEC.Device.Lutron {
         private int LoginAttempts;
 
         /// <summary>
-        /// Guards Blinds, Handlers, PendingQuery, RaiseLower and Refresher.
+        /// Guards ShadesById, GroupsById, PendingQuery, ReportingGroups and Refresher.
         /// </summary>
         private readonly object Locker=new object();
         private readonly SOLNOTECTcp Comm=new SOLNOTECTcp {autoReconnect=true};
         private readonly PCQueue<string> RxQueue=new PCQueue<string>($"{nameof(Lutron)}Rx", ThreadPriority.Normal, 100);
         private readonly PCQueue<string> TxQueue=new PCQueue<string>($"{nameof(Lutron)}Tx", ThreadPriority.Normal, 2000);
-        private readonly Dictionary<int,LutronShade> Blinds=new Dictionary<int,LutronShade>();
-        private readonly Dictionary<int,LutronShade> Handlers=new Dictionary<int,LutronShade>();
+        private readonly Dictionary<int,LutronShade> ShadesById=new Dictionary<int,LutronShade>();
+        private readonly Dictionary<int,LutronShade> GroupsById=new Dictionary<int,LutronShade>();
         private readonly HashSet<int> PendingQuery=new HashSet<int>();
-        private readonly HashSet<int> RaiseLower=new HashSet<int>();
+        private readonly HashSet<int> ReportingGroups=new HashSet<int>();
         private string hostIP=string.Empty;
         private string username=string.Empty;
         private string password=string.Empty;
-        private string pBufferLogin=string.Empty;
+        private string pPartialLine=string.Empty;
         private Decoder pTelnetDecoder=Encoding.UTF8.GetDecoder();
 
         private static readonly string[] Prompts={"GNET>", "QNET>"};
@@ -46,21 +46,21 @@ namespace SOLNOTEC.Device.Lutron {
         public List<LutronShade> Shades {
             get {
                 lock (Locker)
-                    return Blinds.Values.ToList();
+                    return ShadesById.Values.ToList();
             }
         }
 
         public List<LutronShade> Groups {
             get {
                 lock (Locker)
-                    return Handlers.Values.ToList();
+                    return GroupsById.Values.ToList();
             }
         }
 
-        private List<LutronShade> Handles {
+        private List<LutronShade> ShadesAndGroups {
             get {
                 lock (Locker)
-                    return Blinds.Values.Concat(Handlers.Values).ToList();
+                    return ShadesById.Values.Concat(GroupsById.Values).ToList();
             }
         }
 
@@ -81,7 +81,7 @@ namespace SOLNOTEC.Device.Lutron {
         public SOLNOTECLutron() {
             Comm.onConsole=WriteDebug;
             Comm.onException=WriteException;
-            Comm.onInvalidAddress=f => WriteException(f);
+            Comm.onInvalidAddress=f => OnInvalidAddress(f);
             Comm.onConnected= OnLocalConnected;
             Comm.onReconnected=OnReconnected;
             Comm.onDisconnected=OnDisconnected;
@@ -90,7 +90,7 @@ namespace SOLNOTEC.Device.Lutron {
             Comm.heartbeatTimeout=5;
             Comm.onHeartbeat=OnLoginPoll;
             RxQueue.onDequeued=ProcessRx;
-            TxQueue.onDequeued=OnTxQueued;
+            TxQueue.onDequeued=OnTxDequeued;
         }
 
         /// <summary>
@@ -127,10 +127,10 @@ namespace SOLNOTEC.Device.Lutron {
                 hostIP = ip;
                 this.username=username??string.Empty;
                 this.password=password??string.Empty;
-                // Marks every handle offline before connecting. Handles go online again as level
+                // Marks every shade and group offline before connecting. They go online again as level
                 // reports arrive.
                 OnLocalDisconnected();
-                foreach (LutronShade s in Handles.Where(f => f.isListed))
+                foreach (LutronShade s in ShadesAndGroups.Where(f => f.isListed))
                     onAdd?.Invoke(s);
 
                 onEnd?.Invoke();
@@ -181,16 +181,16 @@ namespace SOLNOTEC.Device.Lutron {
                 // XmlDocument.LoadXml fails on a byte order mark or whitespace before the XML
                 // declaration.
                 database.LoadXml(answer.TrimStart('\uFEFF',' ','\r','\n','\t'));
-                HashSet<int> foundVI=new HashSet<int>();
+                HashSet<int> foundShades=new HashSet<int>();
                 List<KeyValuePair<XmlElement, string>> areaLessZones=new List<KeyValuePair<XmlElement, string>>();
                 int badEntries=0;
                 foreach (XmlElement xmlElement in database.GetElementsByTagName("DeviceType")) {
                     if(DeviceTypes.Contains(xmlElement.GetAttribute("DeviceType"))) {
-                        string area=Parantage(xmlElement, "Device");
+                        string area=AreaName(xmlElement, "Device");
                         if(area!=null)
-                            AddDatabaseInformation(xmlElement,area,foundVI); 
+                            AddDatabaseInformation(xmlElement,area,foundShades); 
                         else if(xmlElement.ParentNode?.ParentNode is XmlElement parent && parent.Name=="Zone" && (xmlElement.ParentNode as XmlElement)?.Name=="Device") {
-                            string per=Parantage(parent,"Area");
+                            string per=AreaName(parent,"Area");
                             if(per!=null)
                                 areaLessZones.Add(new KeyValuePair<XmlElement, string>(xmlElement,per));
                             else
@@ -205,11 +205,11 @@ namespace SOLNOTEC.Device.Lutron {
                 // AddDatabaseInformation skips ids already seen, so an id found both ways keeps
                 // its area-level entry.
                 foreach (KeyValuePair<XmlElement, string> pair in areaLessZones)
-                    AddDatabaseInformation(pair.Key, pair.Value, foundVI);
+                    AddDatabaseInformation(pair.Key, pair.Value, foundShades);
 
-                HashSet<int> foundI=new HashSet<int>();
+                HashSet<int> foundGroups=new HashSet<int>();
                 foreach (XmlElement xmlElement in database.GetElementsByTagName("Zone")) {
-                    string area=Parantage(xmlElement,"Area");
+                    string area=AreaName(xmlElement,"Area");
                     if(area==null||!int.TryParse(xmlElement.GetAttribute("IntegrationID"), out int id)) {
                         badEntries++;
                         continue;
@@ -227,35 +227,35 @@ namespace SOLNOTEC.Device.Lutron {
                     lock (Locker) {
                         // Members are nested ids that are shades found in this parse. allTilt and
                         // allNoTilt are both false for an empty member list.
-                        members=nested.Where(f => foundVI.Contains(f) && Blinds.ContainsKey(f)).Select(GetShade).ToList();
+                        members=nested.Where(f => foundShades.Contains(f) && ShadesById.ContainsKey(f)).Select(GetShade).ToList();
                         allTilt=members.Count>0 && members.All(f => f.isBlind);
                         allNoTilt=members.Count>0 && members.All(f => !f.isBlind);
                         // Existing objects are reused by id, so a reload keeps the same instances
                         // callers already hold.
-                        if(!Handlers.TryGetValue(id, out LutronShade handle)) {
-                            handle=new LutronShade(this,id,true);
-                            Handlers[id]=handle;
+                        if(!GroupsById.TryGetValue(id, out LutronShade group)) {
+                            group=new LutronShade(this,id,true);
+                            GroupsById[id]=group;
                         }
 
-                        handle.onConsole=onConsole;
-                        handle.onException=onException;
+                        group.onConsole=onConsole;
+                        group.onException=onException;
                         // The group overload takes (isListed, isBlindOutput): allNoTilt stands in for
                         // isListed until setIsListed below, so only a group whose members all tilt is a blind group.
-                        handle.InitInformation(xmlElement.GetAttribute("Name"),area,nested,allNoTilt,allTilt);
+                        group.InitInformation(xmlElement.GetAttribute("Name"),area,nested,allNoTilt,allTilt);
                     }
-                    foundI.Add(id);
+                    foundGroups.Add(id);
                 }
 
                 // Entries missing from this database stay in the dictionaries. setIsListed is
                 // told whether each id was found this time.
                 lock (Locker) {
-                    foreach (LutronShade sr in Blinds.Values)
-                        sr.setIsListed(foundVI.Contains(sr.IntegrationID));
-                    foreach (LutronShade sr in Handlers.Values)
-                        sr.setIsListed(foundI.Contains(sr.IntegrationID));
+                    foreach (LutronShade sr in ShadesById.Values)
+                        sr.setIsListed(foundShades.Contains(sr.IntegrationID));
+                    foreach (LutronShade sr in GroupsById.Values)
+                        sr.setIsListed(foundGroups.Contains(sr.IntegrationID));
                 }
 
-                onConsole?.Invoke($"Lutron Database Parsed VI {foundVI.Count} G {foundI.Count} B {badEntries}");
+                onConsole?.Invoke($"Lutron Database Parsed VI {foundShades.Count} G {foundGroups.Count} B {badEntries}");
                 return true;
             }
             catch (Exception ex) {
@@ -266,22 +266,22 @@ namespace SOLNOTEC.Device.Lutron {
             return false;
         }
 
-        private bool AddDatabaseInformation(XmlElement xmlElement,string area,HashSet<int> unsorted) {
+        private bool AddDatabaseInformation(XmlElement xmlElement,string area,HashSet<int> foundShades) {
             onConsole?.Invoke($"LutronShades AddDatabaseInformation {xmlElement.GetAttribute("IntegrationID")} {area}");
             if(!int.TryParse(xmlElement.GetAttribute("IntegrationID"),out int res)) return false;
-            if(unsorted.Contains(res)) return false;
+            if(foundShades.Contains(res)) return false;
             lock (Locker) {
-                if(!Blinds.TryGetValue(res, out LutronShade handle)) {
-                    handle=new LutronShade(this,res,false);
-                    Blinds[res]=handle;
+                if(!ShadesById.TryGetValue(res, out LutronShade shade)) {
+                    shade=new LutronShade(this,res,false);
+                    ShadesById[res]=shade;
                 }
 
-                handle.onConsole=onConsole;
-                handle.onException=onException;
-                handle.InitInformation(xmlElement.GetAttribute("Name"),area,xmlElement.GetAttribute("DeviceType"));
+                shade.onConsole=onConsole;
+                shade.onException=onException;
+                shade.InitInformation(xmlElement.GetAttribute("Name"),area,xmlElement.GetAttribute("DeviceType"));
             }
 
-            unsorted.Add(res);
+            foundShades.Add(res);
             return true;
         }
 
@@ -290,7 +290,7 @@ namespace SOLNOTEC.Device.Lutron {
         /// "Areas", otherwise null. An absent Name yields an empty string, which still counts as
         /// found.
         /// </summary>
-        private string Parantage(XmlElement element,string tag) {
+        private string AreaName(XmlElement element,string tag) {
             onConsole?.Invoke($"LutronShades Parantage {element.Name} {tag}");
             XmlElement par=element.ParentNode as XmlElement;
             XmlElement par2=par?.ParentNode as XmlElement;
@@ -301,7 +301,7 @@ namespace SOLNOTEC.Device.Lutron {
 
         public void setConsole(Action<string> console) {
             onConsole=console;
-            foreach (LutronShade sh in Handles)
+            foreach (LutronShade sh in ShadesAndGroups)
                 sh.onConsole=console;
         }
 
@@ -314,7 +314,7 @@ namespace SOLNOTEC.Device.Lutron {
             onConsole?.Invoke("ControlLAN OnLocalConnected");
             LoginStage=0;
             LoginAttempts=0;
-            pBufferLogin=string.Empty;
+            pPartialLine=string.Empty;
             pTelnetDecoder=Encoding.UTF8.GetDecoder();
             RxQueue.Clear();
             TxQueue.Clear();
@@ -331,7 +331,7 @@ namespace SOLNOTEC.Device.Lutron {
             onConsole?.Invoke("ControlLAN OnLocalDisconnected");
             LoginStage=0;
             StopRefresh();
-            foreach (LutronShade sh in Handles) {
+            foreach (LutronShade sh in ShadesAndGroups) {
                 if(sh.OnlineTracking(false))
                     onUpdate?.Invoke(sh);
             }
@@ -427,7 +427,7 @@ namespace SOLNOTEC.Device.Lutron {
 
         internal void setLevel(LutronShade sh,int newLift) {
             onConsole?.Invoke($"LutronShades setLevel {sh.Name} {newLift}");
-            sendTx($"#OUTPUT,{GroupSpecification(sh)},{sh.IntegrationID},{1},{newLift}");
+            sendTx($"#OUTPUT,{GroupSpecification(sh)},{sh.IntegrationID},{cLevel},{newLift}");
             if (sh.isGroup)
                 UpdateGroup(sh);
         }
@@ -443,14 +443,14 @@ namespace SOLNOTEC.Device.Lutron {
         /// Tilt is applied locally at once and reported through onUpdate. Lift instead waits for
         /// the processor's report.
         /// </summary>
-        internal void setTilt(LutronShade sh,int newLift) {
-            onConsole?.Invoke($"LutronShades UpdateBlindTilt {sh.Name} {newLift}");
-            sendTx($"#OUTPUT,{GroupSpecification(sh)},{sh.IntegrationID},{(sh.isGroup? cGroupTilt : cTilt)},{newLift}");
-            if(sh.UpdateTilt(newLift)) 
+        internal void setTilt(LutronShade sh,int newTilt) {
+            onConsole?.Invoke($"LutronShades UpdateBlindTilt {sh.Name} {newTilt}");
+            sendTx($"#OUTPUT,{GroupSpecification(sh)},{sh.IntegrationID},{(sh.isGroup? cGroupTilt : cTilt)},{newTilt}");
+            if(sh.UpdateTilt(newTilt)) 
                 onUpdate?.Invoke(sh);
         }
 
-        internal void setLevel(LutronShade sh) {
+        internal void stopTilt(LutronShade sh) {
             onConsole?.Invoke($"LutronShades setLevel {sh.Name}");
             sendTx($"#OUTPUT,{GroupSpecification(sh)},{sh.IntegrationID},{(sh.isGroup? cGroupTiltStop : cTiltStop)}");
             // For a single shade, the tilt is queried afterwards to learn where it stopped.
@@ -471,7 +471,7 @@ namespace SOLNOTEC.Device.Lutron {
         private void UpdateGroup(LutronShade sh,bool sendLevel=true) {
             onConsole?.Invoke($"LutronShades Update Group {sh.Name} Level {sendLevel}");
             if(sendLevel)
-                sendTx($"#OUTPUT,{sh.IntegrationID},{1}");
+                sendTx($"#OUTPUT,{sh.IntegrationID},{cLevel}");
             lock (Locker) {
                 PendingQuery.Add(sh.IntegrationID);
                 Refresher?.Dispose();
@@ -485,7 +485,7 @@ namespace SOLNOTEC.Device.Lutron {
             lock (Locker) {
                 Refresher?.Dispose();
                 Refresher=null;
-                update=PendingQuery.Where(HandlerContains).Select(Handler).ToList();
+                update=PendingQuery.Where(HasGroup).Select(GetGroup).ToList();
                 PendingQuery.Clear();
             }
 
@@ -495,18 +495,18 @@ namespace SOLNOTEC.Device.Lutron {
             // through ~DEVICE keeps that value. Any other group gets the average member lift:
             // members at 0, 50 and 100 give 50. A group with no known members keeps its lift
             // unchanged.
-            foreach (LutronShade handle in update.Where(f => f.isListed)) {
-                sendTx($"#OUTPUT,{handle.IntegrationID},{1}"); 
+            foreach (LutronShade group in update.Where(f => f.isListed)) {
+                sendTx($"#OUTPUT,{group.IntegrationID},{cLevel}"); 
                 lock (Locker) {
-                    if(RaiseLower.Contains(handle.IntegrationID))
+                    if(ReportingGroups.Contains(group.IntegrationID))
                         continue;
                 }
-                List<double> sets=Shades.Where(f => handle.Members.Contains(f.IntegrationID)).Select(f => f.Lift).ToList();
-                onConsole?.Invoke($"LutronShades Refresher Group {handle.Name} {sets.Count}");
-                bool update1=handle.OnlineTracking(true);
-                bool update2 = sets.Count > 0 && handle.UpdateLift(sets.Average());
-                if(update1 || update2)
-                    onUpdate?.Invoke(handle);
+                List<double> lifts=Shades.Where(f => group.Members.Contains(f.IntegrationID)).Select(f => f.Lift).ToList();
+                onConsole?.Invoke($"LutronShades Refresher Group {group.Name} {lifts.Count}");
+                bool onlineChanged=group.OnlineTracking(true);
+                bool liftChanged = lifts.Count > 0 && group.UpdateLift(lifts.Average());
+                if(onlineChanged || liftChanged)
+                    onUpdate?.Invoke(group);
             }
         }
 
@@ -516,7 +516,7 @@ namespace SOLNOTEC.Device.Lutron {
                 Refresher?.Dispose();
                 Refresher=null;
                 PendingQuery.Clear();
-                RaiseLower.Clear();
+                ReportingGroups.Clear();
             }
         }
 
@@ -525,13 +525,13 @@ namespace SOLNOTEC.Device.Lutron {
             if(LoginStage!=3)
                 return;
             foreach (LutronShade blind in Shades.Where(f => f.isListed)) {
-                sendTx($"#OUTPUT,{blind.IntegrationID},{1}");
+                sendTx($"#OUTPUT,{blind.IntegrationID},{cLevel}");
                 if(blind.isBlind)
                     sendTx($"#OUTPUT,{blind.IntegrationID},{cTilt}");
             }
 
-            foreach (LutronShade handle in Groups.Where(f => f.isListed))
-                UpdateGroup(handle);
+            foreach (LutronShade group in Groups.Where(f => f.isListed))
+                UpdateGroup(group);
         }
 
         public void sendTx(string command) {
@@ -544,7 +544,7 @@ namespace SOLNOTEC.Device.Lutron {
         /// Commands dequeued before login completes are dropped, not held. The username and
         /// password go through SendLogin, which skips this check.
         /// </summary>
-        private void OnTxQueued(string command) {
+        private void OnTxDequeued(string command) {
             onConsole?.Invoke("LutronShade Send > "+command);
             try {
                 if(LoginStage!=3)
@@ -578,8 +578,8 @@ namespace SOLNOTEC.Device.Lutron {
             // two packets still decodes. A new decoder is made on every connection.
             char[] text=new char[pTelnetDecoder.GetCharCount(bytes, 0, bytes.Length)];
             int actual=pTelnetDecoder.GetChars(bytes,0,bytes.Length,text,0);
-            string packet=pBufferLogin+new string(text,0,actual);
-            pBufferLogin=string.Empty;
+            string packet=pPartialLine+new string(text,0,actual);
+            pPartialLine=string.Empty;
             int lastTerminal=packet.LastIndexOf('\n');
             string partial=packet.Substring(lastTerminal+1);
             if(lastTerminal>=0)
@@ -594,7 +594,7 @@ namespace SOLNOTEC.Device.Lutron {
             if(process.EndsWith("login:",StringComparison.OrdinalIgnoreCase) || process.EndsWith("password:",StringComparison.OrdinalIgnoreCase) || Prompts.Any(process.Contains)) 
                 EnqueueRx(process);
             else if(partial.Length<=512) 
-                pBufferLogin=partial;
+                pPartialLine=partial;
             else onConsole?.Invoke($"Lutron Rx Bad Buffer Chars {partial.Length}");
         }
 
@@ -659,13 +659,13 @@ namespace SOLNOTEC.Device.Lutron {
             onConsole?.Invoke("LutronShade Proc RX "+command);
             try {
                 string line=command.Trim();
-                bool loginV2=false;
-                string login;
+                bool sawPrompt=false;
+                string prompt;
                 // Strips any number of leading prompts. For example, "GNET> GNET> ~OUTPUT,5,1,50"
                 // becomes "~OUTPUT,5,1,50". Seeing one counts as reaching the logged-in prompt.
-                while((login=Prompts.FirstOrDefault(line.StartsWith))!=null) {
-                    line=line.Substring(login.Length).Trim();
-                    loginV2=true;
+                while((prompt=Prompts.FirstOrDefault(line.StartsWith))!=null) {
+                    line=line.Substring(prompt.Length).Trim();
+                    sawPrompt=true;
                 }
                 if(line.EndsWith("login:",StringComparison.OrdinalIgnoreCase)) {
                     // A login prompt after the password was sent (stage 2) means the credentials
@@ -687,9 +687,9 @@ namespace SOLNOTEC.Device.Lutron {
                     return;
                 }
 
-                if(loginV2 || Prompts.Any(line.Contains)) {
+                if(sawPrompt || Prompts.Any(line.Contains)) {
                     if(LoginStage!=3) {
-                        // Stage 3 must be set before OnLoginSuccess, because OnTxQueued drops
+                        // Stage 3 must be set before OnLoginSuccess, because OnTxDequeued drops
                         // every command while the stage is not 3. Success runs once per
                         // connection.
                         LoginStage=3;
@@ -700,7 +700,7 @@ namespace SOLNOTEC.Device.Lutron {
                 if (line.StartsWith("~OUTPUT"))
                     ProcOut(line);
                 else if (line.StartsWith("~DEVICE"))
-                    ProxDevice(line);
+                    ProcDevice(line);
                 else if (line.StartsWith("~SYSTEM"))
                     onConsole?.Invoke($"LutronShades ProcRx System Skipped {line}");
             }
@@ -717,14 +717,14 @@ namespace SOLNOTEC.Device.Lutron {
             string[] sections = line.Split(',');
             // Parsed with the invariant culture so a decimal point reads the same under any system
             // locale.
-            if (sections.Length < 4 || !int.TryParse(sections[1],out int id) || !int.TryParse(sections[2],out int action) || !double.TryParse(sections[3],NumberStyles.Float,CultureInfo.InvariantCulture,out double single))
+            if (sections.Length < 4 || !int.TryParse(sections[1],out int id) || !int.TryParse(sections[2],out int action) || !double.TryParse(sections[3],NumberStyles.Float,CultureInfo.InvariantCulture,out double lift))
                 return;
             double tilt=-1;
             // Action 9 reports tilt only, and 10 reports lift followed by tilt. A value of -1
             // marks a field not reported; only values of 0 or more are applied below.
             if (action == cTilt) {
-                tilt=single;
-                single=-1;
+                tilt=lift;
+                lift=-1;
             }
             else if (action == cLiftTilt) {
                 if (sections.Length < 5 || !double.TryParse(sections[4],NumberStyles.Float,CultureInfo.InvariantCulture,out tilt))
@@ -734,38 +734,38 @@ namespace SOLNOTEC.Device.Lutron {
                 return;
             LutronShade sh;
             lock (Locker) 
-                Blinds.TryGetValue(id, out sh);
+                ShadesById.TryGetValue(id, out sh);
             if(sh==null)
                 return;
-            bool update1=single>=0 && sh.OnlineTracking(true);
-            bool update2=single>=0 && sh.UpdateLift(single);
-            bool update3=tilt>=0 && sh.isBlind && sh.UpdateTilt(tilt);
-            if(update1 || update2 || update3)
+            bool onlineChanged=lift>=0 && sh.OnlineTracking(true);
+            bool liftChanged=lift>=0 && sh.UpdateLift(lift);
+            bool tiltChanged=tilt>=0 && sh.isBlind && sh.UpdateTilt(tilt);
+            if(onlineChanged || liftChanged || tiltChanged)
                 onUpdate?.Invoke(sh);
-            if(!update2)
+            if(!liftChanged)
                 return;
             // Groups are recomputed only when a lift actually changed. That covers groups listing
             // this id and groups with no member list at all. No level query is sent here
             // (sendLevel false); Refresh sends it.
-            foreach (LutronShade handle in Groups.Where(f => f.isListed && (f.Members.Count==0 || f.Members.Contains(id)))) 
-                UpdateGroup(handle,false);
+            foreach (LutronShade group in Groups.Where(f => f.isListed && (f.Members.Count==0 || f.Members.Contains(id)))) 
+                UpdateGroup(group,false);
         }
 
         private const int GroupLevel=1;
         private const int GroupTilt=14;
         private const int GroupLiftTilt=15;
-        private void ProxDevice(string line) {
+        private void ProcDevice(string line) {
             onConsole?.Invoke("LutronShades ProcDevice "+line);
             string[] sections=line.Split(',');
             if(sections.Length<4 || !int.TryParse(sections[1],out int id) || 
                !int.TryParse(sections[2],out int action) || 
                (action!=GroupLevel && action!=GroupTilt && action!=GroupLiftTilt) || 
-               !double.TryParse(sections[3],NumberStyles.Float,CultureInfo.InvariantCulture,out double single))
+               !double.TryParse(sections[3],NumberStyles.Float,CultureInfo.InvariantCulture,out double lift))
                 return;
             double tilt=-1;
             if (action == GroupTilt) {
-                tilt=single;
-                single=-1;
+                tilt=lift;
+                lift=-1;
             }
             else if (action == GroupLiftTilt) {
                 if (sections.Length < 5 || !double.TryParse(sections[4],NumberStyles.Float,CultureInfo.InvariantCulture,out tilt))
@@ -774,19 +774,19 @@ namespace SOLNOTEC.Device.Lutron {
 
             LutronShade sh;
             lock (Locker) {
-                Handlers.TryGetValue(id, out sh);
+                GroupsById.TryGetValue(id, out sh);
                 // Marks the group as reporting its own lift, after which Refresh no longer
                 // averages it. The mark lasts until StopRefresh.
-                if(sh!=null && single>=0)
-                    RaiseLower.Add(id);
+                if(sh!=null && lift>=0)
+                    ReportingGroups.Add(id);
             }
 
             if(sh==null)
                 return;
-            bool update1=single>=0 && sh.OnlineTracking(true);
-            bool update2=single>=0 && sh.UpdateLift(single);
-            bool update3=tilt>=0 && sh.isBlind && sh.UpdateTilt(tilt);
-            if(update1 || update2 || update3)
+            bool onlineChanged=lift>=0 && sh.OnlineTracking(true);
+            bool liftChanged=lift>=0 && sh.UpdateLift(lift);
+            bool tiltChanged=tilt>=0 && sh.isBlind && sh.UpdateTilt(tilt);
+            if(onlineChanged || liftChanged || tiltChanged)
                 onUpdate?.Invoke(sh);
         }
         #endregion
@@ -806,7 +806,7 @@ namespace SOLNOTEC.Device.Lutron {
         /// <summary>
         /// Any invalid-address exception from Comm is reported as a bad IP.
         /// </summary>
-        private void WriteException(Exception ex) {
+        private void OnInvalidAddress(Exception ex) {
             onConsole?.Invoke("LutronShades Invalid IP "+ex.Message);
             onInvalidIP?.Invoke();
         }
@@ -830,9 +830,9 @@ namespace SOLNOTEC.Device.Lutron {
         }
 
         #region Helper
-        private LutronShade GetShade(int id) => Blinds[id];
-        private bool HandlerContains(int id) => Handlers.ContainsKey(id);
-        private LutronShade Handler(int id) => Handlers[id];
+        private LutronShade GetShade(int id) => ShadesById[id];
+        private bool HasGroup(int id) => GroupsById.ContainsKey(id);
+        private LutronShade GetGroup(int id) => GroupsById[id];
         #endregion
     }
 }
