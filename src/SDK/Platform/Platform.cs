@@ -568,7 +568,7 @@ namespace SOLNOTEC.SDK.Platform {
         private SOLNOTECListButtonsDevice _listDevice;
         private CPLLCSDKDeviceButtonList _listExtension;
 
-        public CPLLCSDKPairedButtonList(CPLLCSDKPlatform owner, SOLNOTECListButtonsDevice device, bool testing = false) : this(owner, device, SOLNOTECDefsDevice.KIND_DRY_CONTACT, (string[])null, (string)null, 10, testing) {
+        public CPLLCSDKPairedButtonList(CPLLCSDKPlatform owner, SOLNOTECListButtonsDevice device, bool testing = false) : this(owner, device, SOLNOTECDefsDevice.KIND_DRY_CONTACT, null, null, 10, testing) {
         }
 
         /// <summary>
