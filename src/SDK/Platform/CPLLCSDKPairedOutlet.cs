@@ -147,7 +147,7 @@ namespace SOLNOTEC.SDK.Platform
 				_relay.establishActions();
 				_relay.establishEvents();
 				_relay.handleInitialization();
-				(_relay as CPLLCSDKDeviceRelay).update();
+				_relay.update();
 
 				base.RaiseDefinitionChangedEvent();
 				onEnd();
@@ -173,19 +173,19 @@ namespace SOLNOTEC.SDK.Platform
 
 		public override void Update()
 		{
-			(_relay as CPLLCSDKDeviceRelay).update();
+			_relay.update();
 			// Power updates after the relay, and only when _power exists.
 			_power?.update();
 		}
 
 		public override void onInitialize()
 		{
-			(_relay as CPLLCSDKDeviceRelay).updateUIInitialize();
+			_relay.updateUIInitialize();
 		}
 
 		public override void onUpdate()
 		{
-			(_relay as CPLLCSDKDeviceRelay).updateUI();
+			_relay.updateUI();
 
 		}
 
