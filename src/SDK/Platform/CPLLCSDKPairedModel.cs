@@ -72,7 +72,7 @@ namespace SOLNOTEC.SDK.Platform
 		public override void updateDevice(SOLNOTECBaseDevice device)
 		{
 			onConsole?.Invoke("CPLLCSDKModel: " + _device.Name + " udpating device!");
-			_device = (SOLNOTECBaseDevice)device;
+			_device = device;
 		}
 		public override void Link()
 		{
