@@ -160,7 +160,7 @@ namespace SOLNOTEC.SDK.Platform
             bool on = _debug?.isOn ?? false;
 
             isTesting = on;
-            onConsole = on ? toConsole : (Action<string>)null;
+            onConsole = on ? toConsole : null;
 
             onConsole?.Invoke($"{_name}::handleDebug {on}");
 
@@ -174,7 +174,7 @@ namespace SOLNOTEC.SDK.Platform
         {
             paired.isTesting = on;
             paired.Settings.isTesting = on;
-            paired.onConsole = on ? paired.toConsole : (Action<string>)null;
+            paired.onConsole = on ? paired.toConsole : null;
         }
 
         #endregion
