@@ -207,7 +207,7 @@ namespace SOLNOTEC.SDK.Platform {
             onConsole?.Invoke($"CPLLCSDKPairedAppliance:{paired.Name}: {action}:{stepId}");
 
             // Link done
-            if (stepId == "Link") {
+            if (stepId == Definitions.Step.RECONNECT) {
                 return null;
             }
 
@@ -358,7 +358,7 @@ namespace SOLNOTEC.SDK.Platform {
             onConsole?.Invoke($"solnotecPairedBinarySensor:{paired.Name}: {action}:{stepId}");
 
             // Link done
-            if (stepId == "Link") {
+            if (stepId == Definitions.Step.RECONNECT) {
                 return null;
             }
 
@@ -524,7 +524,7 @@ namespace SOLNOTEC.SDK.Platform {
             onConsole?.Invoke($"CPLLCSDKPairedButton:{paired.Name}: {action}:{stepId}");
 
             // Link done
-            if (stepId == "Link") {
+            if (stepId == Definitions.Step.RECONNECT) {
                 return null;
             }
 
@@ -688,7 +688,7 @@ namespace SOLNOTEC.SDK.Platform {
             onConsole?.Invoke($"CPLLCSDKPairedButtonList:{paired.Name}: {action}:{stepId}");
 
             // Link done
-            if (stepId == "Link") {
+            if (stepId == Definitions.Step.RECONNECT) {
                 return null;
             }
 
@@ -845,7 +845,7 @@ namespace SOLNOTEC.SDK.Platform {
             onConsole?.Invoke($"CPLLCSDKPairedCover:{paired.Name}: {action}:{stepId}");
 
             // Link done
-            if (stepId == "Link") {
+            if (stepId == Definitions.Step.RECONNECT) {
                 return null;
             }
 
