@@ -161,9 +161,9 @@ namespace SOLNOTEC.SDK.Platform
 				{
 					// hasPower is applied only when it arrived in this step; otherwise _power
 					// keeps its previous mode.
-					if (nd.wasReceived("hasPower"))
+					if (nd.wasReceived(CPLLCIO.cAsLight))
 					{
-						_power.setAsLight(nd.getBool("hasPower"));
+						_power.setAsLight(nd.getBool(CPLLCIO.cAsLight));
 					}
 				}
 			}
