@@ -71,21 +71,21 @@ namespace SOLNOTEC.Tests
         public void SavedValuesSurviveANewPlatform()
         {
             var paired = new CPLLCSDKPlatformExtension(driver, "dev/1");
-            paired.nd.addSaved<long>("level", 7);
-            Assert.Equal(7, paired.nd.getSaved<long>("level", 0));
-            paired.nd.storeSaved<long>("level", 42);
+            paired.config.addSaved<long>("level", 7);
+            Assert.Equal(7, paired.config.getSaved<long>("level", 0));
+            paired.config.storeSaved<long>("level", 42);
             // A value equal to the stored one writes nothing; a new one writes them all.
             File.Delete(Path.Combine(driver.DataFolder, "dev_1.json"));
-            paired.nd.storeSaved<long>("level", 42);
+            paired.config.storeSaved<long>("level", 42);
             Assert.False(File.Exists(Path.Combine(driver.DataFolder, "dev_1.json")));
-            paired.nd.storeSaved<string>("users", "a|b");
+            paired.config.storeSaved<string>("users", "a|b");
 
             driver = driver.restart();
             paired = new CPLLCSDKPlatformExtension(driver, "dev/1");
-            Assert.True(paired.nd.isRestored);
-            Assert.Equal(42, paired.nd.getSaved<long>("level", 0));
-            Assert.Equal("a|b", paired.nd.getSaved<string>("users", string.Empty));
-            Assert.Equal(0, new CPLLCSDKPlatformExtension(driver, "dev2").nd.getSaved<long>("level", 0));
+            Assert.True(paired.config.isRestored);
+            Assert.Equal(42, paired.config.getSaved<long>("level", 0));
+            Assert.Equal("a|b", paired.config.getSaved<string>("users", string.Empty));
+            Assert.Equal(0, new CPLLCSDKPlatformExtension(driver, "dev2").config.getSaved<long>("level", 0));
         }
 
         [Fact]

@@ -157,8 +157,8 @@ namespace SOLNOTEC.Tests
             Assert.Equal(71.0, device.heat.value);
             Assert.Equal(1, changed);
             Assert.Equal(71.0, seen[p(paired) + "setHeat"]);
-            Assert.Equal(71L, paired.nd.getSaved<long>(p(paired) + "storeHeatSetpointState", 0L));
-            Assert.Equal(76L, paired.nd.getSaved<long>(p(paired) + "storeCoolSetpointState", 0L));
+            Assert.Equal(71L, paired.config.getSaved<long>(p(paired) + "storeHeatSetpointState", 0L));
+            Assert.Equal(76L, paired.config.getSaved<long>(p(paired) + "storeCoolSetpointState", 0L));
 
             // Disabled, or off: nothing reaches the device.
             paired.T.updateUI(true, false);
@@ -203,10 +203,10 @@ namespace SOLNOTEC.Tests
             Assert.Equal(68.0, get(paired, "setHeat"));
             set(paired, "setHeat", 77);
             Assert.Equal(25.0, celsius.heat.value, 6);
-            Assert.Equal(25.0, paired.nd.getSaved<double>(p(paired) + "storeHeatSetpointState", 0.0), 6);
+            Assert.Equal(25.0, paired.config.getSaved<double>(p(paired) + "storeHeatSetpointState", 0.0), 6);
             paired.T.setMode("auto");
             set(paired, "setAuto", 60);
-            Assert.Equal(20.0, paired.nd.getSaved<double>(p(paired) + "storeAutoSetpointState", 0.0), 6);
+            Assert.Equal(20.0, paired.config.getSaved<double>(p(paired) + "storeAutoSetpointState", 0.0), 6);
             driver = driver.restart();
 
             celsius.heat.value = 20;

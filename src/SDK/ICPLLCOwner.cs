@@ -7,7 +7,7 @@ namespace SOLNOTEC.SDK
     /// <summary>
     /// The owner of device and UI extensions: a pairing (CPLLCSDKPlatformExtension). The
     /// extensions publish their properties, actions and events to its Entity and keep them in its
-    /// Properties, Actions and Events; nd is its configuration.
+    /// Properties, Actions and Events; config is its configuration.
     /// </summary>
     public interface ICPLLCOwner
     {
@@ -18,7 +18,7 @@ namespace SOLNOTEC.SDK
         Dictionary<string, SOLNOTECEvent> Events { get; }
         Dictionary<string, SOLNOTECAction> Actions { get; }
 
-        CPLLCIO nd { get; }
+        CPLLCIO config { get; }
 
         bool isLicensed { get; }
         bool initializing { get; }

@@ -344,7 +344,7 @@ namespace SOLNOTEC.SDK.Device
                 this.uiPinCode.establishAttributes();
                 // Declares the canMonitor flag with a default of false. That value reaches the
                 // device in RetrieveAttributes.
-                this.owner.nd.addBoolean(ioCanMonitor, "", "Can monitor for baby monitor call.", false, false, false);
+                this.owner.config.addBoolean(ioCanMonitor, "", "Can monitor for baby monitor call.", false, false, false);
 
                 this.uiPaging?.establishAttributes(false);
                 this.uiMonitoring?.establishAttributes(false);
@@ -373,7 +373,7 @@ namespace SOLNOTEC.SDK.Device
             this.settings.hasPin = this.uiPinCode?.hasPinCode ?? false;
 
             this.uiScreen?.retrieveAttributes();
-            this.device.setCanMonitor(this.owner.nd.getBool(ioCanMonitor));
+            this.device.setCanMonitor(this.owner.config.getBool(ioCanMonitor));
             this.uiStations.canMonitor = this.device.canMonitor;
 
             if (this.uiPaging != null)

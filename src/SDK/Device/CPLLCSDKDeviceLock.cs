@@ -325,7 +325,7 @@ namespace SOLNOTEC.SDK.Device
                 this.onConsole?.Invoke(String.Format(Res.enter + Res.contextAlt, Res.prefix, this.entry.Name, this.owner.isTesting, this.entry.Model, this.entry.ID, this.owner));
 
                 this.owner.beginExtension(alertRemoval: false, includeStatus: false);
-                this.owner.nd.addStep(Res.mStep);
+                this.owner.config.addStep(Res.mStep);
 
                 // open generic action required input to store value in extension phase 0 
                 this.owner.standardPromptsExtension();
@@ -334,7 +334,7 @@ namespace SOLNOTEC.SDK.Device
                 {
                     // The saved users slot exists only when users are kept locally; usersSave and
                     // usersPersist read and write it.
-                    this.owner.nd.addSaved<string>(Res.sSavedUsers, String.Empty);
+                    this.owner.config.addSaved<string>(Res.sSavedUsers, String.Empty);
                 }
 
                 this.owner.endExtension(func);
@@ -982,9 +982,9 @@ namespace SOLNOTEC.SDK.Device
         {
             // Does nothing until the saved values are restored, so early calls from Update or the
             // user actions are no-ops and a later call does the load.
-            if (this._usersLoaded == true || this.owner.nd.isRestored != true) return;
+            if (this._usersLoaded == true || this.owner.config.isRestored != true) return;
 
-            string sValue = this.owner.nd.getSaved<string>(Res.sSavedUsers, String.Empty) ?? String.Empty;
+            string sValue = this.owner.config.getSaved<string>(Res.sSavedUsers, String.Empty) ?? String.Empty;
 
             this.onConsole?.Invoke(Res.tryCatch + this.entry.Name + Res.usersLoaded + usersMask(sValue) + Res.quote);
 
@@ -1031,7 +1031,7 @@ namespace SOLNOTEC.SDK.Device
             this.onConsole?.Invoke(Res.tryCatch + this.entry.Name + Res.usersPersist + usersMask(sSave) + Res.quote);
 
             // The whole list is rewritten on every change.
-            this.owner.nd.storeSaved<string>(Res.sSavedUsers, sSave);
+            this.owner.config.storeSaved<string>(Res.sSavedUsers, sSave);
         }
 
         /// <summary>

@@ -7,7 +7,7 @@ namespace SOLNOTEC.SDK.Extension
     /// <summary>
     /// Base of the UI extensions: one control of a device's page. It publishes its properties,
     /// actions and events through its owner (setOwner) under names that start with
-    /// propertyPrefix(), keeps saved values in owner.nd, and gives its markup with createUI. The
+    /// propertyPrefix(), keeps saved values in owner.config, and gives its markup with createUI. The
     /// owner runs its life cycle: Link, establishAttributes, retrieveAttributes,
     /// establishProperties, establishActions, establishEvents, initializeUI, updateUI, Dispose.
     /// </summary>
@@ -157,17 +157,17 @@ namespace SOLNOTEC.SDK.Extension
 
         protected void addSaved<T>(string name, T value)
         {
-            _owner.nd.addSaved<T>(name, value);
+            _owner.config.addSaved<T>(name, value);
         }
 
         protected T getSaved<T>(string name, T defaultValue)
         {
-            return _owner.nd.getSaved<T>(name, defaultValue);
+            return _owner.config.getSaved<T>(name, defaultValue);
         }
 
         protected void storeSaved<T>(string name, T value)
         {
-            _owner.nd.storeSaved<T>(name, value);
+            _owner.config.storeSaved<T>(name, value);
         }
 
         /// <summary>

@@ -49,7 +49,7 @@ namespace SOLNOTEC.SDK.Extension
 
         public override void retrieveAttributes()
         {
-            mPin = getOwner().nd.getString(CPLLCSDKPlatformExtension.cPin) ?? string.Empty;
+            mPin = getOwner().config.getString(CPLLCSDKPlatformExtension.cPin) ?? string.Empty;
             setLocked(hasPinCode);
         }
 

@@ -34,7 +34,7 @@ namespace SOLNOTEC.SDK.Extension
         public override void retrieveAttributes()
         {
             CPLLCSDKDeviceSettings settings = getSettings();
-            CPLLCIO nd = getOwner().nd;
+            CPLLCIO nd = getOwner().config;
 
             onConsole?.Invoke(string.Format("{0} {1} Screen", Id, deviceName()));
 

@@ -161,9 +161,9 @@ namespace SOLNOTEC.SDK.Platform
 				{
 					// hasPower is applied only when it arrived in this step; otherwise _power
 					// keeps its previous mode.
-					if (nd.wasReceived(CPLLCIO.cAsLight))
+					if (config.wasReceived(CPLLCIO.cAsLight))
 					{
-						_power.setAsLight(nd.getBool(CPLLCIO.cAsLight));
+						_power.setAsLight(config.getBool(CPLLCIO.cAsLight));
 					}
 				}
 			}
@@ -201,7 +201,7 @@ namespace SOLNOTEC.SDK.Platform
 		void addAttributes()
 		{
 			// Registers addAsLight with false. A received hasPower value later drives setAsLight.
-			nd.addAsLight(false);
+			config.addAsLight(false);
 		}
 	}
 }

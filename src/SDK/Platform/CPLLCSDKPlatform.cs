@@ -341,7 +341,7 @@ namespace SOLNOTEC.SDK.Platform
             {
                 paired.Owner = this;
                 paired.Id = device.ID;
-                paired.nd.restore(DataFolder, device.ID);
+                paired.config.restore(DataFolder, device.ID);
             }
             if (paired.Device == null)
             {

@@ -12,7 +12,7 @@ namespace SOLNOTEC.SDK.Platform
 {
     /// <summary>
     /// One paired device as the host sees it: an entity with its own properties, commands and
-    /// events, and its own configuration (nd, ConfigurationController made by endExtension). The
+    /// events, and its own configuration (config, ConfigurationController made by endExtension). The
     /// platform pairs it (CPLLCSDKPlatform.establishPairedDevice), hands it the licence state and
     /// links it; subclasses bind a device model through a device extension.
     /// </summary>
@@ -59,7 +59,7 @@ namespace SOLNOTEC.SDK.Platform
         public CPLLCSDKPlatformExtension()
         {
             Settings = new CPLLCSDKDeviceSettings();
-            nd = new CPLLCIO(false, false);
+            config = new CPLLCIO(false, false);
             Base = this;
             Entity = this;
             isEnabled = true;
@@ -70,7 +70,7 @@ namespace SOLNOTEC.SDK.Platform
             Id = id;
             Owner = owner;
             _name = id;
-            nd.restore(owner?.DataFolder, id);
+            config.restore(owner?.DataFolder, id);
         }
 
         public string Id { get; internal set; }
@@ -94,7 +94,7 @@ namespace SOLNOTEC.SDK.Platform
         public Dictionary<string, SOLNOTECEvent> Events { get; } = new Dictionary<string, SOLNOTECEvent>();
         public Dictionary<string, SOLNOTECAction> Actions { get; } = new Dictionary<string, SOLNOTECAction>();
 
-        public CPLLCIO nd { get; private set; }
+        public CPLLCIO config { get; private set; }
 
         /// <summary>
         /// The pairing's configuration, made by endExtension; the host applies its steps here.
@@ -190,7 +190,7 @@ namespace SOLNOTEC.SDK.Platform
         {
             onConsole?.Invoke($"CPLLCSDKPlatformExtension::beginExtension {_name} {alertRemoval} {includeStatus}");
 
-            nd.clear();
+            config.clear();
         }
 
         /// <summary>
@@ -201,9 +201,9 @@ namespace SOLNOTEC.SDK.Platform
         {
             onConsole?.Invoke($"CPLLCSDKPlatformExtension::endExtension {_name}");
 
-            CPLLCIO.fillIn(nd.Args.Definition.Items);
-            ConfigurationController = new DelegateDataDrivenConfigurationController(nd.Args, func);
-            nd.ConfigurationController = ConfigurationController;
+            CPLLCIO.fillIn(config.Args.Definition.Items);
+            ConfigurationController = new DelegateDataDrivenConfigurationController(config.Args, func);
+            config.ConfigurationController = ConfigurationController;
         }
 
         /// <summary>
@@ -215,50 +215,50 @@ namespace SOLNOTEC.SDK.Platform
 
             if (Settings.promptScreen)
             {
-                nd.addItem(cHome, CPLLCIOKind.Boolean, "Home", "Show on the home page", Settings.defHome);
-                nd.addItem(cRoom, CPLLCIOKind.Boolean, "Room", "Show in the room", Settings.defRoom);
+                config.addItem(cHome, CPLLCIOKind.Boolean, "Home", "Show on the home page", Settings.defHome);
+                config.addItem(cRoom, CPLLCIOKind.Boolean, "Room", "Show in the room", Settings.defRoom);
             }
             if (Settings.promptClick)
             {
-                nd.addItem(cClick, CPLLCIOKind.Boolean, "Click", "Operate the device with a click on the tile", Settings.defClick);
+                config.addItem(cClick, CPLLCIOKind.Boolean, "Click", "Operate the device with a click on the tile", Settings.defClick);
             }
             if (Settings.promptFields)
             {
-                nd.addItem(cTitle, CPLLCIOKind.Text, "Title", "Title of the tile", Settings.uiTitle);
+                config.addItem(cTitle, CPLLCIOKind.Text, "Title", "Title of the tile", Settings.uiTitle);
             }
             if (Settings.promptPin)
             {
-                nd.addItem(cPin, CPLLCIOKind.Password, "Pin", "Pin asked before operating (empty for none)", string.Empty);
+                config.addItem(cPin, CPLLCIOKind.Password, "Pin", "Pin asked before operating (empty for none)", string.Empty);
             }
             if (Settings.promptAuto)
             {
-                nd.addItem(cAuto, CPLLCIOKind.Text, "Auto", Settings.promptAutoSeconds ? Settings.uiAutoSeconds : Settings.uiAutoMinutes, Settings.defAuto);
+                config.addItem(cAuto, CPLLCIOKind.Text, "Auto", Settings.promptAutoSeconds ? Settings.uiAutoSeconds : Settings.uiAutoMinutes, Settings.defAuto);
             }
             if (Settings.promptFeedback)
             {
-                nd.addItem(cFeedback, CPLLCIOKind.Boolean, "Feedback", "Show the device's feedback", Settings.defFeedback);
+                config.addItem(cFeedback, CPLLCIOKind.Boolean, "Feedback", "Show the device's feedback", Settings.defFeedback);
             }
             if (Settings.promptTileOnly)
             {
-                nd.addItem(cTileOnly, CPLLCIOKind.Boolean, "Tile Only", "Show the tile only", Settings.defTileOnly);
+                config.addItem(cTileOnly, CPLLCIOKind.Boolean, "Tile Only", "Show the tile only", Settings.defTileOnly);
             }
             if (Settings.promptPolling)
             {
-                nd.addItem(cPolling, CPLLCIOKind.Number, "Polling", "Seconds between polls", (long)(Device?.pollingSeconds ?? 0));
+                config.addItem(cPolling, CPLLCIOKind.Number, "Polling", "Seconds between polls", (long)(Device?.pollingSeconds ?? 0));
             }
             if (Settings.promptIcons)
             {
-                nd.addItem(cIconOpen, CPLLCIOKind.Text, "Icon Open", "Icon when open", Settings.iconOpen);
-                nd.addItem(cIconClose, CPLLCIOKind.Text, "Icon Close", "Icon when closed", Settings.iconClose);
+                config.addItem(cIconOpen, CPLLCIOKind.Text, "Icon Open", "Icon when open", Settings.iconOpen);
+                config.addItem(cIconClose, CPLLCIOKind.Text, "Icon Close", "Icon when closed", Settings.iconClose);
             }
             if (Settings.promptStop)
             {
-                nd.addItem(cIconStop, CPLLCIOKind.Text, "Icon Stop", "Icon of stop", Settings.iconStop);
+                config.addItem(cIconStop, CPLLCIOKind.Text, "Icon Stop", "Icon of stop", Settings.iconStop);
             }
         }
 
         /// <summary>
-        /// Takes the host's values into nd and the standard prompts received into Settings. The
+        /// Takes the host's values into config and the standard prompts received into Settings. The
         /// Link step (Definitions.Step.RECONNECT) carries no values.
         /// </summary>
         protected virtual ConfigurationItemErrors ApplyConfigurationItems(DataDrivenConfigurationController.ApplyConfigurationAction action, string stepId, IDictionary<string, DriverEntityValue?> values)
@@ -268,21 +268,21 @@ namespace SOLNOTEC.SDK.Platform
             initializing = true;
             eDict.Clear();
 
-            nd.apply(stepId, values);
+            config.apply(stepId, values);
 
-            if (nd.wasReceived(cHome)) Settings.hasHome = nd.getBool(cHome);
-            if (nd.wasReceived(cRoom)) Settings.hasRoom = nd.getBool(cRoom);
-            if (nd.wasReceived(cClick)) Settings.hasClick = nd.getBool(cClick);
-            if (nd.wasReceived(cTitle)) Settings.uiTitle = nd.getString(cTitle) ?? string.Empty;
-            if (nd.wasReceived(cPin)) Settings.hasPin = !string.IsNullOrEmpty(nd.getString(cPin));
-            if (nd.wasReceived(cTileOnly)) Settings.hasTileOnly = nd.getBool(cTileOnly);
-            if (nd.wasReceived(cIconOpen)) Settings.iconOpen = nd.getString(cIconOpen) ?? string.Empty;
-            if (nd.wasReceived(cIconClose)) Settings.iconClose = nd.getString(cIconClose) ?? string.Empty;
-            if (nd.wasReceived(cIconStop)) Settings.iconStop = nd.getString(cIconStop) ?? string.Empty;
+            if (config.wasReceived(cHome)) Settings.hasHome = config.getBool(cHome);
+            if (config.wasReceived(cRoom)) Settings.hasRoom = config.getBool(cRoom);
+            if (config.wasReceived(cClick)) Settings.hasClick = config.getBool(cClick);
+            if (config.wasReceived(cTitle)) Settings.uiTitle = config.getString(cTitle) ?? string.Empty;
+            if (config.wasReceived(cPin)) Settings.hasPin = !string.IsNullOrEmpty(config.getString(cPin));
+            if (config.wasReceived(cTileOnly)) Settings.hasTileOnly = config.getBool(cTileOnly);
+            if (config.wasReceived(cIconOpen)) Settings.iconOpen = config.getString(cIconOpen) ?? string.Empty;
+            if (config.wasReceived(cIconClose)) Settings.iconClose = config.getString(cIconClose) ?? string.Empty;
+            if (config.wasReceived(cIconStop)) Settings.iconStop = config.getString(cIconStop) ?? string.Empty;
 
-            if (nd.wasReceived(cPolling))
+            if (config.wasReceived(cPolling))
             {
-                long seconds = nd.getLong(cPolling);
+                long seconds = config.getLong(cPolling);
                 if (seconds < 0)
                 {
                     eDict[cPolling] = "Seconds must be 0 or more";
