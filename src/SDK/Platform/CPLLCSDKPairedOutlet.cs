@@ -147,7 +147,7 @@ namespace SOLNOTEC.SDK.Platform
 				_relay.establishActions();
 				_relay.establishEvents();
 				_relay.handleInitialization();
-				(_relay as CPLLCSDKDeviceRelay).update();
+				_relay.update();
 
 				base.RaiseDefinitionChangedEvent();
 				onEnd();
@@ -161,9 +161,9 @@ namespace SOLNOTEC.SDK.Platform
 				{
 					// hasPower is applied only when it arrived in this step; otherwise _power
 					// keeps its previous mode.
-					if (nd.wasReceived("hasPower"))
+					if (config.wasReceived(CPLLCIO.cAsLight))
 					{
-						_power.setAsLight(nd.getBool("hasPower"));
+						_power.setAsLight(config.getBool(CPLLCIO.cAsLight));
 					}
 				}
 			}
@@ -173,19 +173,19 @@ namespace SOLNOTEC.SDK.Platform
 
 		public override void Update()
 		{
-			(_relay as CPLLCSDKDeviceRelay).update();
+			_relay.update();
 			// Power updates after the relay, and only when _power exists.
 			_power?.update();
 		}
 
 		public override void onInitialize()
 		{
-			(_relay as CPLLCSDKDeviceRelay).updateUIInitialize();
+			_relay.updateUIInitialize();
 		}
 
 		public override void onUpdate()
 		{
-			(_relay as CPLLCSDKDeviceRelay).updateUI();
+			_relay.updateUI();
 
 		}
 
@@ -201,7 +201,7 @@ namespace SOLNOTEC.SDK.Platform
 		void addAttributes()
 		{
 			// Registers addAsLight with false. A received hasPower value later drives setAsLight.
-			nd.addAsLight(false);
+			config.addAsLight(false);
 		}
 	}
 }
