@@ -55,7 +55,7 @@ namespace SOLNOTEC.SDK.Device
             return this._owner;
         }
 
-        protected CPLLCSDKDeviceSettings extensionBase()
+        protected CPLLCSDKDeviceSettings settings()
         {
             return this._owner.Settings;
         }
@@ -88,7 +88,7 @@ namespace SOLNOTEC.SDK.Device
 
         protected string kind(string text)
         {
-            return (text ?? string.Empty).Replace(cKind, this.extensionBase().coverType);
+            return (text ?? string.Empty).Replace(cKind, this.settings().coverType);
         }
 
         #region Owner: properties, actions, events
@@ -217,9 +217,9 @@ namespace SOLNOTEC.SDK.Device
         /// </summary>
         public void establishActions()
         {
-            this.onConsole?.Invoke($"{context}.establishActions() {this.extensionBase().hasActions}");
+            this.onConsole?.Invoke($"{context}.establishActions() {this.settings().hasActions}");
 
-            if (this.extensionBase().hasActions)
+            if (this.settings().hasActions)
             {
                 actions();
             }
@@ -234,9 +234,9 @@ namespace SOLNOTEC.SDK.Device
         /// </summary>
         public void establishEvents()
         {
-            this.onConsole?.Invoke($"{context}.establishEvents() {this.extensionBase().hasEvents}");
+            this.onConsole?.Invoke($"{context}.establishEvents() {this.settings().hasEvents}");
 
-            if (this.extensionBase().hasEvents)
+            if (this.settings().hasEvents)
             {
                 events();
             }
@@ -274,9 +274,9 @@ namespace SOLNOTEC.SDK.Device
 
         public void updateUIInitialize()
         {
-            this.onConsole?.Invoke($"{context}.updateUIInitialize() {this.extensionBase().uiTitle}");
+            this.onConsole?.Invoke($"{context}.updateUIInitialize() {this.settings().uiTitle}");
 
-            setProperty<string>(CPLLCSDKProperties.pnUITitle, kind(this.extensionBase().uiTitle));
+            setProperty<string>(CPLLCSDKProperties.pnUITitle, kind(this.settings().uiTitle));
             this._owner.isInitialized = true;
             updateUI();
         }

@@ -21,7 +21,7 @@ namespace SOLNOTEC.SDK.Device
         protected virtual CPLLCSDKExtensionUIButtonList newList(string item, int number)
         {
             onConsole?.Invoke(string.Format("{0} creating CPLLCSDKExtensionUIButtonList: {1}/{2}", deviceBase().Name, item, number));
-            return new CPLLCSDKExtensionUIButtonList(este(), extensionBase().coverType, 100, item, number);
+            return new CPLLCSDKExtensionUIButtonList(este(), settings().coverType, 100, item, number);
         }
 
         public override void Link()

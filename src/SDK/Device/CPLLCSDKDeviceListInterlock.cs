@@ -10,7 +10,7 @@ namespace SOLNOTEC.SDK.Device
 		protected override CPLLCSDKExtensionUIButtonList newList(string item, int number)
 		{
 			onConsole?.Invoke(string.Format("{0} creating CPLLCSDKExtensionUIListInterlock: {1}/{2}", deviceBase().Name, item, number));
-			return new CPLLCSDKExtensionUIListInterlock(este(), extensionBase().coverType, 100, item, number);
+			return new CPLLCSDKExtensionUIListInterlock(este(), settings().coverType, 100, item, number);
 		}
 
 		/// <summary>

@@ -42,7 +42,7 @@ namespace SOLNOTEC.SDK.Device
 
         protected override string status()
         {
-            return this.deviceBase().isOn ? this.extensionBase().textOpen : this.extensionBase().textClose;
+            return this.deviceBase().isOn ? this.settings().textOpen : this.settings().textClose;
         }
     }
 }

@@ -48,7 +48,7 @@ namespace SOLNOTEC.SDK.Device
         /// </summary>
         protected override string status()
         {
-            CPLLCSDKDeviceSettings settings = this.extensionBase();
+            CPLLCSDKDeviceSettings settings = this.settings();
             if (this.deviceBase().isMoving)
             {
                 return this.deviceBase().isOn ? settings.uiOpening : settings.uiClosing;
