@@ -415,7 +415,7 @@ namespace SOLNOTEC.SDK.Device
             this.owner.Actions[Res.tryMove].AddReturn<LockErrorCode>();
 
             this.owner.Actions[Res.tryMove].Create();
-            this.owner.Actions[Res.tryMove].onExecuted += this.open;
+            this.owner.Actions[Res.tryMove].onExecuted += this.setLock;
             #endregion
 
             #region action - unlock
@@ -427,7 +427,7 @@ namespace SOLNOTEC.SDK.Device
             this.owner.Actions[Res.tryHold].AddReturn<LockErrorCode>();
 
             this.owner.Actions[Res.tryHold].Create();
-            this.owner.Actions[Res.tryHold].onExecuted += this.close;
+            this.owner.Actions[Res.tryHold].onExecuted += this.setUnlock;
             #endregion
 
             if (this.entry.hasAutoLock == true)
@@ -680,7 +680,7 @@ namespace SOLNOTEC.SDK.Device
             }
         }
 
-        private void open(string sValueNew, IDictionary<string, DriverEntityValue> formats)
+        private void setLock(string sValueNew, IDictionary<string, DriverEntityValue> formats)
         {
             this.onConsole?.Invoke(Res.tryCatch + this.entry.Name + Res.open);
 
@@ -696,7 +696,7 @@ namespace SOLNOTEC.SDK.Device
             this.toBegin(true);
         }
 
-        private void close(string sValueNew, IDictionary<string, DriverEntityValue> formats)
+        private void setUnlock(string sValueNew, IDictionary<string, DriverEntityValue> formats)
         {
             this.onConsole?.Invoke(Res.tryCatch + this.entry.Name + Res.close);
 
