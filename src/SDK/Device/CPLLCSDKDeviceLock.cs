@@ -682,7 +682,7 @@ namespace SOLNOTEC.SDK.Device
 
         private void setLock(string sValueNew, IDictionary<string, DriverEntityValue> formats)
         {
-            this.onConsole?.Invoke(Res.tryCatch + this.entry.Name + Res.open);
+            this.onConsole?.Invoke(Res.tryCatch + this.entry.Name + Res.setLock);
 
             // The result is set before the license check so the caller always receives a code.
             this.owner.Actions[Res.tryMove].returnedValue = this.isLicensed == true ? LockErrorCode.None : LockErrorCode.NoLicense;
@@ -698,7 +698,7 @@ namespace SOLNOTEC.SDK.Device
 
         private void setUnlock(string sValueNew, IDictionary<string, DriverEntityValue> formats)
         {
-            this.onConsole?.Invoke(Res.tryCatch + this.entry.Name + Res.close);
+            this.onConsole?.Invoke(Res.tryCatch + this.entry.Name + Res.setUnlock);
 
             this.owner.Actions[Res.tryHold].returnedValue = this.isLicensed == true ? LockErrorCode.None : LockErrorCode.NoLicense;
 

@@ -79,8 +79,8 @@ namespace SOLNOTEC.SDK.Device
         public const string startPolling = ": startPolling";
         public const string update = ": Update";
         public const string updateFailed = ": update";
-        public const string open = ": lock";
-        public const string close = ": unlock";
+        public const string setLock = ": lock";
+        public const string setUnlock = ": unlock";
         public const string setAutoLockEnabled = ": setAutoLockEnabled";
         public const string setAutoLockDelay = ": setAutoLockDelay";
         public const string setPrivacyModeEnabled = ": setPrivacyModeEnabled";
