@@ -285,7 +285,7 @@ namespace SOLNOTEC.SDK.Device
             }
             catch (Exception ex)
             {
-                this.onException?.Invoke(Res.tryCatch + this.entry.Name + Res.handleInitialization, ex);
+                this.onException?.Invoke(Res.messageStart + this.entry.Name + Res.handleInitialization, ex);
             }
         }
 
@@ -298,7 +298,7 @@ namespace SOLNOTEC.SDK.Device
 
         public void Dispose()
         {
-            this.onConsole?.Invoke(Res.tryCatch + this.entry.Name + Res.dispose);
+            this.onConsole?.Invoke(Res.messageStart + this.entry.Name + Res.dispose);
 
             // stop polling the converged platform owner entity
             this.owner.stopPolling();
@@ -341,7 +341,7 @@ namespace SOLNOTEC.SDK.Device
             }
             catch (Exception ex)
             {
-                this.onException?.Invoke(Res.tryCatch + this.entry.Name + Res.establishAttributes, ex);
+                this.onException?.Invoke(Res.messageStart + this.entry.Name + Res.establishAttributes, ex);
             }
         }
 
@@ -516,7 +516,7 @@ namespace SOLNOTEC.SDK.Device
 
         private void establishAccessPinUser()
         {
-            this.onConsole?.Invoke(Res.tryCatch + this.entry.Name + Res.establishAccessPinUser);
+            this.onConsole?.Invoke(Res.messageStart + this.entry.Name + Res.establishAccessPinUser);
 
             #region action - add user
 
@@ -592,13 +592,13 @@ namespace SOLNOTEC.SDK.Device
         {
             try
             {
-                this.onConsole?.Invoke(Res.tryCatch + this.entry.Name + Res.startPolling);
+                this.onConsole?.Invoke(Res.messageStart + this.entry.Name + Res.startPolling);
 
                 this.owner.startPolling();
             }
             catch (Exception ex)
             {
-                this.onException?.Invoke(Res.tryCatch + this.entry.Name + Res.startPolling, ex);
+                this.onException?.Invoke(Res.messageStart + this.entry.Name + Res.startPolling, ex);
             }
         }
 
@@ -610,7 +610,7 @@ namespace SOLNOTEC.SDK.Device
             }
             catch (Exception ex)
             {
-                this.onException?.Invoke(Res.tryCatch + this.entry.Name + Res.updateFailed, ex);
+                this.onException?.Invoke(Res.messageStart + this.entry.Name + Res.updateFailed, ex);
             }
         }
 
@@ -676,13 +676,13 @@ namespace SOLNOTEC.SDK.Device
             }
             catch (Exception ex)
             {
-                this.onException?.Invoke(Res.tryCatch + this.entry.Name + Res.update, ex);
+                this.onException?.Invoke(Res.messageStart + this.entry.Name + Res.update, ex);
             }
         }
 
         private void setLock(string sValueNew, IDictionary<string, DriverEntityValue> formats)
         {
-            this.onConsole?.Invoke(Res.tryCatch + this.entry.Name + Res.setLock);
+            this.onConsole?.Invoke(Res.messageStart + this.entry.Name + Res.setLock);
 
             // The result is set before the license check so the caller always receives a code.
             this.owner.Actions[Res.tryMove].returnedValue = this.isLicensed == true ? LockErrorCode.None : LockErrorCode.NoLicense;
@@ -698,7 +698,7 @@ namespace SOLNOTEC.SDK.Device
 
         private void setUnlock(string sValueNew, IDictionary<string, DriverEntityValue> formats)
         {
-            this.onConsole?.Invoke(Res.tryCatch + this.entry.Name + Res.setUnlock);
+            this.onConsole?.Invoke(Res.messageStart + this.entry.Name + Res.setUnlock);
 
             this.owner.Actions[Res.tryHold].returnedValue = this.isLicensed == true ? LockErrorCode.None : LockErrorCode.NoLicense;
 
@@ -713,7 +713,7 @@ namespace SOLNOTEC.SDK.Device
 
         private void setAutoLockEnabled(string sValueNew, IDictionary<string, DriverEntityValue> formats)
         {
-            this.onConsole?.Invoke(Res.tryCatch + this.entry.Name + Res.setAutoLockEnabled);
+            this.onConsole?.Invoke(Res.messageStart + this.entry.Name + Res.setAutoLockEnabled);
 
             bool enable = SOLNOTECAction.getBool(formats, Res.paramEnable);
 
@@ -732,7 +732,7 @@ namespace SOLNOTEC.SDK.Device
 
         private void setAutoLockDelay(string sValueNew, IDictionary<string, DriverEntityValue> formats)
         {
-            this.onConsole?.Invoke(Res.tryCatch + this.entry.Name + Res.setAutoLockDelay);
+            this.onConsole?.Invoke(Res.messageStart + this.entry.Name + Res.setAutoLockDelay);
 
             // Clamped to the device range before the license check; an out-of-range request is
             // sent as the nearest limit.
@@ -751,7 +751,7 @@ namespace SOLNOTEC.SDK.Device
 
         private void setPrivacyModeEnabled(string sValueNew, IDictionary<string, DriverEntityValue> formats)
         {
-            this.onConsole?.Invoke(Res.tryCatch + this.entry.Name + Res.setPrivacyModeEnabled);
+            this.onConsole?.Invoke(Res.messageStart + this.entry.Name + Res.setPrivacyModeEnabled);
 
             bool isEnabled = SOLNOTECAction.getBool(formats, Res.paramEnable);
 
@@ -768,7 +768,7 @@ namespace SOLNOTEC.SDK.Device
 
         private void setAccessPinAllowedAttempts(string sValueNew, IDictionary<string, DriverEntityValue> formats)
         {
-            this.onConsole?.Invoke(Res.tryCatch + this.entry.Name + Res.setAccessPinAllowedAttempts);
+            this.onConsole?.Invoke(Res.messageStart + this.entry.Name + Res.setAccessPinAllowedAttempts);
 
             long limit = doorAutoLockValidate(SOLNOTECAction.getLong(formats, Res.paramAttempts), this.entry.wrongPinCodeLimit);
 
@@ -785,7 +785,7 @@ namespace SOLNOTEC.SDK.Device
 
         private void setVolume(string sValueNew, IDictionary<string, DriverEntityValue> formats)
         {
-            this.onConsole?.Invoke(Res.tryCatch + this.entry.Name + Res.setVolume);
+            this.onConsole?.Invoke(Res.messageStart + this.entry.Name + Res.setVolume);
 
             long level = doorAutoLockValidate(SOLNOTECAction.getLong(formats, Res.paramLevel), this.entry.volume);
 
@@ -870,7 +870,7 @@ namespace SOLNOTEC.SDK.Device
             }
             catch (Exception ex)
             {
-                this.onException?.Invoke(Res.tryCatch + this.entry.Name + Res.userAddFailed, ex);
+                this.onException?.Invoke(Res.messageStart + this.entry.Name + Res.userAddFailed, ex);
                 return EntryUserManagementErrorCode.Other;
             }
         }
@@ -905,7 +905,7 @@ namespace SOLNOTEC.SDK.Device
             }
             catch (Exception ex)
             {
-                this.onException?.Invoke(Res.tryCatch + this.entry.Name + Res.userRemoveFailed, ex);
+                this.onException?.Invoke(Res.messageStart + this.entry.Name + Res.userRemoveFailed, ex);
                 return EntryUserManagementErrorCode.Other;
             }
         }
@@ -948,7 +948,7 @@ namespace SOLNOTEC.SDK.Device
             }
             catch (Exception ex)
             {
-                this.onException?.Invoke(Res.tryCatch + this.entry.Name + Res.userModifyFailed, ex);
+                this.onException?.Invoke(Res.messageStart + this.entry.Name + Res.userModifyFailed, ex);
                 return EntryUserManagementErrorCode.Other;
             }
         }
@@ -974,7 +974,7 @@ namespace SOLNOTEC.SDK.Device
             }
             catch (Exception ex)
             {
-                this.onException?.Invoke(Res.tryCatch + this.entry.Name + Res.usersLoad, ex);
+                this.onException?.Invoke(Res.messageStart + this.entry.Name + Res.usersLoad, ex);
             }
         }
 
@@ -986,7 +986,7 @@ namespace SOLNOTEC.SDK.Device
 
             string sValue = this.owner.nd.getSaved<string>(Res.sSavedUsers, String.Empty) ?? String.Empty;
 
-            this.onConsole?.Invoke(Res.tryCatch + this.entry.Name + Res.usersLoaded + usersMask(sValue) + Res.quote);
+            this.onConsole?.Invoke(Res.messageStart + this.entry.Name + Res.usersLoaded + usersMask(sValue) + Res.quote);
 
             lock (this._users)
             {
@@ -1028,7 +1028,7 @@ namespace SOLNOTEC.SDK.Device
             }
 
             // once a change is made to the list post the entire users list to converged platform entity property
-            this.onConsole?.Invoke(Res.tryCatch + this.entry.Name + Res.usersPersist + usersMask(sSave) + Res.quote);
+            this.onConsole?.Invoke(Res.messageStart + this.entry.Name + Res.usersPersist + usersMask(sSave) + Res.quote);
 
             // The whole list is rewritten on every change.
             this.owner.nd.storeSaved<string>(Res.sSavedUsers, sSave);
@@ -1066,7 +1066,7 @@ namespace SOLNOTEC.SDK.Device
 
         private EntryUserManagementErrorCode userAddLocal(SOLNOTECLockUser user, string sPin)
         {
-            this.onConsole?.Invoke(Res.tryCatch + this.entry.Name + Res.userAdd + user.name);
+            this.onConsole?.Invoke(Res.messageStart + this.entry.Name + Res.userAdd + user.name);
 
             // A whitespace name is rejected here. The add action defaults a missing name to empty,
             // so a nameless add returns Other in local mode.
@@ -1096,7 +1096,7 @@ namespace SOLNOTEC.SDK.Device
 
         private EntryUserManagementErrorCode userRemoveLocal(string id)
         {
-            this.onConsole?.Invoke(Res.tryCatch + this.entry.Name + Res.userRemove + id);
+            this.onConsole?.Invoke(Res.messageStart + this.entry.Name + Res.userRemove + id);
 
             lock (this._users)
             {

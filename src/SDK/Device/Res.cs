@@ -64,14 +64,14 @@ namespace SOLNOTEC.SDK.Device
 
         // console: prefix, joining texts and causes
         public const string prefix = "CPLLCSDKDeviceLock";
-        public const string tryCatch = prefix + ": ";
+        public const string messageStart = prefix + ": ";
         public const string quote = "\"";
         public const string comma = ",";
         public const string toExpired = "expired";
         public const string notAvailable = "not available";
         public const string requestJammed = "jammed";
 
-        // console: tryCatch + name + one of these
+        // console: messageStart + name + one of these
         public const string dispose = ": Dispose";
         public const string handleInitialization = ": handleInitialization";
         public const string establishAttributes = ": establishAttributes";
