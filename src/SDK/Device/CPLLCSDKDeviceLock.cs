@@ -322,7 +322,7 @@ namespace SOLNOTEC.SDK.Device
         {
             try
             {
-                this.onConsole?.Invoke(String.Format(Res.enter + Res.contextAlt, Res.prefix, this.entry.Name, this.owner.isTesting, this.entry.Model, this.entry.ID, this.owner));
+                this.onConsole?.Invoke(String.Format(Res.enter + Res.contextAttributes, Res.prefix, this.entry.Name, this.owner.isTesting, this.entry.Model, this.entry.ID, this.owner));
 
                 this.owner.beginExtension(alertRemoval: false, includeStatus: false);
                 this.owner.nd.addStep(Res.mStep);
