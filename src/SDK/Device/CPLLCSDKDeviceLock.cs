@@ -351,7 +351,7 @@ namespace SOLNOTEC.SDK.Device
 
         public void establishProperties()
         {
-            this.onConsole?.Invoke(String.Format(Res.enter + Res.context, Res.prefix, this.entry.Name, this.owner));
+            this.onConsole?.Invoke(String.Format(Res.enter + Res.contextProperties, Res.prefix, this.entry.Name, this.owner));
 
             this.owner.Properties[Res.pIsLicensed] = new SOLNOTECProperty<bool>(this.owner, Res.pIsLicensed, viewOnly: true) { Value = true };
             this.owner.Properties[Res.pIsAvailable] = new SOLNOTECProperty<bool>(this.owner, Res.pIsAvailable, viewOnly: true) { Value = true };

@@ -97,7 +97,7 @@ namespace SOLNOTEC.SDK.Device
 
         // console: formats
         public const string enter = "{0}: {1}: ";
-        public const string context = "establishProperties (owner {2})";
+        public const string contextProperties = "establishProperties (owner {2})";
         public const string contextActions = "establishActions (owner {2})";
         public const string contextAttributes = "establishAttributes testing {2}, model {3}, id {4} (owner {5})";
         public const string contextUpdate = "Update {2}: licensed {3}, locked {4}, moving {5}, available {6}, jammed {7}";
