@@ -273,7 +273,7 @@ namespace SOLNOTEC.SDK.Device
 
         public void Link()
         {
-            this.onConsole?.Invoke(String.Format(Res.isInitialized, Res.prefix, this.entry.Name, this.settings.isTesting));
+            this.onConsole?.Invoke(String.Format(Res.link, Res.prefix, this.entry.Name, this.settings.isTesting));
 
             try
             {

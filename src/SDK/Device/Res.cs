@@ -101,7 +101,7 @@ namespace SOLNOTEC.SDK.Device
         public const string contextActions = "establishActions (owner {2})";
         public const string contextAttributes = "establishAttributes testing {2}, model {3}, id {4} (owner {5})";
         public const string contextUpdate = "Update {2}: licensed {3}, locked {4}, moving {5}, available {6}, jammed {7}";
-        public const string isInitialized = "{0}: {1}: Link. Testing: {2}";
+        public const string link = "{0}: {1}: Link. Testing: {2}";
         public const string toBegin = "{0}: {1}: request {2} begins, refresh in {3} ms";
         public const string toEnd = "{0}: {1}: request ends ({2}), active {3}, state {4}";
         public const string toUpdate = "{0}: {1}: report {2}, last {3}, request active {4}";
