@@ -45,7 +45,7 @@ namespace SOLNOTEC.SDK.Device
         private SOLNOTECTimer _atTimer;
         private readonly Dictionary<string, string> _users = new Dictionary<string, string>();
         private bool _usersLoaded;
-        private bool _atPaused;
+        private bool _isDisposed;
 
 
         public CPLLCSDKDeviceLock(ICPLLCOwner owner, SOLNOTECLockDevice device)
@@ -80,7 +80,7 @@ namespace SOLNOTEC.SDK.Device
             lock (this._toLock)
             {
                 // once disposed, ignore further requests
-                if (this.atPaused == true) return;
+                if (this.isDisposed == true) return;
 
                 this.toActive = true;
                 this.toState = toState;
@@ -166,10 +166,10 @@ namespace SOLNOTEC.SDK.Device
             set { this._atTimer = value; }
         }
 
-        private bool atPaused
+        private bool isDisposed
         {
-            get { return this._atPaused; }
-            set { this._atPaused = value; }
+            get { return this._isDisposed; }
+            set { this._isDisposed = value; }
         }
 
         /// <summary>
@@ -306,7 +306,7 @@ namespace SOLNOTEC.SDK.Device
             lock (this._toLock)
             {
                 // clear state variables
-                this.atPaused = true;
+                this.isDisposed = true;
                 this.toActive = false;
                 this.toState = null;
 
