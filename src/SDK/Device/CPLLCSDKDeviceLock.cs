@@ -42,7 +42,7 @@ namespace SOLNOTEC.SDK.Device
         private bool? _toState;
         private bool? _lastState;
         private DateTime _toUntil;
-        private SOLNOTECTimer _atTimer;
+        private SOLNOTECTimer _pollTimer;
         private readonly Dictionary<string, string> _users = new Dictionary<string, string>();
         private bool _usersLoaded;
         private bool _isDisposed;
@@ -99,11 +99,11 @@ namespace SOLNOTEC.SDK.Device
                 }, 30d, false, false);
                 this.toTimer = timer;
 
-                // begin AT timer that will poll the device while the delayed active state is attempting to change.
-                this.atTimer?.Dispose();
+                // begin poll timer that will poll the device while the delayed active state is attempting to change.
+                this.pollTimer?.Dispose();
                 // The poll timer is replaced on each request and disposed only here or in Dispose;
                 // toEnd leaves it running.
-                this.atTimer = new SOLNOTECTimer(this.Update, 250d, false, true);
+                this.pollTimer = new SOLNOTECTimer(this.Update, 250d, false, true);
             }
         }
         /// <summary>
@@ -160,10 +160,10 @@ namespace SOLNOTEC.SDK.Device
             set { this._toUntil = value; }
         }
 
-        private SOLNOTECTimer atTimer
+        private SOLNOTECTimer pollTimer
         {
-            get { return this._atTimer; }
-            set { this._atTimer = value; }
+            get { return this._pollTimer; }
+            set { this._pollTimer = value; }
         }
 
         private bool isDisposed
@@ -312,9 +312,9 @@ namespace SOLNOTEC.SDK.Device
 
                 // clean up any active timers
                 this.toTimer?.Dispose();
-                this.atTimer?.Dispose();
+                this.pollTimer?.Dispose();
                 this.toTimer = null;
-                this.atTimer = null;
+                this.pollTimer = null;
             }
         }
 
