@@ -332,7 +332,7 @@ namespace SOLNOTEC.SDK.Device
 
                 if (this.useUsers() == true)
                 {
-                    // The saved users slot exists only when users are kept locally; usersSave and
+                    // The saved users slot exists only when users are kept locally; usersRestore and
                     // usersPersist read and write it.
                     this.owner.nd.addSaved<string>(Res.sSavedUsers, String.Empty);
                 }
@@ -638,7 +638,7 @@ namespace SOLNOTEC.SDK.Device
                 // Loads the saved users once restoration is done, then publishes them only if the
                 // list changed.
                 if (this.useUsers() == true)
-                    this.usersSave();
+                    this.usersRestore();
                 if (this.entry.hasPinCodes == true)
                     this.usersModified();
 
@@ -836,7 +836,7 @@ namespace SOLNOTEC.SDK.Device
             try
             {
                 // restore persisted users before validating against them
-                if (this.useUsers() == true) this.usersSave();
+                if (this.useUsers() == true) this.usersRestore();
 
                 // In local mode nothing is accepted until the saved list has loaded, so new ids
                 // and pins cannot collide with users still to be restored.
@@ -882,7 +882,7 @@ namespace SOLNOTEC.SDK.Device
             try
             {
                 // restore persisted users before validating against them
-                if (this.useUsers() == true) this.usersSave();
+                if (this.useUsers() == true) this.usersRestore();
 
                 if (this.useUsers() == true && this._usersLoaded == false) return EntryUserManagementErrorCode.Other;
                 if (this.isLicensed == false) return EntryUserManagementErrorCode.Other;
@@ -920,7 +920,7 @@ namespace SOLNOTEC.SDK.Device
             try
             {
                 // restore persisted users before validating against them
-                if (this.useUsers() == true) this.usersSave();
+                if (this.useUsers() == true) this.usersRestore();
 
                 if (this.useUsers() == true && this._usersLoaded == false) return EntryUserManagementErrorCode.Other;
                 if (this.isLicensed == false) return EntryUserManagementErrorCode.Other;
@@ -968,7 +968,7 @@ namespace SOLNOTEC.SDK.Device
 
             try
             {
-                this.usersSave();
+                this.usersRestore();
 
                 this.usersModified();
             }
@@ -978,7 +978,7 @@ namespace SOLNOTEC.SDK.Device
             }
         }
 
-        private void usersSave()
+        private void usersRestore()
         {
             // Does nothing until the saved values are restored, so early calls from Update or the
             // user actions are no-ops and a later call does the load.
