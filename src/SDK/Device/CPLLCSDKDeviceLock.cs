@@ -239,7 +239,7 @@ namespace SOLNOTEC.SDK.Device
             return new DriverEntityValueRange((long)range.min, (long)range.max, (long)Math.Max(1d, range.step));
         }
 
-        private static long doorAutoLockValidate(long value, SOLNOTECRange range)
+        private static long rangeClamp(long value, SOLNOTECRange range)
         {
             // Clamps into the range. With a range of 0..180, 300 becomes 180 and -5 becomes 0. It
             // is used for the auto-lock delay, the pin attempt limit and the volume.
@@ -736,7 +736,7 @@ namespace SOLNOTEC.SDK.Device
 
             // Clamped to the device range before the license check; an out-of-range request is
             // sent as the nearest limit.
-            long seconds = doorAutoLockValidate(SOLNOTECAction.getLong(formats, Res.paramDelay), this.entry.autoLockDelay);
+            long seconds = rangeClamp(SOLNOTECAction.getLong(formats, Res.paramDelay), this.entry.autoLockDelay);
 
             this.owner.Actions[Res.aSetAutoLockDelay].returnedValue = this.isLicensed == true ? LockErrorCode.None : LockErrorCode.NoLicense;
 
@@ -770,7 +770,7 @@ namespace SOLNOTEC.SDK.Device
         {
             this.onConsole?.Invoke(Res.messageStart + this.entry.Name + Res.setAccessPinAllowedAttempts);
 
-            long limit = doorAutoLockValidate(SOLNOTECAction.getLong(formats, Res.paramAttempts), this.entry.wrongPinCodeLimit);
+            long limit = rangeClamp(SOLNOTECAction.getLong(formats, Res.paramAttempts), this.entry.wrongPinCodeLimit);
 
             this.owner.Actions[Res.aSetAccessPinAllowedAttempts].returnedValue = this.isLicensed == true ? LockErrorCode.None : LockErrorCode.NoLicense;
 
@@ -787,7 +787,7 @@ namespace SOLNOTEC.SDK.Device
         {
             this.onConsole?.Invoke(Res.messageStart + this.entry.Name + Res.setVolume);
 
-            long level = doorAutoLockValidate(SOLNOTECAction.getLong(formats, Res.paramLevel), this.entry.volume);
+            long level = rangeClamp(SOLNOTECAction.getLong(formats, Res.paramLevel), this.entry.volume);
 
             this.owner.Actions[Res.aSetVolume].returnedValue = this.isLicensed == true ? LockErrorCode.None : LockErrorCode.NoLicense;
 
