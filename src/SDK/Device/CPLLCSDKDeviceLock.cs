@@ -1182,7 +1182,7 @@ namespace SOLNOTEC.SDK.Device
             {
                 // Pins are left out of the comparison string, so changing only a pin does not
                 // republish the list.
-                sUsers = String.Join(";", this.entry.users.Select(a => a.id + "|" + a.name + "|" + a.enabled + "|" + scheduleToSting(a.schedule)));
+                sUsers = String.Join(";", this.entry.users.Select(a => a.id + "|" + a.name + "|" + a.enabled + "|" + scheduleToString(a.schedule)));
                 users = this.entry.users.Select(a => userConvert(a)).ToList();
             }
 
@@ -1199,7 +1199,7 @@ namespace SOLNOTEC.SDK.Device
             ((SOLNOTECProperty<ICollection<SOLNOTECUser>>)this.owner.Properties[Res.pUsers]).Value = users;
         }
 
-        private static string scheduleToSting(SOLNOTECLockSchedule schedule)
+        private static string scheduleToString(SOLNOTECLockSchedule schedule)
         {
             if (schedule != null)
                 return String.Format(Res.scheduleFormat, schedule.access, String.Join(Res.comma, schedule.days), schedule.startMinutes, schedule.stopMinutes, schedule.start, schedule.stop);
