@@ -243,7 +243,7 @@ namespace SOLNOTEC.SDK.Device
         {
             // Clamps into the range. With a range of 0..180, 300 becomes 180 and -5 becomes 0. It
             // is used for the auto-lock delay, the pin attempt limit and the volume.
-            return (long)Math.Max(range.min, Math.Min(range.max, (double)value));
+            return (long)Math.Max(range.min, Math.Min(range.max, value));
         }
 
         private void doorAutoLockUpdate()
@@ -279,7 +279,7 @@ namespace SOLNOTEC.SDK.Device
             {
                 establishActions();
                 establishEvents();
-                ((BaseDriverEntity)this.owner.Entity).RaiseDefinitionChangedEvent();
+                this.owner.Entity.RaiseDefinitionChangedEvent();
 
                 Update();
             }
