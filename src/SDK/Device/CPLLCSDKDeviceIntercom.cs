@@ -589,15 +589,15 @@ namespace SOLNOTEC.SDK.Device
             this.callLast = this.device.call;
             // Ringing and connected map to their own events. Any other call state, including ones
             // missing from the label table, announces EventIntercomIdle.
-            var name2 = this.device.call == SOLNOTECIntercomCall.ringing ?
+            var eventName = this.device.call == SOLNOTECIntercomCall.ringing ?
                 "EventIntercomRinging" :
                 (this.device.call == SOLNOTECIntercomCall.connected ?
                     "EventIntercomConnected" : "EventIntercomIdle");
             // Call events exist only when settings.hasEvents was true in establishEvents, so
             // otherwise nothing fires. callLast still advances, so a later enable does not replay
             // an old change.
-            if (this.owner.Events.ContainsKey(name2))
-                this.owner.Events[name2].Trigger();
+            if (this.owner.Events.ContainsKey(eventName))
+                this.owner.Events[eventName].Trigger();
         }
 
         /// <summary>
