@@ -276,7 +276,7 @@ namespace SOLNOTEC.SDK.Device
         /// Accepts a null toggle and then only logs, so Link can pass absent paging or monitoring
         /// controls.
         /// </summary>
-        void deviceLinkUI(CPLLCSDKExtensionUIToggleSwitch ui, Action<bool> answer)
+        void deviceLinkUI(CPLLCSDKExtensionUIToggleSwitch ui, Action<bool> handler)
         {
             this.onConsole?.Invoke($"CPLLCSDKDeviceIntercom.{this.device.Name}.deviceLinkUI()");
 
@@ -285,7 +285,7 @@ namespace SOLNOTEC.SDK.Device
 
             ui.onConsole = this.onConsoleAction;
             ui.onException += this.onException;
-            ui.onValueChanged += answer;
+            ui.onValueChanged += handler;
         }
 
         /// <summary>
