@@ -42,10 +42,10 @@ namespace SOLNOTEC.SDK.Device
         private bool? _toState;
         private bool? _lastState;
         private DateTime _toUntil;
-        private SOLNOTECTimer _atTimer;
+        private SOLNOTECTimer _pollTimer;
         private readonly Dictionary<string, string> _users = new Dictionary<string, string>();
         private bool _usersLoaded;
-        private bool _atPaused;
+        private bool _isDisposed;
 
 
         public CPLLCSDKDeviceLock(ICPLLCOwner owner, SOLNOTECLockDevice device)
@@ -80,7 +80,7 @@ namespace SOLNOTEC.SDK.Device
             lock (this._toLock)
             {
                 // once disposed, ignore further requests
-                if (this.atPaused == true) return;
+                if (this.isDisposed == true) return;
 
                 this.toActive = true;
                 this.toState = toState;
@@ -99,11 +99,11 @@ namespace SOLNOTEC.SDK.Device
                 }, 30d, false, false);
                 this.toTimer = timer;
 
-                // begin AT timer that will poll the device while the delayed active state is attempting to change.
-                this.atTimer?.Dispose();
+                // begin poll timer that will poll the device while the delayed active state is attempting to change.
+                this.pollTimer?.Dispose();
                 // The poll timer is replaced on each request and disposed only here or in Dispose;
                 // toEnd leaves it running.
-                this.atTimer = new SOLNOTECTimer(this.Update, 250d, false, true);
+                this.pollTimer = new SOLNOTECTimer(this.Update, 250d, false, true);
             }
         }
         /// <summary>
@@ -160,16 +160,16 @@ namespace SOLNOTEC.SDK.Device
             set { this._toUntil = value; }
         }
 
-        private SOLNOTECTimer atTimer
+        private SOLNOTECTimer pollTimer
         {
-            get { return this._atTimer; }
-            set { this._atTimer = value; }
+            get { return this._pollTimer; }
+            set { this._pollTimer = value; }
         }
 
-        private bool atPaused
+        private bool isDisposed
         {
-            get { return this._atPaused; }
-            set { this._atPaused = value; }
+            get { return this._isDisposed; }
+            set { this._isDisposed = value; }
         }
 
         /// <summary>
@@ -239,11 +239,11 @@ namespace SOLNOTEC.SDK.Device
             return new DriverEntityValueRange((long)range.min, (long)range.max, (long)Math.Max(1d, range.step));
         }
 
-        private static long doorAutoLockValidate(long value, SOLNOTECRange range)
+        private static long rangeClamp(long value, SOLNOTECRange range)
         {
             // Clamps into the range. With a range of 0..180, 300 becomes 180 and -5 becomes 0. It
             // is used for the auto-lock delay, the pin attempt limit and the volume.
-            return (long)Math.Max(range.min, Math.Min(range.max, (double)value));
+            return (long)Math.Max(range.min, Math.Min(range.max, value));
         }
 
         private void doorAutoLockUpdate()
@@ -273,19 +273,19 @@ namespace SOLNOTEC.SDK.Device
 
         public void Link()
         {
-            this.onConsole?.Invoke(String.Format(Res.isInitialized, Res.prefix, this.entry.Name, this.settings.isTesting));
+            this.onConsole?.Invoke(String.Format(Res.link, Res.prefix, this.entry.Name, this.settings.isTesting));
 
             try
             {
                 establishActions();
                 establishEvents();
-                ((BaseDriverEntity)this.owner.Entity).RaiseDefinitionChangedEvent();
+                this.owner.Entity.RaiseDefinitionChangedEvent();
 
                 Update();
             }
             catch (Exception ex)
             {
-                this.onException?.Invoke(Res.tryCatch + this.entry.Name + Res.handleInitialization, ex);
+                this.onException?.Invoke(Res.messageStart + this.entry.Name + Res.handleInitialization, ex);
             }
         }
 
@@ -298,7 +298,7 @@ namespace SOLNOTEC.SDK.Device
 
         public void Dispose()
         {
-            this.onConsole?.Invoke(Res.tryCatch + this.entry.Name + Res.dispose);
+            this.onConsole?.Invoke(Res.messageStart + this.entry.Name + Res.dispose);
 
             // stop polling the converged platform owner entity
             this.owner.stopPolling();
@@ -306,15 +306,15 @@ namespace SOLNOTEC.SDK.Device
             lock (this._toLock)
             {
                 // clear state variables
-                this.atPaused = true;
+                this.isDisposed = true;
                 this.toActive = false;
                 this.toState = null;
 
                 // clean up any active timers
                 this.toTimer?.Dispose();
-                this.atTimer?.Dispose();
+                this.pollTimer?.Dispose();
                 this.toTimer = null;
-                this.atTimer = null;
+                this.pollTimer = null;
             }
         }
 
@@ -322,7 +322,7 @@ namespace SOLNOTEC.SDK.Device
         {
             try
             {
-                this.onConsole?.Invoke(String.Format(Res.enter + Res.contextAlt, Res.prefix, this.entry.Name, this.owner.isTesting, this.entry.Model, this.entry.ID, this.owner));
+                this.onConsole?.Invoke(String.Format(Res.enter + Res.contextAttributes, Res.prefix, this.entry.Name, this.owner.isTesting, this.entry.Model, this.entry.ID, this.owner));
 
                 this.owner.beginExtension(alertRemoval: false, includeStatus: false);
                 this.owner.config.addStep(Res.mStep);
@@ -332,7 +332,7 @@ namespace SOLNOTEC.SDK.Device
 
                 if (this.useUsers() == true)
                 {
-                    // The saved users slot exists only when users are kept locally; usersSave and
+                    // The saved users slot exists only when users are kept locally; usersRestore and
                     // usersPersist read and write it.
                     this.owner.config.addSaved<string>(Res.sSavedUsers, String.Empty);
                 }
@@ -341,7 +341,7 @@ namespace SOLNOTEC.SDK.Device
             }
             catch (Exception ex)
             {
-                this.onException?.Invoke(Res.tryCatch + this.entry.Name + Res.establishAttributes, ex);
+                this.onException?.Invoke(Res.messageStart + this.entry.Name + Res.establishAttributes, ex);
             }
         }
 
@@ -351,7 +351,7 @@ namespace SOLNOTEC.SDK.Device
 
         public void establishProperties()
         {
-            this.onConsole?.Invoke(String.Format(Res.enter + Res.context, Res.prefix, this.entry.Name, this.owner));
+            this.onConsole?.Invoke(String.Format(Res.enter + Res.contextProperties, Res.prefix, this.entry.Name, this.owner));
 
             this.owner.Properties[Res.pIsLicensed] = new SOLNOTECProperty<bool>(this.owner, Res.pIsLicensed, viewOnly: true) { Value = true };
             this.owner.Properties[Res.pIsAvailable] = new SOLNOTECProperty<bool>(this.owner, Res.pIsAvailable, viewOnly: true) { Value = true };
@@ -415,7 +415,7 @@ namespace SOLNOTEC.SDK.Device
             this.owner.Actions[Res.tryMove].AddReturn<LockErrorCode>();
 
             this.owner.Actions[Res.tryMove].Create();
-            this.owner.Actions[Res.tryMove].onExecuted += this.open;
+            this.owner.Actions[Res.tryMove].onExecuted += this.setLock;
             #endregion
 
             #region action - unlock
@@ -427,7 +427,7 @@ namespace SOLNOTEC.SDK.Device
             this.owner.Actions[Res.tryHold].AddReturn<LockErrorCode>();
 
             this.owner.Actions[Res.tryHold].Create();
-            this.owner.Actions[Res.tryHold].onExecuted += this.close;
+            this.owner.Actions[Res.tryHold].onExecuted += this.setUnlock;
             #endregion
 
             if (this.entry.hasAutoLock == true)
@@ -516,7 +516,7 @@ namespace SOLNOTEC.SDK.Device
 
         private void establishAccessPinUser()
         {
-            this.onConsole?.Invoke(Res.tryCatch + this.entry.Name + Res.establishAccessPinUser);
+            this.onConsole?.Invoke(Res.messageStart + this.entry.Name + Res.establishAccessPinUser);
 
             #region action - add user
 
@@ -592,13 +592,13 @@ namespace SOLNOTEC.SDK.Device
         {
             try
             {
-                this.onConsole?.Invoke(Res.tryCatch + this.entry.Name + Res.startPolling);
+                this.onConsole?.Invoke(Res.messageStart + this.entry.Name + Res.startPolling);
 
                 this.owner.startPolling();
             }
             catch (Exception ex)
             {
-                this.onException?.Invoke(Res.tryCatch + this.entry.Name + Res.startPolling, ex);
+                this.onException?.Invoke(Res.messageStart + this.entry.Name + Res.startPolling, ex);
             }
         }
 
@@ -610,7 +610,7 @@ namespace SOLNOTEC.SDK.Device
             }
             catch (Exception ex)
             {
-                this.onException?.Invoke(Res.tryCatch + this.entry.Name + Res.updateFailed, ex);
+                this.onException?.Invoke(Res.messageStart + this.entry.Name + Res.updateFailed, ex);
             }
         }
 
@@ -638,7 +638,7 @@ namespace SOLNOTEC.SDK.Device
                 // Loads the saved users once restoration is done, then publishes them only if the
                 // list changed.
                 if (this.useUsers() == true)
-                    this.usersSave();
+                    this.usersRestore();
                 if (this.entry.hasPinCodes == true)
                     this.usersModified();
 
@@ -676,13 +676,13 @@ namespace SOLNOTEC.SDK.Device
             }
             catch (Exception ex)
             {
-                this.onException?.Invoke(Res.tryCatch + this.entry.Name + Res.update, ex);
+                this.onException?.Invoke(Res.messageStart + this.entry.Name + Res.update, ex);
             }
         }
 
-        private void open(string sValueNew, IDictionary<string, DriverEntityValue> formats)
+        private void setLock(string sValueNew, IDictionary<string, DriverEntityValue> formats)
         {
-            this.onConsole?.Invoke(Res.tryCatch + this.entry.Name + Res.open);
+            this.onConsole?.Invoke(Res.messageStart + this.entry.Name + Res.setLock);
 
             // The result is set before the license check so the caller always receives a code.
             this.owner.Actions[Res.tryMove].returnedValue = this.isLicensed == true ? LockErrorCode.None : LockErrorCode.NoLicense;
@@ -696,9 +696,9 @@ namespace SOLNOTEC.SDK.Device
             this.toBegin(true);
         }
 
-        private void close(string sValueNew, IDictionary<string, DriverEntityValue> formats)
+        private void setUnlock(string sValueNew, IDictionary<string, DriverEntityValue> formats)
         {
-            this.onConsole?.Invoke(Res.tryCatch + this.entry.Name + Res.close);
+            this.onConsole?.Invoke(Res.messageStart + this.entry.Name + Res.setUnlock);
 
             this.owner.Actions[Res.tryHold].returnedValue = this.isLicensed == true ? LockErrorCode.None : LockErrorCode.NoLicense;
 
@@ -713,7 +713,7 @@ namespace SOLNOTEC.SDK.Device
 
         private void setAutoLockEnabled(string sValueNew, IDictionary<string, DriverEntityValue> formats)
         {
-            this.onConsole?.Invoke(Res.tryCatch + this.entry.Name + Res.setAutoLockEnabled);
+            this.onConsole?.Invoke(Res.messageStart + this.entry.Name + Res.setAutoLockEnabled);
 
             bool enable = SOLNOTECAction.getBool(formats, Res.paramEnable);
 
@@ -732,11 +732,11 @@ namespace SOLNOTEC.SDK.Device
 
         private void setAutoLockDelay(string sValueNew, IDictionary<string, DriverEntityValue> formats)
         {
-            this.onConsole?.Invoke(Res.tryCatch + this.entry.Name + Res.setAutoLockDelay);
+            this.onConsole?.Invoke(Res.messageStart + this.entry.Name + Res.setAutoLockDelay);
 
             // Clamped to the device range before the license check; an out-of-range request is
             // sent as the nearest limit.
-            long seconds = doorAutoLockValidate(SOLNOTECAction.getLong(formats, Res.paramDelay), this.entry.autoLockDelay);
+            long seconds = rangeClamp(SOLNOTECAction.getLong(formats, Res.paramDelay), this.entry.autoLockDelay);
 
             this.owner.Actions[Res.aSetAutoLockDelay].returnedValue = this.isLicensed == true ? LockErrorCode.None : LockErrorCode.NoLicense;
 
@@ -751,7 +751,7 @@ namespace SOLNOTEC.SDK.Device
 
         private void setPrivacyModeEnabled(string sValueNew, IDictionary<string, DriverEntityValue> formats)
         {
-            this.onConsole?.Invoke(Res.tryCatch + this.entry.Name + Res.setPrivacyModeEnabled);
+            this.onConsole?.Invoke(Res.messageStart + this.entry.Name + Res.setPrivacyModeEnabled);
 
             bool isEnabled = SOLNOTECAction.getBool(formats, Res.paramEnable);
 
@@ -768,9 +768,9 @@ namespace SOLNOTEC.SDK.Device
 
         private void setAccessPinAllowedAttempts(string sValueNew, IDictionary<string, DriverEntityValue> formats)
         {
-            this.onConsole?.Invoke(Res.tryCatch + this.entry.Name + Res.setAccessPinAllowedAttempts);
+            this.onConsole?.Invoke(Res.messageStart + this.entry.Name + Res.setAccessPinAllowedAttempts);
 
-            long limit = doorAutoLockValidate(SOLNOTECAction.getLong(formats, Res.paramAttempts), this.entry.wrongPinCodeLimit);
+            long limit = rangeClamp(SOLNOTECAction.getLong(formats, Res.paramAttempts), this.entry.wrongPinCodeLimit);
 
             this.owner.Actions[Res.aSetAccessPinAllowedAttempts].returnedValue = this.isLicensed == true ? LockErrorCode.None : LockErrorCode.NoLicense;
 
@@ -785,9 +785,9 @@ namespace SOLNOTEC.SDK.Device
 
         private void setVolume(string sValueNew, IDictionary<string, DriverEntityValue> formats)
         {
-            this.onConsole?.Invoke(Res.tryCatch + this.entry.Name + Res.setVolume);
+            this.onConsole?.Invoke(Res.messageStart + this.entry.Name + Res.setVolume);
 
-            long level = doorAutoLockValidate(SOLNOTECAction.getLong(formats, Res.paramLevel), this.entry.volume);
+            long level = rangeClamp(SOLNOTECAction.getLong(formats, Res.paramLevel), this.entry.volume);
 
             this.owner.Actions[Res.aSetVolume].returnedValue = this.isLicensed == true ? LockErrorCode.None : LockErrorCode.NoLicense;
 
@@ -836,7 +836,7 @@ namespace SOLNOTEC.SDK.Device
             try
             {
                 // restore persisted users before validating against them
-                if (this.useUsers() == true) this.usersSave();
+                if (this.useUsers() == true) this.usersRestore();
 
                 // In local mode nothing is accepted until the saved list has loaded, so new ids
                 // and pins cannot collide with users still to be restored.
@@ -870,7 +870,7 @@ namespace SOLNOTEC.SDK.Device
             }
             catch (Exception ex)
             {
-                this.onException?.Invoke(Res.tryCatch + this.entry.Name + Res.userAddFailed, ex);
+                this.onException?.Invoke(Res.messageStart + this.entry.Name + Res.userAddFailed, ex);
                 return EntryUserManagementErrorCode.Other;
             }
         }
@@ -882,7 +882,7 @@ namespace SOLNOTEC.SDK.Device
             try
             {
                 // restore persisted users before validating against them
-                if (this.useUsers() == true) this.usersSave();
+                if (this.useUsers() == true) this.usersRestore();
 
                 if (this.useUsers() == true && this._usersLoaded == false) return EntryUserManagementErrorCode.Other;
                 if (this.isLicensed == false) return EntryUserManagementErrorCode.Other;
@@ -905,7 +905,7 @@ namespace SOLNOTEC.SDK.Device
             }
             catch (Exception ex)
             {
-                this.onException?.Invoke(Res.tryCatch + this.entry.Name + Res.userRemoveFailed, ex);
+                this.onException?.Invoke(Res.messageStart + this.entry.Name + Res.userRemoveFailed, ex);
                 return EntryUserManagementErrorCode.Other;
             }
         }
@@ -920,7 +920,7 @@ namespace SOLNOTEC.SDK.Device
             try
             {
                 // restore persisted users before validating against them
-                if (this.useUsers() == true) this.usersSave();
+                if (this.useUsers() == true) this.usersRestore();
 
                 if (this.useUsers() == true && this._usersLoaded == false) return EntryUserManagementErrorCode.Other;
                 if (this.isLicensed == false) return EntryUserManagementErrorCode.Other;
@@ -948,7 +948,7 @@ namespace SOLNOTEC.SDK.Device
             }
             catch (Exception ex)
             {
-                this.onException?.Invoke(Res.tryCatch + this.entry.Name + Res.userModifyFailed, ex);
+                this.onException?.Invoke(Res.messageStart + this.entry.Name + Res.userModifyFailed, ex);
                 return EntryUserManagementErrorCode.Other;
             }
         }
@@ -968,17 +968,17 @@ namespace SOLNOTEC.SDK.Device
 
             try
             {
-                this.usersSave();
+                this.usersRestore();
 
                 this.usersModified();
             }
             catch (Exception ex)
             {
-                this.onException?.Invoke(Res.tryCatch + this.entry.Name + Res.usersLoad, ex);
+                this.onException?.Invoke(Res.messageStart + this.entry.Name + Res.usersLoad, ex);
             }
         }
 
-        private void usersSave()
+        private void usersRestore()
         {
             // Does nothing until the saved values are restored, so early calls from Update or the
             // user actions are no-ops and a later call does the load.
@@ -986,7 +986,7 @@ namespace SOLNOTEC.SDK.Device
 
             string sValue = this.owner.config.getSaved<string>(Res.sSavedUsers, String.Empty) ?? String.Empty;
 
-            this.onConsole?.Invoke(Res.tryCatch + this.entry.Name + Res.usersLoaded + usersMask(sValue) + Res.quote);
+            this.onConsole?.Invoke(Res.messageStart + this.entry.Name + Res.usersLoaded + usersMask(sValue) + Res.quote);
 
             lock (this._users)
             {
@@ -1028,7 +1028,7 @@ namespace SOLNOTEC.SDK.Device
             }
 
             // once a change is made to the list post the entire users list to converged platform entity property
-            this.onConsole?.Invoke(Res.tryCatch + this.entry.Name + Res.usersPersist + usersMask(sSave) + Res.quote);
+            this.onConsole?.Invoke(Res.messageStart + this.entry.Name + Res.usersPersist + usersMask(sSave) + Res.quote);
 
             // The whole list is rewritten on every change.
             this.owner.config.storeSaved<string>(Res.sSavedUsers, sSave);
@@ -1066,7 +1066,7 @@ namespace SOLNOTEC.SDK.Device
 
         private EntryUserManagementErrorCode userAddLocal(SOLNOTECLockUser user, string sPin)
         {
-            this.onConsole?.Invoke(Res.tryCatch + this.entry.Name + Res.userAdd + user.name);
+            this.onConsole?.Invoke(Res.messageStart + this.entry.Name + Res.userAdd + user.name);
 
             // A whitespace name is rejected here. The add action defaults a missing name to empty,
             // so a nameless add returns Other in local mode.
@@ -1096,7 +1096,7 @@ namespace SOLNOTEC.SDK.Device
 
         private EntryUserManagementErrorCode userRemoveLocal(string id)
         {
-            this.onConsole?.Invoke(Res.tryCatch + this.entry.Name + Res.userRemove + id);
+            this.onConsole?.Invoke(Res.messageStart + this.entry.Name + Res.userRemove + id);
 
             lock (this._users)
             {
@@ -1182,7 +1182,7 @@ namespace SOLNOTEC.SDK.Device
             {
                 // Pins are left out of the comparison string, so changing only a pin does not
                 // republish the list.
-                sUsers = String.Join(";", this.entry.users.Select(a => a.id + "|" + a.name + "|" + a.enabled + "|" + scheduleToSting(a.schedule)));
+                sUsers = String.Join(";", this.entry.users.Select(a => a.id + "|" + a.name + "|" + a.enabled + "|" + scheduleToString(a.schedule)));
                 users = this.entry.users.Select(a => userConvert(a)).ToList();
             }
 
@@ -1199,7 +1199,7 @@ namespace SOLNOTEC.SDK.Device
             ((SOLNOTECProperty<ICollection<SOLNOTECUser>>)this.owner.Properties[Res.pUsers]).Value = users;
         }
 
-        private static string scheduleToSting(SOLNOTECLockSchedule schedule)
+        private static string scheduleToString(SOLNOTECLockSchedule schedule)
         {
             if (schedule != null)
                 return String.Format(Res.scheduleFormat, schedule.access, String.Join(Res.comma, schedule.days), schedule.startMinutes, schedule.stopMinutes, schedule.start, schedule.stop);

@@ -64,14 +64,14 @@ namespace SOLNOTEC.SDK.Device
 
         // console: prefix, joining texts and causes
         public const string prefix = "CPLLCSDKDeviceLock";
-        public const string tryCatch = prefix + ": ";
+        public const string messageStart = prefix + ": ";
         public const string quote = "\"";
         public const string comma = ",";
         public const string toExpired = "expired";
         public const string notAvailable = "not available";
         public const string requestJammed = "jammed";
 
-        // console: tryCatch + name + one of these
+        // console: messageStart + name + one of these
         public const string dispose = ": Dispose";
         public const string handleInitialization = ": handleInitialization";
         public const string establishAttributes = ": establishAttributes";
@@ -79,8 +79,8 @@ namespace SOLNOTEC.SDK.Device
         public const string startPolling = ": startPolling";
         public const string update = ": Update";
         public const string updateFailed = ": update";
-        public const string open = ": lock";
-        public const string close = ": unlock";
+        public const string setLock = ": lock";
+        public const string setUnlock = ": unlock";
         public const string setAutoLockEnabled = ": setAutoLockEnabled";
         public const string setAutoLockDelay = ": setAutoLockDelay";
         public const string setPrivacyModeEnabled = ": setPrivacyModeEnabled";
@@ -97,11 +97,11 @@ namespace SOLNOTEC.SDK.Device
 
         // console: formats
         public const string enter = "{0}: {1}: ";
-        public const string context = "establishProperties (owner {2})";
+        public const string contextProperties = "establishProperties (owner {2})";
         public const string contextActions = "establishActions (owner {2})";
-        public const string contextAlt = "establishAttributes testing {2}, model {3}, id {4} (owner {5})";
+        public const string contextAttributes = "establishAttributes testing {2}, model {3}, id {4} (owner {5})";
         public const string contextUpdate = "Update {2}: licensed {3}, locked {4}, moving {5}, available {6}, jammed {7}";
-        public const string isInitialized = "{0}: {1}: Link. Testing: {2}";
+        public const string link = "{0}: {1}: Link. Testing: {2}";
         public const string toBegin = "{0}: {1}: request {2} begins, refresh in {3} ms";
         public const string toEnd = "{0}: {1}: request ends ({2}), active {3}, state {4}";
         public const string toUpdate = "{0}: {1}: report {2}, last {3}, request active {4}";
