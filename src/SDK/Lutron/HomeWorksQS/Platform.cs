@@ -123,7 +123,7 @@ namespace SOLNOTEC.SDK.Lutron.HomeWorksQS {
             try {
 
                 // Link done
-                if (stepId == "Link") {
+                if (stepId == Definitions.Step.RECONNECT) {
                     return null;
                 }
 
