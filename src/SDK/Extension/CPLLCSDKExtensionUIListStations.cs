@@ -7,7 +7,6 @@ using Crestron.DeviceDrivers.EntityModel.Data;
 
 using SOLNOTEC.SDK.Extension;
 using SOLNOTEC.BaseClass;
-using Dep = SOLNOTEC.BaseClass.SOLNOTECIntercomStation;
 
 namespace SOLNOTEC.SDK.Extension
 {
@@ -34,7 +33,7 @@ namespace SOLNOTEC.SDK.Extension
 
         private CPLLCSDKExtensionUIListStatusButton mButtons;
 
-        private List<Dep> mStations = new List<Dep>();
+        private List<SOLNOTECIntercomStation> mStations = new List<SOLNOTECIntercomStation>();
         /// <summary>
         /// Indexed by privilege mask: bit 1 adds Page and bit 2 adds Monitor. Slot 3 offers Call,
         /// Page, Monitor.
@@ -44,13 +43,13 @@ namespace SOLNOTEC.SDK.Extension
         /// Holds every non-null station, including those past cLimit, so find can still resolve
         /// them by name or id.
         /// </summary>
-        private List<Dep>                             mMenu    = new List<Dep>();
+        private List<SOLNOTECIntercomStation>                             mMenu    = new List<SOLNOTECIntercomStation>();
         /// <summary>
         /// Privilege mask per shown station, parallel to mStations. It picks each button's
         /// selector.
         /// </summary>
         private List<int>                             mLinks   = new List<int>();
-        private Dep                                   mChoice  = null;
+        private SOLNOTECIntercomStation                                   mChoice  = null;
         /// <summary>
         /// Set by establishActions. Until then listStations must not rebuild the actions.
         /// </summary>
@@ -141,7 +140,7 @@ namespace SOLNOTEC.SDK.Extension
                 mSelectors[ (i) ].Link(isTesting);
             }
         }
-        public Dep find(string name)
+        public SOLNOTECIntercomStation find(string name)
         {
             onConsole?.Invoke(Id + " " + Index + " " + name);
 
@@ -155,12 +154,12 @@ namespace SOLNOTEC.SDK.Extension
             return mMenu.FirstOrDefault(x => name.Equals(getName(x), StringComparison.OrdinalIgnoreCase))
                 ?? mMenu.FirstOrDefault(x => name.Equals(x.id, StringComparison.OrdinalIgnoreCase));
         }
-        private static string getName(Dep station)
+        private static string getName(SOLNOTECIntercomStation station)
         {
             // A blank name falls back to the id, so every station shows a label.
             return !string.IsNullOrWhiteSpace(station.name) ? station.name.Trim() : station.id;
         }
-        private int Privilege(Dep station)
+        private int Privilege(SOLNOTECIntercomStation station)
         {
             onConsole?.Invoke(Id + " " + Index + " " + station.id);
 
@@ -168,17 +167,17 @@ namespace SOLNOTEC.SDK.Extension
             // station.canMonitor but canMonitor false gives 1, not 3.
             return ( station.canPage ? 1 : 0 ) | ( mCanMonitor && station.canMonitor ? 2 : 0 );
         }
-        public bool setStations(IEnumerable<Dep> stations)
+        public bool setStations(IEnumerable<SOLNOTECIntercomStation> stations)
         {
             // Nulls are dropped. Named stations come before unnamed ones, and the input order is
             // kept inside each group.
-            List<Dep> menu = ( stations ?? Enumerable.Empty<Dep>() ).Where(x => x != null)
+            List<SOLNOTECIntercomStation> menu = ( stations ?? Enumerable.Empty<SOLNOTECIntercomStation>() ).Where(x => x != null)
                     .Select((x, i) => new { Station = x, Index = i })
                     .OrderBy(a => string.IsNullOrWhiteSpace(a.Station.name) ? 1 : 0)
                     .ThenBy(a => a.Index)
                     .Select(a => a.Station)
                     .ToList();
-            List<Dep> pages = menu.Take(cLimit).ToList();
+            List<SOLNOTECIntercomStation> pages = menu.Take(cLimit).ToList();
             List<int>  links = pages.Select(x => Privilege(x)).ToList();
 
             onConsole?.Invoke(string.Format("{0} {1} ({2} {3} {4})", Id, Index, pages.Count, mStations.Count, menu.Count));
@@ -319,7 +318,7 @@ namespace SOLNOTEC.SDK.Extension
         {
             onConsole?.Invoke(string.Format("{0} {1} ({2} {3})", Id, Index, action, station));
             // Sequence actions pass a name or id from the full list, not a button index.
-            Dep mark = find(station);
+            SOLNOTECIntercomStation mark = find(station);
             if (mark == null)
             {
                 onConsole?.Invoke(Id + " " + Index + " Station not found: " + station);
@@ -327,7 +326,7 @@ namespace SOLNOTEC.SDK.Extension
             }
             command(mark, action);
         }
-        public void command(Dep station, SOLNOTECIntercomAction action)
+        public void command(SOLNOTECIntercomStation station, SOLNOTECIntercomAction action)
         {
             onConsole?.Invoke(string.Format("{0} {1} ({2} {3} {4})", Id, Index, station, action, isActive));
 
