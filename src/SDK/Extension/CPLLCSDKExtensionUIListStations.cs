@@ -287,24 +287,24 @@ namespace SOLNOTEC.SDK.Extension
             // mask.
             mSelectors[mLinks[ (index) ] ].setTitle(getName(mChoice));
         }
-        private void listSelect(int button, int action)
+        private void listSelect(int mask, int action)
         {
-            onConsole?.Invoke(string.Format("{0} {1} ({2} {3} {4})", Id, Index, button, action, mChoice));
+            onConsole?.Invoke(string.Format("{0} {1} ({2} {3} {4})", Id, Index, mask, action, mChoice));
 
             // A selector choice made before any station button press does nothing.
             if (mChoice == null)
             {
                 return;
             }
-            // button is the selector's privilege mask. The list mirrors the choice order added in
+            // mask is the selector's privilege mask. The list mirrors the choice order added in
             // the constructor, so action indexes into it.
             List<SOLNOTECIntercomAction> act = new List<SOLNOTECIntercomAction> { SOLNOTECIntercomAction.call };
             {
-                if ((button & 1) != 0)
+                if ((mask & 1) != 0)
                 {
                     act.Add(SOLNOTECIntercomAction.page);
                 }
-                if ((button & 2) != 0)
+                if ((mask & 2) != 0)
                 {
                     act.Add(SOLNOTECIntercomAction.monitor);
                 }
