@@ -132,10 +132,10 @@ namespace SOLNOTEC.SDK.Extension
 
             for (int i = 0; i < mSelectors.Length; i++)
             {
-                int  id = i;
+                int  mask = i;
                 mSelectors[ (i) ].onConsole       = SOLNOTECDebugConsole;
                 mSelectors[ (i) ].onException     = onException;
-                mSelectors[ (i) ].onButtonPressed = (menu) => listSelect(id, menu);
+                mSelectors[ (i) ].onButtonPressed = (menu) => listSelect(mask, menu);
 
                 mSelectors[ (i) ].Link(isTesting);
             }
