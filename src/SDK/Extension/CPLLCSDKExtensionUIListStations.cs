@@ -135,7 +135,7 @@ namespace SOLNOTEC.SDK.Extension
                 int  mask = i;
                 mSelectors[ (i) ].onConsole       = SOLNOTECDebugConsole;
                 mSelectors[ (i) ].onException     = onException;
-                mSelectors[ (i) ].onButtonPressed = (menu) => listSelect(mask, menu);
+                mSelectors[ (i) ].onButtonPressed = (choice) => listSelect(mask, choice);
 
                 mSelectors[ (i) ].Link(isTesting);
             }
