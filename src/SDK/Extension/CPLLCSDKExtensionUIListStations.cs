@@ -48,7 +48,7 @@ namespace SOLNOTEC.SDK.Extension
         /// Privilege mask per shown station, parallel to mStations. It picks each button's
         /// selector.
         /// </summary>
-        private List<int>                             mLinks   = new List<int>();
+        private List<int>                             mPrivileges   = new List<int>();
         private SOLNOTECIntercomStation                                   mChoice  = null;
         /// <summary>
         /// Set by establishActions. Until then listStations must not rebuild the actions.
@@ -190,15 +190,15 @@ namespace SOLNOTEC.SDK.Extension
             // The choice list is rebuilt only when the shown names change. A privilege-only change
             // just re-targets the selectors.
             bool resetChoice = !pages.Select(x => getName(x)).SequenceEqual(mStations.Select(x => getName(x)));
-            bool resetMenu   = pages.Count != mStations.Count || !links.SequenceEqual(mLinks);
+            bool resetMenu   = pages.Count != mStations.Count || !links.SequenceEqual(mPrivileges);
             mStations = pages;
-            mLinks   = links;
-            // Must come before the loop below, which indexes Buttons and mLinks by the shown
+            mPrivileges   = links;
+            // Must come before the loop below, which indexes Buttons and mPrivileges by the shown
             // stations.
             mButtons.setCount(mStations.Count);
             for (int i = 0; i < mStations.Count; i++)
             {
-                mButtons.Buttons[i].Value.navigation = mSelectors[mLinks[i] ].Show;
+                mButtons.Buttons[i].Value.navigation = mSelectors[mPrivileges[i] ].Show;
             }
             listStatuses();
             if (resetChoice)
@@ -285,7 +285,7 @@ namespace SOLNOTEC.SDK.Extension
             mChoice = mStations[ (index) ];
             // Titles the selector that this station's button opens, which is the one chosen by its
             // mask.
-            mSelectors[mLinks[ (index) ] ].setTitle(getName(mChoice));
+            mSelectors[mPrivileges[ (index) ] ].setTitle(getName(mChoice));
         }
         private void listSelect(int mask, int action)
         {
@@ -378,7 +378,7 @@ namespace SOLNOTEC.SDK.Extension
             for (int i = 0; i < mSelectors.Length; i++)
             {
                 // Only selectors that some shown station can open are emitted.
-                if (mLinks.Contains(i))
+                if (mPrivileges.Contains(i))
                 {
                     create += mSelectors[i].createUI(indent);
                 }
