@@ -178,7 +178,7 @@ namespace SOLNOTEC.SDK.Extension
                     .Select(a => a.Station)
                     .ToList();
             List<SOLNOTECIntercomStation> pages = menu.Take(cLimit).ToList();
-            List<int>  links = pages.Select(x => Privilege(x)).ToList();
+            List<int>  privileges = pages.Select(x => Privilege(x)).ToList();
 
             onConsole?.Invoke(string.Format("{0} {1} ({2} {3} {4})", Id, Index, pages.Count, mStations.Count, menu.Count));
 
@@ -190,9 +190,9 @@ namespace SOLNOTEC.SDK.Extension
             // The choice list is rebuilt only when the shown names change. A privilege-only change
             // just re-targets the selectors.
             bool resetChoice = !pages.Select(x => getName(x)).SequenceEqual(mStations.Select(x => getName(x)));
-            bool resetMenu   = pages.Count != mStations.Count || !links.SequenceEqual(mPrivileges);
+            bool resetMenu   = pages.Count != mStations.Count || !privileges.SequenceEqual(mPrivileges);
             mStations = pages;
-            mPrivileges   = links;
+            mPrivileges   = privileges;
             // Must come before the loop below, which indexes Buttons and mPrivileges by the shown
             // stations.
             mButtons.setCount(mStations.Count);
