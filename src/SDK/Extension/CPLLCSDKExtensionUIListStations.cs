@@ -43,7 +43,7 @@ namespace SOLNOTEC.SDK.Extension
         /// Holds every non-null station, including those past cLimit, so find can still resolve
         /// them by name or id.
         /// </summary>
-        private List<SOLNOTECIntercomStation>                             mMenu    = new List<SOLNOTECIntercomStation>();
+        private List<SOLNOTECIntercomStation>                             mAllStations    = new List<SOLNOTECIntercomStation>();
         /// <summary>
         /// Privilege mask per shown station, parallel to mStations. It picks each button's
         /// selector.
@@ -151,8 +151,8 @@ namespace SOLNOTEC.SDK.Extension
             name = name.Trim();
             // A display-name match wins over an id match, so a station whose id equals another's
             // name is reachable only by its own name.
-            return mMenu.FirstOrDefault(x => name.Equals(getName(x), StringComparison.OrdinalIgnoreCase))
-                ?? mMenu.FirstOrDefault(x => name.Equals(x.id, StringComparison.OrdinalIgnoreCase));
+            return mAllStations.FirstOrDefault(x => name.Equals(getName(x), StringComparison.OrdinalIgnoreCase))
+                ?? mAllStations.FirstOrDefault(x => name.Equals(x.id, StringComparison.OrdinalIgnoreCase));
         }
         private static string getName(SOLNOTECIntercomStation station)
         {
@@ -186,7 +186,7 @@ namespace SOLNOTEC.SDK.Extension
             {
                 onConsole?.Invoke(string.Format("{0} {1} (Truncated {2} Of {3})", Id, Index, cLimit, menu.Count));                
             }
-            mMenu = menu;
+            mAllStations = menu;
             // The choice list is rebuilt only when the shown names change. A privilege-only change
             // just re-targets the selectors.
             bool resetChoice = !pages.Select(x => getName(x)).SequenceEqual(mStations.Select(x => getName(x)));
