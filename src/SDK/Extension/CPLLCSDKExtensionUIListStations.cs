@@ -171,22 +171,22 @@ namespace SOLNOTEC.SDK.Extension
         {
             // Nulls are dropped. Named stations come before unnamed ones, and the input order is
             // kept inside each group.
-            List<SOLNOTECIntercomStation> menu = ( stations ?? Enumerable.Empty<SOLNOTECIntercomStation>() ).Where(x => x != null)
+            List<SOLNOTECIntercomStation> allStations = ( stations ?? Enumerable.Empty<SOLNOTECIntercomStation>() ).Where(x => x != null)
                     .Select((x, i) => new { Station = x, Index = i })
                     .OrderBy(a => string.IsNullOrWhiteSpace(a.Station.name) ? 1 : 0)
                     .ThenBy(a => a.Index)
                     .Select(a => a.Station)
                     .ToList();
-            List<SOLNOTECIntercomStation> pages = menu.Take(cLimit).ToList();
+            List<SOLNOTECIntercomStation> pages = allStations.Take(cLimit).ToList();
             List<int>  privileges = pages.Select(x => Privilege(x)).ToList();
 
-            onConsole?.Invoke(string.Format("{0} {1} ({2} {3} {4})", Id, Index, pages.Count, mStations.Count, menu.Count));
+            onConsole?.Invoke(string.Format("{0} {1} ({2} {3} {4})", Id, Index, pages.Count, mStations.Count, allStations.Count));
 
-            if (menu.Count > cLimit)
+            if (allStations.Count > cLimit)
             {
-                onConsole?.Invoke(string.Format("{0} {1} (Truncated {2} Of {3})", Id, Index, cLimit, menu.Count));                
+                onConsole?.Invoke(string.Format("{0} {1} (Truncated {2} Of {3})", Id, Index, cLimit, allStations.Count));                
             }
-            mAllStations = menu;
+            mAllStations = allStations;
             // The choice list is rebuilt only when the shown names change. A privilege-only change
             // just re-targets the selectors.
             bool resetChoice = !pages.Select(x => getName(x)).SequenceEqual(mStations.Select(x => getName(x)));
