@@ -177,10 +177,10 @@ namespace SOLNOTEC.SDK.Extension
                     .ThenBy(a => a.Index)
                     .Select(a => a.Station)
                     .ToList();
-            List<SOLNOTECIntercomStation> pages = allStations.Take(cLimit).ToList();
-            List<int>  privileges = pages.Select(x => Privilege(x)).ToList();
+            List<SOLNOTECIntercomStation> shown = allStations.Take(cLimit).ToList();
+            List<int>  privileges = shown.Select(x => Privilege(x)).ToList();
 
-            onConsole?.Invoke(string.Format("{0} {1} ({2} {3} {4})", Id, Index, pages.Count, mStations.Count, allStations.Count));
+            onConsole?.Invoke(string.Format("{0} {1} ({2} {3} {4})", Id, Index, shown.Count, mStations.Count, allStations.Count));
 
             if (allStations.Count > cLimit)
             {
@@ -189,9 +189,9 @@ namespace SOLNOTEC.SDK.Extension
             mAllStations = allStations;
             // The choice list is rebuilt only when the shown names change. A privilege-only change
             // just re-targets the selectors.
-            bool resetChoice = !pages.Select(x => getName(x)).SequenceEqual(mStations.Select(x => getName(x)));
-            bool resetMenu   = pages.Count != mStations.Count || !privileges.SequenceEqual(mPrivileges);
-            mStations = pages;
+            bool resetChoice = !shown.Select(x => getName(x)).SequenceEqual(mStations.Select(x => getName(x)));
+            bool resetMenu   = shown.Count != mStations.Count || !privileges.SequenceEqual(mPrivileges);
+            mStations = shown;
             mPrivileges   = privileges;
             // Must come before the loop below, which indexes Buttons and mPrivileges by the shown
             // stations.
