@@ -298,20 +298,20 @@ namespace SOLNOTEC.SDK.Extension
             }
             // mask is the selector's privilege mask. The list mirrors the choice order added in
             // the constructor, so action indexes into it.
-            List<SOLNOTECIntercomAction> act = new List<SOLNOTECIntercomAction> { SOLNOTECIntercomAction.call };
+            List<SOLNOTECIntercomAction> actions = new List<SOLNOTECIntercomAction> { SOLNOTECIntercomAction.call };
             {
                 if ((mask & 1) != 0)
                 {
-                    act.Add(SOLNOTECIntercomAction.page);
+                    actions.Add(SOLNOTECIntercomAction.page);
                 }
                 if ((mask & 2) != 0)
                 {
-                    act.Add(SOLNOTECIntercomAction.monitor);
+                    actions.Add(SOLNOTECIntercomAction.monitor);
                 }
             }
-            if (action >= 0 && action < act.Count)
+            if (action >= 0 && action < actions.Count)
             {
-                command(mChoice, act[action] );
+                command(mChoice, actions[action] );
             }
         }
         private void executeCommand(SOLNOTECIntercomAction action, string station)
