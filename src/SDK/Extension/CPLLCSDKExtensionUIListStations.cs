@@ -318,13 +318,13 @@ namespace SOLNOTEC.SDK.Extension
         {
             onConsole?.Invoke(string.Format("{0} {1} ({2} {3})", Id, Index, action, station));
             // Sequence actions pass a name or id from the full list, not a button index.
-            SOLNOTECIntercomStation mark = find(station);
-            if (mark == null)
+            SOLNOTECIntercomStation found = find(station);
+            if (found == null)
             {
                 onConsole?.Invoke(Id + " " + Index + " Station not found: " + station);
                 return;
             }
-            command(mark, action);
+            command(found, action);
         }
         public void command(SOLNOTECIntercomStation station, SOLNOTECIntercomAction action)
         {
