@@ -408,17 +408,17 @@ namespace SOLNOTEC.SDK.Extension
                 mButtons.setItem(i, getName(mStations[i]), mStations[i].group ?? string.Empty, "Call", string.Empty);
             }
         }
-        private void listCall(string button)
+        private void listCall(string station)
         {
-            executeCommand(SOLNOTECIntercomAction.call, button);
+            executeCommand(SOLNOTECIntercomAction.call, station);
         }
-        private void listPage(string button)
+        private void listPage(string station)
         {
-            executeCommand(SOLNOTECIntercomAction.page, button);
+            executeCommand(SOLNOTECIntercomAction.page, station);
         }
-        private void ListMonitor(string button)
+        private void ListMonitor(string station)
         {
-            executeCommand(SOLNOTECIntercomAction.monitor, button);
+            executeCommand(SOLNOTECIntercomAction.monitor, station);
         }
     }
 }
