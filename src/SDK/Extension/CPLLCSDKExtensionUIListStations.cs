@@ -85,14 +85,14 @@ namespace SOLNOTEC.SDK.Extension
 
             mButtons = new CPLLCSDKExtensionUIListStatusButton(owner, type, id, ( (cLimit  ) ), true, false);
 
-            foreach (CPLLCSDKExtensionUIStatusButton i in mButtons.Buttons)
+            foreach (CPLLCSDKExtensionUIStatusButton button in mButtons.Buttons)
             {
-                i.hasSequence = false;
-                i.hasEvent    = false;
-                i.Value.hasNavigation = true;
+                button.hasSequence = false;
+                button.hasEvent    = false;
+                button.Value.hasNavigation = true;
                 // Default target until setStations assigns each button the selector for its
                 // privilege.
-                i.Value.navigation    = mSelectors[0].Show;
+                button.Value.navigation    = mSelectors[0].Show;
             }
         }
         public bool canMonitor
