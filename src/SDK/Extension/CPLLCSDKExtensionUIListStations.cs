@@ -114,9 +114,9 @@ namespace SOLNOTEC.SDK.Extension
             onConsole?.Invoke(Id + " " + Index); 
 
             mButtons?.Dispose();
-            foreach (CPLLCSDKExtensionUIActionSelector select in mSelectors)
+            foreach (CPLLCSDKExtensionUIActionSelector selector in mSelectors)
             {
-                select?.Dispose();
+                selector?.Dispose();
             }
         }
         public override void Link(bool isTesting = false)
@@ -233,9 +233,9 @@ namespace SOLNOTEC.SDK.Extension
             onConsole?.Invoke(Id + " " + Index + " (Buttons)");
             mButtons.establishProperties();
 
-            foreach (CPLLCSDKExtensionUIActionSelector i in mSelectors)
+            foreach (CPLLCSDKExtensionUIActionSelector selector in mSelectors)
             {
-                i.establishProperties();
+                selector.establishProperties();
             }
             listStations();
         }
@@ -244,9 +244,9 @@ namespace SOLNOTEC.SDK.Extension
             onConsole?.Invoke(string.Format("{0} {1} ({2} {3} {4})", Id, Index, Count, canMonitor, hasDial));
 
             mButtons.establishActions();
-            foreach (CPLLCSDKExtensionUIActionSelector i in mSelectors)
+            foreach (CPLLCSDKExtensionUIActionSelector selector in mSelectors)
             {
-                i.establishActions();
+                selector.establishActions();
             }
             mReady = true;
             createMenu();
@@ -390,9 +390,9 @@ namespace SOLNOTEC.SDK.Extension
             onConsole?.Invoke(Id + " " + Index + " (Buttons)");
             mButtons.initializeUI();
 
-            foreach (CPLLCSDKExtensionUIActionSelector i in mSelectors)
+            foreach (CPLLCSDKExtensionUIActionSelector selector in mSelectors)
             {
-                i.initializeUI();
+                selector.initializeUI();
             }
             listStatuses();
         }
