@@ -83,13 +83,13 @@ namespace SOLNOTEC.SDK.Extension
         {
             onConsole?.Invoke(Id + " " + Index + " (" + isTesting + ")");
             base.Link(isTesting);
-            foreach (CPLLCSDKExtensionUIStatusButton i in Buttons)
+            foreach (CPLLCSDKExtensionUIStatusButton statusButton in Buttons)
             {
                 // The index is copied to a local so each handler reports its own button.
-                int id = i.Value.index;
-                i.onConsole       = SOLNOTECDebugConsole;
-                i.onException     = onException;
-                i.onButtonPressed = () =>
+                int id = statusButton.Value.index;
+                statusButton.onConsole       = SOLNOTECDebugConsole;
+                statusButton.onException     = onException;
+                statusButton.onButtonPressed = () =>
                 {
                     onConsole?.Invoke(Id + " " + Index + " (" + id + ")");
                     handlePress(id);
