@@ -86,13 +86,13 @@ namespace SOLNOTEC.SDK.Extension
             foreach (CPLLCSDKExtensionUIStatusButton statusButton in Buttons)
             {
                 // The index is copied to a local so each handler reports its own button.
-                int id = statusButton.Value.index;
+                int index = statusButton.Value.index;
                 statusButton.onConsole       = SOLNOTECDebugConsole;
                 statusButton.onException     = onException;
                 statusButton.onButtonPressed = () =>
                 {
-                    onConsole?.Invoke(Id + " " + Index + " (" + id + ")");
-                    handlePress(id);
+                    onConsole?.Invoke(Id + " " + Index + " (" + index + ")");
+                    handlePress(index);
                 };
             }
         }
