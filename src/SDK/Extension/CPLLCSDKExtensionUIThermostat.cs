@@ -473,7 +473,7 @@ namespace SOLNOTEC.SDK.Extension
             Device.heat.value = getDouble();
             scaledDevice()?.pushHeat();
             storeSetpoint(storeHeatKey(), heatSetpoint, actualDevice().heat);
-            using (IDisposable disposableBatch = ((BaseDriverEntity)getOwner().Base).PropertyChangeTracker.StartBatchedUpdate(false))
+            using (IDisposable disposableBatch = getOwner().Base.PropertyChangeTracker.StartBatchedUpdate(false))
             {
                 this.setProperty<T>(heatSetpointProperty(), clampHeat(heatSetpoint));
                 onSetpointChanged?.Invoke();
@@ -495,7 +495,7 @@ namespace SOLNOTEC.SDK.Extension
             Device.cool.value = getDouble();
             scaledDevice()?.pushCool();
             storeSetpoint(storeCoolKey(), coolSetpoint, actualDevice().cool);
-            using (IDisposable disposableBatch = ((BaseDriverEntity)getOwner().Base).PropertyChangeTracker.StartBatchedUpdate(false))
+            using (IDisposable disposableBatch = getOwner().Base.PropertyChangeTracker.StartBatchedUpdate(false))
             {
                 this.setProperty<T>(coolSetpointProperty(), clampCool(coolSetpoint));
                 onSetpointChanged?.Invoke();
@@ -515,7 +515,7 @@ namespace SOLNOTEC.SDK.Extension
             Device.auto.value = getDouble();
             scaledDevice()?.pushAuto();
             storeSetpoint(storeAutoKey(), autoSetpoint, actualDevice().auto);
-            using (IDisposable disposableBatch = ((BaseDriverEntity)getOwner().Base).PropertyChangeTracker.StartBatchedUpdate(false))
+            using (IDisposable disposableBatch = getOwner().Base.PropertyChangeTracker.StartBatchedUpdate(false))
             {
                 this.setProperty<T>(autoSetpointProperty(), clampHeat(autoSetpoint));
                 onSetpointChanged?.Invoke();
@@ -778,7 +778,7 @@ namespace SOLNOTEC.SDK.Extension
             heatActive = heat && !singleSetPoint;
             coolActive = cool && !singleSetPoint;
             autoActive = flag4;
-            using (IDisposable disposableBatch = ((BaseDriverEntity)getOwner().Base).PropertyChangeTracker.StartBatchedUpdate(false))
+            using (IDisposable disposableBatch = getOwner().Base.PropertyChangeTracker.StartBatchedUpdate(false))
             {
                 this.setProperty<bool>(heatActiveProperty(), heat && !singleSetPoint);
                 this.setProperty<bool>(coolActiveProperty(), cool && !singleSetPoint);
