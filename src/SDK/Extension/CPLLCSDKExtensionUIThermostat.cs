@@ -256,7 +256,7 @@ namespace SOLNOTEC.SDK.Extension
         private double readSavedSetpoint(string b)
         {
             onConsole?.Invoke(string.Format("{0}-{1}: ECF Attribute {2} isFahrenheit= {3}", Id, deviceName(), b, isFahrenheit()));
-            return (!isFahrenheit()) ? base.getSaved<double>(b, 0.0) : ((double)base.getSaved<long>(b, 0L));
+            return (!isFahrenheit()) ? base.getSaved<double>(b, 0.0) : base.getSaved<long>(b, 0L);
         }
         /// <summary>
         /// The saved value is in device units, because a scaled device converts it first.
