@@ -148,8 +148,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         private CPLLCHVACDevice actualDevice()
         {
-            CPLLCSDKHVACScaled dd = scaledDevice();
-            return dd?.Device ?? Device;
+            return scaledDevice()?.Device ?? Device;
         }
         private bool isFahrenheit()
         {
