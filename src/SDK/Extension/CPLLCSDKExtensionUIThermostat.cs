@@ -647,14 +647,13 @@ namespace SOLNOTEC.SDK.Extension
         public override string createUI(int indent = 15)
         {
             onConsole?.Invoke(string.Format("{0}-{1}: ECF createUI indent= {2} device= {3}", Id, deviceName(), indent, valueType));
-            string seg = ""
+            return ""
                 + CPLLCSDKUIX.uiBeginOfLine("", indent) + CPLLCSDKUIX.uiId(Id) + CPLLCSDKUIX.uiBound("", tileIconProperty()) + CPLLCSDKUIX.uiBound("", tileLabelProperty()) + CPLLCSDKUIX.uiEndofLine(false)
                 + CPLLCSDKUIX.uiBeginOfLine(indent + 3) + CPLLCSDKUIX.uiBound("", heatSetpointProperty()) + CPLLCSDKUIX.uiBound("", heatActiveProperty()) + CPLLCSDKUIX.uiEndofLine(false)
                 + CPLLCSDKUIX.uiBeginOfLine(indent + 3) + CPLLCSDKUIX.uiBound("", coolSetpointProperty()) + CPLLCSDKUIX.uiBound("", coolActiveProperty()) + CPLLCSDKUIX.uiEndofLine(false)
                 + CPLLCSDKUIX.uiBeginOfLine(indent + 3) + CPLLCSDKUIX.uiBound("", autoSetpointProperty()) + CPLLCSDKUIX.uiBound("", autoActiveProperty()) + CPLLCSDKUIX.uiEndofLine(false)
                 + CPLLCSDKUIX.uiBeginOfLine(indent + 3) + CPLLCSDKUIX.uiBound("", currentTempProperty()) + CPLLCSDKUIX.uiBound("", modLabelProperty()) + CPLLCSDKUIX.uiBound("", tileLabel2Property()) + CPLLCSDKUIX.uiEndofLine(false)
                 + CPLLCSDKUIX.uiBeginOfLine(indent + 3) + CPLLCSDKUIX.uiBound("", tileSubIconProperty()) + uiCommon() + CPLLCSDKUIX.uiEndofLine(true);
-            return seg;
         }
         /// <summary>
         /// Null or empty is ignored entirely, with no save and no events. The mode is lowercased
