@@ -592,14 +592,12 @@ namespace SOLNOTEC.SDK.Extension
                 case "heat":
                 case "dry":
                     {
-                        T val = singleSetPoint ? autoSetpoint : heatSetpoint;
-                        num = Convert.ToDouble(val);
+                        num = Convert.ToDouble(singleSetPoint ? autoSetpoint : heatSetpoint);
                         break;
                     }
                 case "cool":
                     {
-                        T val2 = singleSetPoint ? autoSetpoint : coolSetpoint;
-                        num = Convert.ToDouble(val2);
+                        num = Convert.ToDouble(singleSetPoint ? autoSetpoint : coolSetpoint);
                         break;
                     }
                 case "auto":
