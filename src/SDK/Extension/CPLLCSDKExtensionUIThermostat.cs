@@ -218,12 +218,9 @@ namespace SOLNOTEC.SDK.Extension
                 actualDevice().auto.value = positionAutoValue;
                 if (scaledDevice() != null)
                 {
-                    double heat = Convert.ToDouble(heatSetpoint);
-                    double cool = Convert.ToDouble(coolSetpoint);
-                    double auto = Convert.ToDouble(autoSetpoint);
-                    scaledDevice().heat.value = heat;
-                    scaledDevice().cool.value = cool;
-                    scaledDevice().auto.value = auto;
+                    scaledDevice().heat.value = Convert.ToDouble(heatSetpoint);
+                    scaledDevice().cool.value = Convert.ToDouble(coolSetpoint);
+                    scaledDevice().auto.value = Convert.ToDouble(autoSetpoint);
                 }
                 // The saved mode is matched to a device mode key ignoring case, and the key's own
                 // spelling is used. An unmatched mode leaves the device mode unchanged but is
