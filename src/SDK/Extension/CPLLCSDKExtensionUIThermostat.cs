@@ -56,7 +56,7 @@ namespace SOLNOTEC.SDK.Extension
         public bool hasTile { get; set; } = true;
         public bool hasOnOff { get; set; } = true;
         private CPLLCHVACDevice Device ;
-        private void CreateThermostat(CPLLCHVACDevice b) => Device = b;
+        private void CreateThermostat(CPLLCHVACDevice device) => Device = device;
         private string valueType;
         private string iconName;
         private string modeLabel;
