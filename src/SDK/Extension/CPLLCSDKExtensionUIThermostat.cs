@@ -128,15 +128,15 @@ namespace SOLNOTEC.SDK.Extension
         {
             return (Label ?? string.Empty).Trim();
         }
-        private string withLabel(string b)
+        private string withLabel(string text)
         {
             // Example: Label " Zone 1 " gives "Zone 1 Heat Setpoint". An empty or null Label gives
             // just "Heat Setpoint".
-            return (trimmedLabel().Length == 0) ? b : trimmedLabel() + " " + b;
+            return (trimmedLabel().Length == 0) ? text : trimmedLabel() + " " + text;
         }
-        private string tileWithLabel(string b)
+        private string tileWithLabel(string text)
         {
-            return (trimmedLabel().Length == 0) ? ("Tile " + b) : ("Tile " + trimmedLabel() + " " + b);
+            return (trimmedLabel().Length == 0) ? ("Tile " + text) : ("Tile " + trimmedLabel() + " " + text);
         }
         private CPLLCSDKHVACScaled scaledDevice()
         {
