@@ -225,7 +225,7 @@ namespace SOLNOTEC.SDK.Extension
                 // The saved mode is matched to a device mode key ignoring case, and the key's own
                 // spelling is used. An unmatched mode leaves the device mode unchanged but is
                 // still passed to setMode.
-                string mode = Device.modes.Keys.FirstOrDefault(b => string.Equals(b, currentMode, StringComparison.OrdinalIgnoreCase));
+                string mode = Device.modes.Keys.FirstOrDefault(key => string.Equals(key, currentMode, StringComparison.OrdinalIgnoreCase));
                 if (mode != null)
                 {
                     actualDevice().currentMode = mode;
