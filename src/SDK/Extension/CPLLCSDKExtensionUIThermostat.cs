@@ -245,9 +245,9 @@ namespace SOLNOTEC.SDK.Extension
         /// alone would round it to 73. It is rounded to six places first, so a converted 91.99999999
         /// stays 92.
         /// </summary>
-        private T toValue(double b)
+        private T toValue(double value)
         {
-            return (!isLongType()) ? convertTo(b) : convertTo((long)Math.Round(b, 6));
+            return (!isLongType()) ? convertTo(value) : convertTo((long)Math.Round(value, 6));
         }
         private double readSavedSetpoint(string b)
         {
