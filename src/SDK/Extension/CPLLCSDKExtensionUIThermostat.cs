@@ -249,19 +249,19 @@ namespace SOLNOTEC.SDK.Extension
         {
             return (!isLongType()) ? convertTo(value) : convertTo((long)Math.Round(value, 6));
         }
-        private double readSavedSetpoint(string b)
+        private double readSavedSetpoint(string key)
         {
-            onConsole?.Invoke(string.Format("{0}-{1}: ECF Attribute {2} isFahrenheit= {3}", Id, deviceName(), b, isFahrenheit()));
-            return (!isFahrenheit()) ? base.getSaved<double>(b, 0.0) : base.getSaved<long>(b, 0L);
+            onConsole?.Invoke(string.Format("{0}-{1}: ECF Attribute {2} isFahrenheit= {3}", Id, deviceName(), key, isFahrenheit()));
+            return (!isFahrenheit()) ? base.getSaved<double>(key, 0.0) : base.getSaved<long>(key, 0L);
         }
         /// <summary>
         /// The saved value is in device units, because a scaled device converts it first.
         /// Fahrenheit is stored as long and Celsius as double, matching readSavedSetpoint and
         /// establishAttributes. Each key must be read back with the type it was written with.
         /// </summary>
-        private void storeSetpoint(string b, T value, SOLNOTECRange range)
+        private void storeSetpoint(string key, T value, SOLNOTECRange range)
         {
-            onConsole?.Invoke(string.Format("{0}-{1}: Set Attribute {2} value= {3} hasSave= {4}", Id, deviceName(), b, value, hasSave));
+            onConsole?.Invoke(string.Format("{0}-{1}: Set Attribute {2} value= {3} hasSave= {4}", Id, deviceName(), key, value, hasSave));
             if (!hasSave)
             {
                 return;
@@ -270,11 +270,11 @@ namespace SOLNOTEC.SDK.Extension
             if (isFahrenheit())
             {
                 // Rounds away from zero: 72.5 becomes 73 and -0.5 becomes -1.
-                this.storeSaved<long>(b, (long)Math.Round(num, MidpointRounding.AwayFromZero));
+                this.storeSaved<long>(key, (long)Math.Round(num, MidpointRounding.AwayFromZero));
             }
             else
             {
-                this.storeSaved<double>(b, num);
+                this.storeSaved<double>(key, num);
             }
         }
         /// <summary>
