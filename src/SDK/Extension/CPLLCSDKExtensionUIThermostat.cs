@@ -327,25 +327,25 @@ namespace SOLNOTEC.SDK.Extension
                 removeProperty(propertyName);
             }
         }
-        private T clampHeat(T b)
+        private T clampHeat(T value)
         {
-            return clamp(b, heatMin, heatMax);
+            return clamp(value, heatMin, heatMax);
         }
-        private T clampCool(T b)
+        private T clampCool(T value)
         {
-            return clamp(b, coolMin, coolMax);
+            return clamp(value, coolMin, coolMax);
         }
         /// <summary>
         /// If max is below min the range counts as unset and the value passes through unchanged.
         /// The infinite defaults also pass every value. A NaN value fails both comparisons and is
         /// returned as is.
         /// </summary>
-        private static T clamp(T b, double min, double max)
+        private static T clamp(T value, double min, double max)
         {
-            double n = Convert.ToDouble(b);
+            double n = Convert.ToDouble(value);
             if (max < min)
             {
-                return b;
+                return value;
             }
             if (n < min)
             {
@@ -357,7 +357,7 @@ namespace SOLNOTEC.SDK.Extension
             {
                 return convertTo(max);
             }
-            return b;
+            return value;
         }
         public void updateRange(SOLNOTECRange heat, SOLNOTECRange cool)
         {
