@@ -370,23 +370,23 @@ namespace SOLNOTEC.SDK.Extension
         /// Example: heat 60–90 step 1 and cool 55–85 step 1 give heat 60–84 and cool 61–85. In
         /// single-setpoint mode both ranges pass through as given.
         /// </summary>
-        private void applyRange(SOLNOTECRange b, SOLNOTECRange cool)
+        private void applyRange(SOLNOTECRange heat, SOLNOTECRange cool)
         {
-            onConsole?.Invoke(string.Format("{0}-{1}: ECF Set Range Heater= {2} Cooler= {3}", Id, deviceName(), b, cool));
-            double num = b.max;
+            onConsole?.Invoke(string.Format("{0}-{1}: ECF Set Range Heater= {2} Cooler= {3}", Id, deviceName(), heat, cool));
+            double num = heat.max;
             double num2 = cool.min;
             if (!Device.useSingleSetPoint)
             {
                 if (num >= cool.max)
                 {
-                    num = cool.max - b.step;
+                    num = cool.max - heat.step;
                 }
-                if (num2 <= b.min)
+                if (num2 <= heat.min)
                 {
-                    num2 = b.min + cool.step;
+                    num2 = heat.min + cool.step;
                 }
             }
-            heatMin = b.min;
+            heatMin = heat.min;
             heatMax = num;
             coolMin = num2;
             coolMax = cool.max;
@@ -395,13 +395,13 @@ namespace SOLNOTEC.SDK.Extension
             // after establishProperties or updateRange.
             if (isLongType())
             {
-                this.setProperty<DriverEntityValueRange>(heatRangeProperty(), new DriverEntityValueRange((double)(long)b.min, (double)(long)num, (double)(long)b.step));
+                this.setProperty<DriverEntityValueRange>(heatRangeProperty(), new DriverEntityValueRange((double)(long)heat.min, (double)(long)num, (double)(long)heat.step));
                 this.setProperty<DriverEntityValueRange>(coolRangeProperty(), new DriverEntityValueRange((double)(long)num2, (double)(long)cool.max, (double)(long)cool.step));
                 valueType = "longint";
             }
             else
             {
-                this.setProperty<DriverEntityValueRange>(heatRangeProperty(), new DriverEntityValueRange(b.min, num, b.step));
+                this.setProperty<DriverEntityValueRange>(heatRangeProperty(), new DriverEntityValueRange(heat.min, num, heat.step));
                 this.setProperty<DriverEntityValueRange>(coolRangeProperty(), new DriverEntityValueRange(num2, cool.max, cool.step));
                 valueType = "double";
             }
