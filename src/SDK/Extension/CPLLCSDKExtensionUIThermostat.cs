@@ -373,13 +373,13 @@ namespace SOLNOTEC.SDK.Extension
         private void applyRange(SOLNOTECRange heat, SOLNOTECRange cool)
         {
             onConsole?.Invoke(string.Format("{0}-{1}: ECF Set Range Heater= {2} Cooler= {3}", Id, deviceName(), heat, cool));
-            double num = heat.max;
+            double limitedHeatMax = heat.max;
             double num2 = cool.min;
             if (!Device.useSingleSetPoint)
             {
-                if (num >= cool.max)
+                if (limitedHeatMax >= cool.max)
                 {
-                    num = cool.max - heat.step;
+                    limitedHeatMax = cool.max - heat.step;
                 }
                 if (num2 <= heat.min)
                 {
@@ -387,7 +387,7 @@ namespace SOLNOTEC.SDK.Extension
                 }
             }
             heatMin = heat.min;
-            heatMax = num;
+            heatMax = limitedHeatMax;
             coolMin = num2;
             coolMax = cool.max;
             // For long setpoints every bound and step is cast to long, which truncates toward
@@ -395,13 +395,13 @@ namespace SOLNOTEC.SDK.Extension
             // after establishProperties or updateRange.
             if (isLongType())
             {
-                this.setProperty<DriverEntityValueRange>(heatRangeProperty(), new DriverEntityValueRange((double)(long)heat.min, (double)(long)num, (double)(long)heat.step));
+                this.setProperty<DriverEntityValueRange>(heatRangeProperty(), new DriverEntityValueRange((double)(long)heat.min, (double)(long)limitedHeatMax, (double)(long)heat.step));
                 this.setProperty<DriverEntityValueRange>(coolRangeProperty(), new DriverEntityValueRange((double)(long)num2, (double)(long)cool.max, (double)(long)cool.step));
                 valueType = "longint";
             }
             else
             {
-                this.setProperty<DriverEntityValueRange>(heatRangeProperty(), new DriverEntityValueRange(heat.min, num, heat.step));
+                this.setProperty<DriverEntityValueRange>(heatRangeProperty(), new DriverEntityValueRange(heat.min, limitedHeatMax, heat.step));
                 this.setProperty<DriverEntityValueRange>(coolRangeProperty(), new DriverEntityValueRange(num2, cool.max, cool.step));
                 valueType = "double";
             }
