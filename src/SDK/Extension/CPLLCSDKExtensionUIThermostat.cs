@@ -374,21 +374,21 @@ namespace SOLNOTEC.SDK.Extension
         {
             onConsole?.Invoke(string.Format("{0}-{1}: ECF Set Range Heater= {2} Cooler= {3}", Id, deviceName(), heat, cool));
             double limitedHeatMax = heat.max;
-            double num2 = cool.min;
+            double limitedCoolMin = cool.min;
             if (!Device.useSingleSetPoint)
             {
                 if (limitedHeatMax >= cool.max)
                 {
                     limitedHeatMax = cool.max - heat.step;
                 }
-                if (num2 <= heat.min)
+                if (limitedCoolMin <= heat.min)
                 {
-                    num2 = heat.min + cool.step;
+                    limitedCoolMin = heat.min + cool.step;
                 }
             }
             heatMin = heat.min;
             heatMax = limitedHeatMax;
-            coolMin = num2;
+            coolMin = limitedCoolMin;
             coolMax = cool.max;
             // For long setpoints every bound and step is cast to long, which truncates toward
             // zero: 84.9 becomes 84. valueType is set only here, so establishActions must run
@@ -396,13 +396,13 @@ namespace SOLNOTEC.SDK.Extension
             if (isLongType())
             {
                 this.setProperty<DriverEntityValueRange>(heatRangeProperty(), new DriverEntityValueRange((double)(long)heat.min, (double)(long)limitedHeatMax, (double)(long)heat.step));
-                this.setProperty<DriverEntityValueRange>(coolRangeProperty(), new DriverEntityValueRange((double)(long)num2, (double)(long)cool.max, (double)(long)cool.step));
+                this.setProperty<DriverEntityValueRange>(coolRangeProperty(), new DriverEntityValueRange((double)(long)limitedCoolMin, (double)(long)cool.max, (double)(long)cool.step));
                 valueType = "longint";
             }
             else
             {
                 this.setProperty<DriverEntityValueRange>(heatRangeProperty(), new DriverEntityValueRange(heat.min, limitedHeatMax, heat.step));
-                this.setProperty<DriverEntityValueRange>(coolRangeProperty(), new DriverEntityValueRange(num2, cool.max, cool.step));
+                this.setProperty<DriverEntityValueRange>(coolRangeProperty(), new DriverEntityValueRange(limitedCoolMin, cool.max, cool.step));
                 valueType = "double";
             }
         }
