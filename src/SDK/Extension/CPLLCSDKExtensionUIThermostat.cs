@@ -439,10 +439,10 @@ namespace SOLNOTEC.SDK.Extension
         /// property is rewritten with the current clamped value, so the panel shows the setpoint in
         /// force again.
         /// </summary>
-        private void handleSetAction(bool b, string property, T shownValue, T value, System.Action<T> handler)
+        private void handleSetAction(bool active, string property, T shownValue, T value, System.Action<T> handler)
         {
-            onConsole?.Invoke(string.Format("{0}-{1}: Set Save State prop= {2}, value= {3}, saveState= {4}", Id, deviceName(), property, value, b));
-            if (b)
+            onConsole?.Invoke(string.Format("{0}-{1}: Set Save State prop= {2}, value= {3}, saveState= {4}", Id, deviceName(), property, value, active));
+            if (active)
             {
                 handler(value);
             }
