@@ -266,15 +266,15 @@ namespace SOLNOTEC.SDK.Extension
             {
                 return;
             }
-            double num = scaledDevice()?.toDevice(Convert.ToDouble(value), range) ?? Convert.ToDouble(value);
+            double deviceValue = scaledDevice()?.toDevice(Convert.ToDouble(value), range) ?? Convert.ToDouble(value);
             if (isFahrenheit())
             {
                 // Rounds away from zero: 72.5 becomes 73 and -0.5 becomes -1.
-                this.storeSaved<long>(key, (long)Math.Round(num, MidpointRounding.AwayFromZero));
+                this.storeSaved<long>(key, (long)Math.Round(deviceValue, MidpointRounding.AwayFromZero));
             }
             else
             {
-                this.storeSaved<double>(key, num);
+                this.storeSaved<double>(key, deviceValue);
             }
         }
         /// <summary>
