@@ -532,15 +532,15 @@ namespace SOLNOTEC.SDK.Extension
             {
                 return;
             }
-            bool e = Device.useSingleSetPoint;
+            bool singleSetPoint = Device.useSingleSetPoint;
             switch (currentModeName)
             {
                 case "heat":
                 case "dry":
-                    Value = (e ? autoSetpoint : heatSetpoint);
+                    Value = (singleSetPoint ? autoSetpoint : heatSetpoint);
                     break;
                 case "cool":
-                    Value = (e ? autoSetpoint : coolSetpoint);
+                    Value = (singleSetPoint ? autoSetpoint : coolSetpoint);
                     break;
                 case "auto":
                     Value = autoSetpoint;
