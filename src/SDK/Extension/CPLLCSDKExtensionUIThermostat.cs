@@ -291,10 +291,10 @@ namespace SOLNOTEC.SDK.Extension
             base.addProperty<string>(tileIconProperty(), null, null, false, null);
             base.addProperty<string>(tileSubIconProperty(), null, null, false, null);
             base.addProperty<string>(tileLabelProperty(), null, null, false, null);
-            bool e = trimmedLabel().Length > 0 && Device.useSingleSetPoint;
-            base.addProperty<T>(heatSetpointProperty(), heatRangeProperty(), null, !e, withLabel("Heat Setpoint"));
-            base.addProperty<T>(coolSetpointProperty(), coolRangeProperty(), null, !e, withLabel("Cool Setpoint"));
-            base.addProperty<T>(autoSetpointProperty(), heatRangeProperty(), null, e, withLabel("Auto Setpoint"));
+            bool listAuto = trimmedLabel().Length > 0 && Device.useSingleSetPoint;
+            base.addProperty<T>(heatSetpointProperty(), heatRangeProperty(), null, !listAuto, withLabel("Heat Setpoint"));
+            base.addProperty<T>(coolSetpointProperty(), coolRangeProperty(), null, !listAuto, withLabel("Cool Setpoint"));
+            base.addProperty<T>(autoSetpointProperty(), heatRangeProperty(), null, listAuto, withLabel("Auto Setpoint"));
             base.addProperty<bool>(heatActiveProperty(), null, null, false, null);
             base.addProperty<bool>(coolActiveProperty(), null, null, false, null);
             base.addProperty<bool>(autoActiveProperty(), null, null, false, null);
