@@ -583,22 +583,22 @@ namespace SOLNOTEC.SDK.Extension
                 lastCondition = 0;
             }
             bool singleSetPoint = Device.useSingleSetPoint;
-            double num;
+            double setpoint;
             switch (currentModeName)
             {
                 case "heat":
                 case "dry":
                     {
-                        num = Convert.ToDouble(singleSetPoint ? autoSetpoint : heatSetpoint);
+                        setpoint = Convert.ToDouble(singleSetPoint ? autoSetpoint : heatSetpoint);
                         break;
                     }
                 case "cool":
                     {
-                        num = Convert.ToDouble(singleSetPoint ? autoSetpoint : coolSetpoint);
+                        setpoint = Convert.ToDouble(singleSetPoint ? autoSetpoint : coolSetpoint);
                         break;
                     }
                 case "auto":
-                    num = Convert.ToDouble(autoSetpoint);
+                    setpoint = Convert.ToDouble(autoSetpoint);
                     break;
                 // Modes without a setpoint (off, fan, dual and unknown ones) return before
                 // comparing and keep lastCondition.
@@ -606,7 +606,7 @@ namespace SOLNOTEC.SDK.Extension
                     return;
             }
             double y = Convert.ToDouble(currentTemp);
-            int newCondition = (y > num) ? 1 : ((y < num) ? -1 : 0);
+            int newCondition = (y > setpoint) ? 1 : ((y < setpoint) ? -1 : 0);
             if (newCondition == 0 || newCondition == lastCondition)
             {
                 return;
