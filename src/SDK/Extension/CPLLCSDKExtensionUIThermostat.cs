@@ -605,8 +605,8 @@ namespace SOLNOTEC.SDK.Extension
                 default:
                     return;
             }
-            double y = Convert.ToDouble(currentTemp);
-            int newCondition = (y > setpoint) ? 1 : ((y < setpoint) ? -1 : 0);
+            double temperature = Convert.ToDouble(currentTemp);
+            int newCondition = (temperature > setpoint) ? 1 : ((temperature < setpoint) ? -1 : 0);
             if (newCondition == 0 || newCondition == lastCondition)
             {
                 return;
