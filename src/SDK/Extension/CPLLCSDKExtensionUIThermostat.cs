@@ -767,15 +767,15 @@ namespace SOLNOTEC.SDK.Extension
         {
             onConsole?.Invoke(string.Format("{0}-{1}: ECF setModSubIcon RiseActive = {2}, FallActive = {3}, EmergencyActive = {4}", Id, deviceName(), heat, cool, auto));
             bool singleSetPoint = Device.useSingleSetPoint;
-            bool flag4 = (heat | cool | auto) && (auto | singleSetPoint);
+            bool autoOn = (heat | cool | auto) && (auto | singleSetPoint);
             heatActive = heat && !singleSetPoint;
             coolActive = cool && !singleSetPoint;
-            autoActive = flag4;
+            autoActive = autoOn;
             using (IDisposable disposableBatch = getOwner().Base.PropertyChangeTracker.StartBatchedUpdate(false))
             {
                 this.setProperty<bool>(heatActiveProperty(), heat && !singleSetPoint);
                 this.setProperty<bool>(coolActiveProperty(), cool && !singleSetPoint);
-                this.setProperty<bool>(autoActiveProperty(), flag4);
+                this.setProperty<bool>(autoActiveProperty(), autoOn);
             }
         }
         public override void initializeUI()
