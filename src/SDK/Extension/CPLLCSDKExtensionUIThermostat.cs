@@ -744,11 +744,11 @@ namespace SOLNOTEC.SDK.Extension
         private void notifyCoolChange()
         {
             onConsole?.Invoke(string.Format("{0}-{1}: ECF notifyTileMessage positionCoolValue = {2}, lastValue ={3} isActive ={4}", Id, deviceName(), coolSetpoint, lastCoolValue, isActive));
-            double d = Convert.ToDouble(coolSetpoint);
-            if (isActive && d != lastCoolValue)
+            double cool = Convert.ToDouble(coolSetpoint);
+            if (isActive && cool != lastCoolValue)
             {
-                lastCoolValue = d;
-                Device.cool.value = d;
+                lastCoolValue = cool;
+                Device.cool.value = cool;
                 scaledDevice()?.pushCool();
                 T value = Value;
                 Value = coolSetpoint;
