@@ -165,11 +165,11 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public override void establishAttributes()
         {
-            CPLLCHVACDevice d = actualDevice();
-            double positionHeatValue = d.heat.value;
-            double positionCoolValue = d.cool.value;
-            double positionAutoValue = d.auto.value;
-            string currentMode = d.currentMode;
+            CPLLCHVACDevice device = actualDevice();
+            double positionHeatValue = device.heat.value;
+            double positionCoolValue = device.cool.value;
+            double positionAutoValue = device.auto.value;
+            string currentMode = device.currentMode;
             onConsole?.Invoke(string.Format("{0}-{1}: ECF positionHeatValue= {2} positionCoolValue= {3} positionAutoValue= {4} currentMode= {5} hasSave= {6}", Id, deviceName(), positionHeatValue, positionCoolValue, positionAutoValue, currentMode, hasSave));
             if (!hasSave)
             {
