@@ -166,24 +166,24 @@ namespace SOLNOTEC.SDK.Extension
         public override void establishAttributes()
         {
             CPLLCHVACDevice device = actualDevice();
-            double positionHeatValue = device.heat.value;
+            double heatValue = device.heat.value;
             double positionCoolValue = device.cool.value;
             double positionAutoValue = device.auto.value;
             string currentMode = device.currentMode;
-            onConsole?.Invoke(string.Format("{0}-{1}: ECF positionHeatValue= {2} positionCoolValue= {3} positionAutoValue= {4} currentMode= {5} hasSave= {6}", Id, deviceName(), positionHeatValue, positionCoolValue, positionAutoValue, currentMode, hasSave));
+            onConsole?.Invoke(string.Format("{0}-{1}: ECF positionHeatValue= {2} positionCoolValue= {3} positionAutoValue= {4} currentMode= {5} hasSave= {6}", Id, deviceName(), heatValue, positionCoolValue, positionAutoValue, currentMode, hasSave));
             if (!hasSave)
             {
                 return;
             }
             if (isFahrenheit())
             {
-                this.addSaved<long>(storeHeatKey(), (long)positionHeatValue);
+                this.addSaved<long>(storeHeatKey(), (long)heatValue);
                 this.addSaved<long>(storeCoolKey(), (long)positionCoolValue);
                 this.addSaved<long>(storeAutoKey(), (long)positionAutoValue);
             }
             else
             {
-                this.addSaved<double>(storeHeatKey(), positionHeatValue);
+                this.addSaved<double>(storeHeatKey(), heatValue);
                 this.addSaved<double>(storeCoolKey(), positionCoolValue);
                 this.addSaved<double>(storeAutoKey(), positionAutoValue);
             }
@@ -207,13 +207,13 @@ namespace SOLNOTEC.SDK.Extension
             }
             else
             {
-                double positionHeatValue = readSavedSetpoint(storeHeatKey());
+                double heatValue = readSavedSetpoint(storeHeatKey());
                 double positionCoolValue = readSavedSetpoint(storeCoolKey());
                 double positionAutoValue = readSavedSetpoint(storeAutoKey());
-                heatSetpoint = toValue(scaledDevice()?.toShownSetpoint(positionHeatValue, actualDevice().heat) ?? positionHeatValue);
+                heatSetpoint = toValue(scaledDevice()?.toShownSetpoint(heatValue, actualDevice().heat) ?? heatValue);
                 coolSetpoint = toValue(scaledDevice()?.toShownSetpoint(positionCoolValue, actualDevice().cool) ?? positionCoolValue);
                 autoSetpoint = toValue(scaledDevice()?.toShownSetpoint(positionAutoValue, actualDevice().auto) ?? positionAutoValue);
-                actualDevice().heat.value = positionHeatValue;
+                actualDevice().heat.value = heatValue;
                 actualDevice().cool.value = positionCoolValue;
                 actualDevice().auto.value = positionAutoValue;
                 if (scaledDevice() != null)
