@@ -167,10 +167,10 @@ namespace SOLNOTEC.SDK.Extension
         {
             CPLLCHVACDevice device = actualDevice();
             double heatValue = device.heat.value;
-            double positionCoolValue = device.cool.value;
+            double coolValue = device.cool.value;
             double positionAutoValue = device.auto.value;
             string currentMode = device.currentMode;
-            onConsole?.Invoke(string.Format("{0}-{1}: ECF positionHeatValue= {2} positionCoolValue= {3} positionAutoValue= {4} currentMode= {5} hasSave= {6}", Id, deviceName(), heatValue, positionCoolValue, positionAutoValue, currentMode, hasSave));
+            onConsole?.Invoke(string.Format("{0}-{1}: ECF positionHeatValue= {2} positionCoolValue= {3} positionAutoValue= {4} currentMode= {5} hasSave= {6}", Id, deviceName(), heatValue, coolValue, positionAutoValue, currentMode, hasSave));
             if (!hasSave)
             {
                 return;
@@ -178,13 +178,13 @@ namespace SOLNOTEC.SDK.Extension
             if (isFahrenheit())
             {
                 this.addSaved<long>(storeHeatKey(), (long)heatValue);
-                this.addSaved<long>(storeCoolKey(), (long)positionCoolValue);
+                this.addSaved<long>(storeCoolKey(), (long)coolValue);
                 this.addSaved<long>(storeAutoKey(), (long)positionAutoValue);
             }
             else
             {
                 this.addSaved<double>(storeHeatKey(), heatValue);
-                this.addSaved<double>(storeCoolKey(), positionCoolValue);
+                this.addSaved<double>(storeCoolKey(), coolValue);
                 this.addSaved<double>(storeAutoKey(), positionAutoValue);
             }
             this.addSaved<string>(storeModeKey(), currentMode);
@@ -208,13 +208,13 @@ namespace SOLNOTEC.SDK.Extension
             else
             {
                 double heatValue = readSavedSetpoint(storeHeatKey());
-                double positionCoolValue = readSavedSetpoint(storeCoolKey());
+                double coolValue = readSavedSetpoint(storeCoolKey());
                 double positionAutoValue = readSavedSetpoint(storeAutoKey());
                 heatSetpoint = toValue(scaledDevice()?.toShownSetpoint(heatValue, actualDevice().heat) ?? heatValue);
-                coolSetpoint = toValue(scaledDevice()?.toShownSetpoint(positionCoolValue, actualDevice().cool) ?? positionCoolValue);
+                coolSetpoint = toValue(scaledDevice()?.toShownSetpoint(coolValue, actualDevice().cool) ?? coolValue);
                 autoSetpoint = toValue(scaledDevice()?.toShownSetpoint(positionAutoValue, actualDevice().auto) ?? positionAutoValue);
                 actualDevice().heat.value = heatValue;
-                actualDevice().cool.value = positionCoolValue;
+                actualDevice().cool.value = coolValue;
                 actualDevice().auto.value = positionAutoValue;
                 if (scaledDevice() != null)
                 {
