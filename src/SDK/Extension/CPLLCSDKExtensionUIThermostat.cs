@@ -168,9 +168,9 @@ namespace SOLNOTEC.SDK.Extension
             CPLLCHVACDevice device = actualDevice();
             double heatValue = device.heat.value;
             double coolValue = device.cool.value;
-            double positionAutoValue = device.auto.value;
+            double autoValue = device.auto.value;
             string currentMode = device.currentMode;
-            onConsole?.Invoke(string.Format("{0}-{1}: ECF positionHeatValue= {2} positionCoolValue= {3} positionAutoValue= {4} currentMode= {5} hasSave= {6}", Id, deviceName(), heatValue, coolValue, positionAutoValue, currentMode, hasSave));
+            onConsole?.Invoke(string.Format("{0}-{1}: ECF positionHeatValue= {2} positionCoolValue= {3} positionAutoValue= {4} currentMode= {5} hasSave= {6}", Id, deviceName(), heatValue, coolValue, autoValue, currentMode, hasSave));
             if (!hasSave)
             {
                 return;
@@ -179,13 +179,13 @@ namespace SOLNOTEC.SDK.Extension
             {
                 this.addSaved<long>(storeHeatKey(), (long)heatValue);
                 this.addSaved<long>(storeCoolKey(), (long)coolValue);
-                this.addSaved<long>(storeAutoKey(), (long)positionAutoValue);
+                this.addSaved<long>(storeAutoKey(), (long)autoValue);
             }
             else
             {
                 this.addSaved<double>(storeHeatKey(), heatValue);
                 this.addSaved<double>(storeCoolKey(), coolValue);
-                this.addSaved<double>(storeAutoKey(), positionAutoValue);
+                this.addSaved<double>(storeAutoKey(), autoValue);
             }
             this.addSaved<string>(storeModeKey(), currentMode);
         }
@@ -209,13 +209,13 @@ namespace SOLNOTEC.SDK.Extension
             {
                 double heatValue = readSavedSetpoint(storeHeatKey());
                 double coolValue = readSavedSetpoint(storeCoolKey());
-                double positionAutoValue = readSavedSetpoint(storeAutoKey());
+                double autoValue = readSavedSetpoint(storeAutoKey());
                 heatSetpoint = toValue(scaledDevice()?.toShownSetpoint(heatValue, actualDevice().heat) ?? heatValue);
                 coolSetpoint = toValue(scaledDevice()?.toShownSetpoint(coolValue, actualDevice().cool) ?? coolValue);
-                autoSetpoint = toValue(scaledDevice()?.toShownSetpoint(positionAutoValue, actualDevice().auto) ?? positionAutoValue);
+                autoSetpoint = toValue(scaledDevice()?.toShownSetpoint(autoValue, actualDevice().auto) ?? autoValue);
                 actualDevice().heat.value = heatValue;
                 actualDevice().cool.value = coolValue;
-                actualDevice().auto.value = positionAutoValue;
+                actualDevice().auto.value = autoValue;
                 if (scaledDevice() != null)
                 {
                     scaledDevice().heat.value = Convert.ToDouble(heatSetpoint);
