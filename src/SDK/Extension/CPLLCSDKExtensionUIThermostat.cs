@@ -418,21 +418,21 @@ namespace SOLNOTEC.SDK.Extension
             removeAction(heatActionName());
             if (Device.modes.ContainsKey("heat") && !singleSetPoint)
             {
-                this.addSequenceAction<T>(heatActionName(), tileWithLabel("Heat Setpoint"), "Stores the most recent Heat Setpoint", new System.Action<T>(handleHeatSetpoint), valueType, heatRangeProperty(), null);
+                this.addSequenceAction<T>(heatActionName(), tileWithLabel("Heat Setpoint"), "Stores the most recent Heat Setpoint", handleHeatSetpoint, valueType, heatRangeProperty(), null);
             }
             removeAction(coolActionName());
             if (Device.modes.ContainsKey("cool") && !singleSetPoint)
             {
-                this.addSequenceAction<T>(coolActionName(), tileWithLabel("Cool Setpoint"), "Stores the most recent Cool Setpoint", new System.Action<T>(handleCoolSetpoint), valueType, coolRangeProperty(), null);
+                this.addSequenceAction<T>(coolActionName(), tileWithLabel("Cool Setpoint"), "Stores the most recent Cool Setpoint", handleCoolSetpoint, valueType, coolRangeProperty(), null);
             }
             removeAction(autoActionName());
             if (Device.modes.ContainsKey("auto") | singleSetPoint)
             {
-                this.addSequenceAction<T>(autoActionName(), tileWithLabel(singleSetPoint ? "Auto Setpoint" : "Heat"), "Stores the most recent Setpoint", new System.Action<T>(handleAutoSetpoint), valueType, heatRangeProperty(), null);
+                this.addSequenceAction<T>(autoActionName(), tileWithLabel(singleSetPoint ? "Auto Setpoint" : "Heat"), "Stores the most recent Setpoint", handleAutoSetpoint, valueType, heatRangeProperty(), null);
             }
-            this.addSetAction<T>(heatSetpointProperty(), new System.Action<T>(setHeatFromUI));
-            this.addSetAction<T>(coolSetpointProperty(), new System.Action<T>(setCoolFromUI));
-            this.addSetAction<T>(autoSetpointProperty(), new System.Action<T>(setAutoFromUI));
+            this.addSetAction<T>(heatSetpointProperty(), setHeatFromUI);
+            this.addSetAction<T>(coolSetpointProperty(), setCoolFromUI);
+            this.addSetAction<T>(autoSetpointProperty(), setAutoFromUI);
         }
         /// <summary>
         /// A set from the panel goes through only while that setpoint is active. Otherwise the
@@ -860,15 +860,15 @@ namespace SOLNOTEC.SDK.Extension
         }
         private void setHeatFromUI(T value)
         {
-            handleSetAction(heatActive, heatSetpointProperty(), clampHeat(heatSetpoint), value, new System.Action<T>(handleHeatSetpoint));
+            handleSetAction(heatActive, heatSetpointProperty(), clampHeat(heatSetpoint), value, handleHeatSetpoint);
         }
         private void setCoolFromUI(T value)
         {
-            handleSetAction(coolActive, coolSetpointProperty(), clampCool(coolSetpoint), value, new System.Action<T>(handleCoolSetpoint));
+            handleSetAction(coolActive, coolSetpointProperty(), clampCool(coolSetpoint), value, handleCoolSetpoint);
         }
         private void setAutoFromUI(T value)
         {
-            handleSetAction(autoActive, autoSetpointProperty(), clampHeat(autoSetpoint), value, new System.Action<T>(handleAutoSetpoint));
+            handleSetAction(autoActive, autoSetpointProperty(), clampHeat(autoSetpoint), value, handleAutoSetpoint);
         }
     }
 }
