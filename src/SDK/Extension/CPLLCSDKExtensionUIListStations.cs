@@ -7,7 +7,6 @@ using Crestron.DeviceDrivers.EntityModel.Data;
 
 using SOLNOTEC.SDK.Extension;
 using SOLNOTEC.BaseClass;
-using Dep = SOLNOTEC.BaseClass.SOLNOTECIntercomStation;
 
 namespace SOLNOTEC.SDK.Extension
 {
@@ -34,7 +33,7 @@ namespace SOLNOTEC.SDK.Extension
 
         private CPLLCSDKExtensionUIListStatusButton mButtons;
 
-        private List<Dep> mStations = new List<Dep>();
+        private List<SOLNOTECIntercomStation> mStations = new List<SOLNOTECIntercomStation>();
         /// <summary>
         /// Indexed by privilege mask: bit 1 adds Page and bit 2 adds Monitor. Slot 3 offers Call,
         /// Page, Monitor.
@@ -44,13 +43,13 @@ namespace SOLNOTEC.SDK.Extension
         /// Holds every non-null station, including those past cLimit, so find can still resolve
         /// them by name or id.
         /// </summary>
-        private List<Dep>                             mMenu    = new List<Dep>();
+        private List<SOLNOTECIntercomStation>                             mAllStations    = new List<SOLNOTECIntercomStation>();
         /// <summary>
         /// Privilege mask per shown station, parallel to mStations. It picks each button's
         /// selector.
         /// </summary>
-        private List<int>                             mLinks   = new List<int>();
-        private Dep                                   mChoice  = null;
+        private List<int>                             mPrivileges   = new List<int>();
+        private SOLNOTECIntercomStation                                   mChoice  = null;
         /// <summary>
         /// Set by establishActions. Until then listStations must not rebuild the actions.
         /// </summary>
@@ -86,14 +85,14 @@ namespace SOLNOTEC.SDK.Extension
 
             mButtons = new CPLLCSDKExtensionUIListStatusButton(owner, type, id, ( (cLimit  ) ), true, false);
 
-            foreach (CPLLCSDKExtensionUIStatusButton i in mButtons.Buttons)
+            foreach (CPLLCSDKExtensionUIStatusButton button in mButtons.Buttons)
             {
-                i.hasSequence = false;
-                i.hasEvent    = false;
-                i.Value.hasNavigation = true;
+                button.hasSequence = false;
+                button.hasEvent    = false;
+                button.Value.hasNavigation = true;
                 // Default target until setStations assigns each button the selector for its
                 // privilege.
-                i.Value.navigation    = mSelectors[0].Show;
+                button.Value.navigation    = mSelectors[0].Show;
             }
         }
         public bool canMonitor
@@ -115,9 +114,9 @@ namespace SOLNOTEC.SDK.Extension
             onConsole?.Invoke(Id + " " + Index); 
 
             mButtons?.Dispose();
-            foreach (CPLLCSDKExtensionUIActionSelector select in mSelectors)
+            foreach (CPLLCSDKExtensionUIActionSelector selector in mSelectors)
             {
-                select?.Dispose();
+                selector?.Dispose();
             }
         }
         public override void Link(bool isTesting = false)
@@ -133,15 +132,15 @@ namespace SOLNOTEC.SDK.Extension
 
             for (int i = 0; i < mSelectors.Length; i++)
             {
-                int  id = i;
+                int  mask = i;
                 mSelectors[ (i) ].onConsole       = SOLNOTECDebugConsole;
                 mSelectors[ (i) ].onException     = onException;
-                mSelectors[ (i) ].onButtonPressed = (menu) => listSelect(id, menu);
+                mSelectors[ (i) ].onButtonPressed = (choice) => listSelect(mask, choice);
 
                 mSelectors[ (i) ].Link(isTesting);
             }
         }
-        public Dep find(string name)
+        public SOLNOTECIntercomStation find(string name)
         {
             onConsole?.Invoke(Id + " " + Index + " " + name);
 
@@ -152,15 +151,15 @@ namespace SOLNOTEC.SDK.Extension
             name = name.Trim();
             // A display-name match wins over an id match, so a station whose id equals another's
             // name is reachable only by its own name.
-            return mMenu.FirstOrDefault(x => name.Equals(getName(x), StringComparison.OrdinalIgnoreCase))
-                ?? mMenu.FirstOrDefault(x => name.Equals(x.id, StringComparison.OrdinalIgnoreCase));
+            return mAllStations.FirstOrDefault(x => name.Equals(getName(x), StringComparison.OrdinalIgnoreCase))
+                ?? mAllStations.FirstOrDefault(x => name.Equals(x.id, StringComparison.OrdinalIgnoreCase));
         }
-        private static string getName(Dep station)
+        private static string getName(SOLNOTECIntercomStation station)
         {
             // A blank name falls back to the id, so every station shows a label.
             return !string.IsNullOrWhiteSpace(station.name) ? station.name.Trim() : station.id;
         }
-        private int Privilege(Dep station)
+        private int Privilege(SOLNOTECIntercomStation station)
         {
             onConsole?.Invoke(Id + " " + Index + " " + station.id);
 
@@ -168,38 +167,38 @@ namespace SOLNOTEC.SDK.Extension
             // station.canMonitor but canMonitor false gives 1, not 3.
             return ( station.canPage ? 1 : 0 ) | ( mCanMonitor && station.canMonitor ? 2 : 0 );
         }
-        public bool setStations(IEnumerable<Dep> stations)
+        public bool setStations(IEnumerable<SOLNOTECIntercomStation> stations)
         {
             // Nulls are dropped. Named stations come before unnamed ones, and the input order is
             // kept inside each group.
-            List<Dep> menu = ( stations ?? Enumerable.Empty<Dep>() ).Where(x => x != null)
+            List<SOLNOTECIntercomStation> allStations = ( stations ?? Enumerable.Empty<SOLNOTECIntercomStation>() ).Where(x => x != null)
                     .Select((x, i) => new { Station = x, Index = i })
                     .OrderBy(a => string.IsNullOrWhiteSpace(a.Station.name) ? 1 : 0)
                     .ThenBy(a => a.Index)
                     .Select(a => a.Station)
                     .ToList();
-            List<Dep> pages = menu.Take(cLimit).ToList();
-            List<int>  links = pages.Select(x => Privilege(x)).ToList();
+            List<SOLNOTECIntercomStation> shown = allStations.Take(cLimit).ToList();
+            List<int>  privileges = shown.Select(x => Privilege(x)).ToList();
 
-            onConsole?.Invoke(string.Format("{0} {1} ({2} {3} {4})", Id, Index, pages.Count, mStations.Count, menu.Count));
+            onConsole?.Invoke(string.Format("{0} {1} ({2} {3} {4})", Id, Index, shown.Count, mStations.Count, allStations.Count));
 
-            if (menu.Count > cLimit)
+            if (allStations.Count > cLimit)
             {
-                onConsole?.Invoke(string.Format("{0} {1} (Truncated {2} Of {3})", Id, Index, cLimit, menu.Count));                
+                onConsole?.Invoke(string.Format("{0} {1} (Truncated {2} Of {3})", Id, Index, cLimit, allStations.Count));                
             }
-            mMenu = menu;
+            mAllStations = allStations;
             // The choice list is rebuilt only when the shown names change. A privilege-only change
             // just re-targets the selectors.
-            bool resetChoice = !pages.Select(x => getName(x)).SequenceEqual(mStations.Select(x => getName(x)));
-            bool resetMenu   = pages.Count != mStations.Count || !links.SequenceEqual(mLinks);
-            mStations = pages;
-            mLinks   = links;
-            // Must come before the loop below, which indexes Buttons and mLinks by the shown
+            bool resetChoice = !shown.Select(x => getName(x)).SequenceEqual(mStations.Select(x => getName(x)));
+            bool resetMenu   = shown.Count != mStations.Count || !privileges.SequenceEqual(mPrivileges);
+            mStations = shown;
+            mPrivileges   = privileges;
+            // Must come before the loop below, which indexes Buttons and mPrivileges by the shown
             // stations.
             mButtons.setCount(mStations.Count);
             for (int i = 0; i < mStations.Count; i++)
             {
-                mButtons.Buttons[i].Value.navigation = mSelectors[mLinks[i] ].Show;
+                mButtons.Buttons[i].Value.navigation = mSelectors[mPrivileges[i] ].Show;
             }
             listStatuses();
             if (resetChoice)
@@ -234,9 +233,9 @@ namespace SOLNOTEC.SDK.Extension
             onConsole?.Invoke(Id + " " + Index + " (Buttons)");
             mButtons.establishProperties();
 
-            foreach (CPLLCSDKExtensionUIActionSelector i in mSelectors)
+            foreach (CPLLCSDKExtensionUIActionSelector selector in mSelectors)
             {
-                i.establishProperties();
+                selector.establishProperties();
             }
             listStations();
         }
@@ -245,9 +244,9 @@ namespace SOLNOTEC.SDK.Extension
             onConsole?.Invoke(string.Format("{0} {1} ({2} {3} {4})", Id, Index, Count, canMonitor, hasDial));
 
             mButtons.establishActions();
-            foreach (CPLLCSDKExtensionUIActionSelector i in mSelectors)
+            foreach (CPLLCSDKExtensionUIActionSelector selector in mSelectors)
             {
-                i.establishActions();
+                selector.establishActions();
             }
             mReady = true;
             createMenu();
@@ -286,48 +285,48 @@ namespace SOLNOTEC.SDK.Extension
             mChoice = mStations[ (index) ];
             // Titles the selector that this station's button opens, which is the one chosen by its
             // mask.
-            mSelectors[mLinks[ (index) ] ].setTitle(getName(mChoice));
+            mSelectors[mPrivileges[ (index) ] ].setTitle(getName(mChoice));
         }
-        private void listSelect(int button, int action)
+        private void listSelect(int mask, int action)
         {
-            onConsole?.Invoke(string.Format("{0} {1} ({2} {3} {4})", Id, Index, button, action, mChoice));
+            onConsole?.Invoke(string.Format("{0} {1} ({2} {3} {4})", Id, Index, mask, action, mChoice));
 
             // A selector choice made before any station button press does nothing.
             if (mChoice == null)
             {
                 return;
             }
-            // button is the selector's privilege mask. The list mirrors the choice order added in
+            // mask is the selector's privilege mask. The list mirrors the choice order added in
             // the constructor, so action indexes into it.
-            List<SOLNOTECIntercomAction> act = new List<SOLNOTECIntercomAction> { SOLNOTECIntercomAction.call };
+            List<SOLNOTECIntercomAction> actions = new List<SOLNOTECIntercomAction> { SOLNOTECIntercomAction.call };
             {
-                if ((button & 1) != 0)
+                if ((mask & 1) != 0)
                 {
-                    act.Add(SOLNOTECIntercomAction.page);
+                    actions.Add(SOLNOTECIntercomAction.page);
                 }
-                if ((button & 2) != 0)
+                if ((mask & 2) != 0)
                 {
-                    act.Add(SOLNOTECIntercomAction.monitor);
+                    actions.Add(SOLNOTECIntercomAction.monitor);
                 }
             }
-            if (action >= 0 && action < act.Count)
+            if (action >= 0 && action < actions.Count)
             {
-                command(mChoice, act[action] );
+                command(mChoice, actions[action] );
             }
         }
         private void executeCommand(SOLNOTECIntercomAction action, string station)
         {
             onConsole?.Invoke(string.Format("{0} {1} ({2} {3})", Id, Index, action, station));
             // Sequence actions pass a name or id from the full list, not a button index.
-            Dep mark = find(station);
-            if (mark == null)
+            SOLNOTECIntercomStation found = find(station);
+            if (found == null)
             {
                 onConsole?.Invoke(Id + " " + Index + " Station not found: " + station);
                 return;
             }
-            command(mark, action);
+            command(found, action);
         }
-        public void command(Dep station, SOLNOTECIntercomAction action)
+        public void command(SOLNOTECIntercomStation station, SOLNOTECIntercomAction action)
         {
             onConsole?.Invoke(string.Format("{0} {1} ({2} {3} {4})", Id, Index, station, action, isActive));
 
@@ -379,7 +378,7 @@ namespace SOLNOTEC.SDK.Extension
             for (int i = 0; i < mSelectors.Length; i++)
             {
                 // Only selectors that some shown station can open are emitted.
-                if (mLinks.Contains(i))
+                if (mPrivileges.Contains(i))
                 {
                     create += mSelectors[i].createUI(indent);
                 }
@@ -391,9 +390,9 @@ namespace SOLNOTEC.SDK.Extension
             onConsole?.Invoke(Id + " " + Index + " (Buttons)");
             mButtons.initializeUI();
 
-            foreach (CPLLCSDKExtensionUIActionSelector i in mSelectors)
+            foreach (CPLLCSDKExtensionUIActionSelector selector in mSelectors)
             {
-                i.initializeUI();
+                selector.initializeUI();
             }
             listStatuses();
         }
@@ -409,17 +408,17 @@ namespace SOLNOTEC.SDK.Extension
                 mButtons.setItem(i, getName(mStations[i]), mStations[i].group ?? string.Empty, "Call", string.Empty);
             }
         }
-        private void listCall(string button)
+        private void listCall(string station)
         {
-            executeCommand(SOLNOTECIntercomAction.call, button);
+            executeCommand(SOLNOTECIntercomAction.call, station);
         }
-        private void listPage(string button)
+        private void listPage(string station)
         {
-            executeCommand(SOLNOTECIntercomAction.page, button);
+            executeCommand(SOLNOTECIntercomAction.page, station);
         }
-        private void ListMonitor(string button)
+        private void ListMonitor(string station)
         {
-            executeCommand(SOLNOTECIntercomAction.monitor, button);
+            executeCommand(SOLNOTECIntercomAction.monitor, station);
         }
     }
 }

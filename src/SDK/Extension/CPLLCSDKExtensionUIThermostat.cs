@@ -56,7 +56,7 @@ namespace SOLNOTEC.SDK.Extension
         public bool hasTile { get; set; } = true;
         public bool hasOnOff { get; set; } = true;
         private CPLLCHVACDevice Device ;
-        private void CreateThermostat(CPLLCHVACDevice b) => Device = b;
+        private void CreateThermostat(CPLLCHVACDevice device) => Device = device;
         private string valueType;
         private string iconName;
         private string modeLabel;
@@ -128,15 +128,15 @@ namespace SOLNOTEC.SDK.Extension
         {
             return (Label ?? string.Empty).Trim();
         }
-        private string withLabel(string b)
+        private string withLabel(string text)
         {
             // Example: Label " Zone 1 " gives "Zone 1 Heat Setpoint". An empty or null Label gives
             // just "Heat Setpoint".
-            return (trimmedLabel().Length == 0) ? b : trimmedLabel() + " " + b;
+            return (trimmedLabel().Length == 0) ? text : trimmedLabel() + " " + text;
         }
-        private string tileWithLabel(string b)
+        private string tileWithLabel(string text)
         {
-            return (trimmedLabel().Length == 0) ? ("Tile " + b) : ("Tile " + trimmedLabel() + " " + b);
+            return (trimmedLabel().Length == 0) ? ("Tile " + text) : ("Tile " + trimmedLabel() + " " + text);
         }
         private CPLLCSDKHVACScaled scaledDevice()
         {
@@ -148,8 +148,7 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         private CPLLCHVACDevice actualDevice()
         {
-            CPLLCSDKHVACScaled dd = scaledDevice();
-            return dd?.Device ?? Device;
+            return scaledDevice()?.Device ?? Device;
         }
         private bool isFahrenheit()
         {
@@ -166,27 +165,27 @@ namespace SOLNOTEC.SDK.Extension
         /// </summary>
         public override void establishAttributes()
         {
-            CPLLCHVACDevice d = actualDevice();
-            double positionHeatValue = d.heat.value;
-            double positionCoolValue = d.cool.value;
-            double positionAutoValue = d.auto.value;
-            string currentMode = d.currentMode;
-            onConsole?.Invoke(string.Format("{0}-{1}: ECF positionHeatValue= {2} positionCoolValue= {3} positionAutoValue= {4} currentMode= {5} hasSave= {6}", Id, deviceName(), positionHeatValue, positionCoolValue, positionAutoValue, currentMode, hasSave));
+            CPLLCHVACDevice device = actualDevice();
+            double heatValue = device.heat.value;
+            double coolValue = device.cool.value;
+            double autoValue = device.auto.value;
+            string currentMode = device.currentMode;
+            onConsole?.Invoke(string.Format("{0}-{1}: ECF positionHeatValue= {2} positionCoolValue= {3} positionAutoValue= {4} currentMode= {5} hasSave= {6}", Id, deviceName(), heatValue, coolValue, autoValue, currentMode, hasSave));
             if (!hasSave)
             {
                 return;
             }
             if (isFahrenheit())
             {
-                this.addSaved<long>(storeHeatKey(), (long)positionHeatValue);
-                this.addSaved<long>(storeCoolKey(), (long)positionCoolValue);
-                this.addSaved<long>(storeAutoKey(), (long)positionAutoValue);
+                this.addSaved<long>(storeHeatKey(), (long)heatValue);
+                this.addSaved<long>(storeCoolKey(), (long)coolValue);
+                this.addSaved<long>(storeAutoKey(), (long)autoValue);
             }
             else
             {
-                this.addSaved<double>(storeHeatKey(), positionHeatValue);
-                this.addSaved<double>(storeCoolKey(), positionCoolValue);
-                this.addSaved<double>(storeAutoKey(), positionAutoValue);
+                this.addSaved<double>(storeHeatKey(), heatValue);
+                this.addSaved<double>(storeCoolKey(), coolValue);
+                this.addSaved<double>(storeAutoKey(), autoValue);
             }
             this.addSaved<string>(storeModeKey(), currentMode);
         }
@@ -208,28 +207,25 @@ namespace SOLNOTEC.SDK.Extension
             }
             else
             {
-                double positionHeatValue = readSavedSetpoint(storeHeatKey());
-                double positionCoolValue = readSavedSetpoint(storeCoolKey());
-                double positionAutoValue = readSavedSetpoint(storeAutoKey());
-                heatSetpoint = toValue(scaledDevice()?.toShownSetpoint(positionHeatValue, actualDevice().heat) ?? positionHeatValue);
-                coolSetpoint = toValue(scaledDevice()?.toShownSetpoint(positionCoolValue, actualDevice().cool) ?? positionCoolValue);
-                autoSetpoint = toValue(scaledDevice()?.toShownSetpoint(positionAutoValue, actualDevice().auto) ?? positionAutoValue);
-                actualDevice().heat.value = positionHeatValue;
-                actualDevice().cool.value = positionCoolValue;
-                actualDevice().auto.value = positionAutoValue;
+                double heatValue = readSavedSetpoint(storeHeatKey());
+                double coolValue = readSavedSetpoint(storeCoolKey());
+                double autoValue = readSavedSetpoint(storeAutoKey());
+                heatSetpoint = toValue(scaledDevice()?.toShownSetpoint(heatValue, actualDevice().heat) ?? heatValue);
+                coolSetpoint = toValue(scaledDevice()?.toShownSetpoint(coolValue, actualDevice().cool) ?? coolValue);
+                autoSetpoint = toValue(scaledDevice()?.toShownSetpoint(autoValue, actualDevice().auto) ?? autoValue);
+                actualDevice().heat.value = heatValue;
+                actualDevice().cool.value = coolValue;
+                actualDevice().auto.value = autoValue;
                 if (scaledDevice() != null)
                 {
-                    double heat = Convert.ToDouble(heatSetpoint);
-                    double cool = Convert.ToDouble(coolSetpoint);
-                    double auto = Convert.ToDouble(autoSetpoint);
-                    scaledDevice().heat.value = heat;
-                    scaledDevice().cool.value = cool;
-                    scaledDevice().auto.value = auto;
+                    scaledDevice().heat.value = Convert.ToDouble(heatSetpoint);
+                    scaledDevice().cool.value = Convert.ToDouble(coolSetpoint);
+                    scaledDevice().auto.value = Convert.ToDouble(autoSetpoint);
                 }
                 // The saved mode is matched to a device mode key ignoring case, and the key's own
                 // spelling is used. An unmatched mode leaves the device mode unchanged but is
                 // still passed to setMode.
-                string mode = Device.modes.Keys.FirstOrDefault(b => string.Equals(b, currentMode, StringComparison.OrdinalIgnoreCase));
+                string mode = Device.modes.Keys.FirstOrDefault(key => string.Equals(key, currentMode, StringComparison.OrdinalIgnoreCase));
                 if (mode != null)
                 {
                     actualDevice().currentMode = mode;
@@ -249,36 +245,36 @@ namespace SOLNOTEC.SDK.Extension
         /// alone would round it to 73. It is rounded to six places first, so a converted 91.99999999
         /// stays 92.
         /// </summary>
-        private T toValue(double b)
+        private T toValue(double value)
         {
-            return (!isLongType()) ? convertTo(b) : convertTo((long)Math.Round(b, 6));
+            return (!isLongType()) ? convertTo(value) : convertTo((long)Math.Round(value, 6));
         }
-        private double readSavedSetpoint(string b)
+        private double readSavedSetpoint(string key)
         {
-            onConsole?.Invoke(string.Format("{0}-{1}: ECF Attribute {2} isFahrenheit= {3}", Id, deviceName(), b, isFahrenheit()));
-            return (!isFahrenheit()) ? base.getSaved<double>(b, 0.0) : ((double)base.getSaved<long>(b, 0L));
+            onConsole?.Invoke(string.Format("{0}-{1}: ECF Attribute {2} isFahrenheit= {3}", Id, deviceName(), key, isFahrenheit()));
+            return (!isFahrenheit()) ? base.getSaved<double>(key, 0.0) : base.getSaved<long>(key, 0L);
         }
         /// <summary>
         /// The saved value is in device units, because a scaled device converts it first.
         /// Fahrenheit is stored as long and Celsius as double, matching readSavedSetpoint and
         /// establishAttributes. Each key must be read back with the type it was written with.
         /// </summary>
-        private void storeSetpoint(string b, T value, SOLNOTECRange range)
+        private void storeSetpoint(string key, T value, SOLNOTECRange range)
         {
-            onConsole?.Invoke(string.Format("{0}-{1}: Set Attribute {2} value= {3} hasSave= {4}", Id, deviceName(), b, value, hasSave));
+            onConsole?.Invoke(string.Format("{0}-{1}: Set Attribute {2} value= {3} hasSave= {4}", Id, deviceName(), key, value, hasSave));
             if (!hasSave)
             {
                 return;
             }
-            double num = scaledDevice()?.toDevice(Convert.ToDouble(value), range) ?? Convert.ToDouble(value);
+            double deviceValue = scaledDevice()?.toDevice(Convert.ToDouble(value), range) ?? Convert.ToDouble(value);
             if (isFahrenheit())
             {
                 // Rounds away from zero: 72.5 becomes 73 and -0.5 becomes -1.
-                this.storeSaved<long>(b, (long)Math.Round(num, MidpointRounding.AwayFromZero));
+                this.storeSaved<long>(key, (long)Math.Round(deviceValue, MidpointRounding.AwayFromZero));
             }
             else
             {
-                this.storeSaved<double>(b, num);
+                this.storeSaved<double>(key, deviceValue);
             }
         }
         /// <summary>
@@ -295,10 +291,10 @@ namespace SOLNOTEC.SDK.Extension
             base.addProperty<string>(tileIconProperty(), null, null, false, null);
             base.addProperty<string>(tileSubIconProperty(), null, null, false, null);
             base.addProperty<string>(tileLabelProperty(), null, null, false, null);
-            bool e = trimmedLabel().Length > 0 && Device.useSingleSetPoint;
-            base.addProperty<T>(heatSetpointProperty(), heatRangeProperty(), null, !e, withLabel("Heat Setpoint"));
-            base.addProperty<T>(coolSetpointProperty(), coolRangeProperty(), null, !e, withLabel("Cool Setpoint"));
-            base.addProperty<T>(autoSetpointProperty(), heatRangeProperty(), null, e, withLabel("Auto Setpoint"));
+            bool listAuto = trimmedLabel().Length > 0 && Device.useSingleSetPoint;
+            base.addProperty<T>(heatSetpointProperty(), heatRangeProperty(), null, !listAuto, withLabel("Heat Setpoint"));
+            base.addProperty<T>(coolSetpointProperty(), coolRangeProperty(), null, !listAuto, withLabel("Cool Setpoint"));
+            base.addProperty<T>(autoSetpointProperty(), heatRangeProperty(), null, listAuto, withLabel("Auto Setpoint"));
             base.addProperty<bool>(heatActiveProperty(), null, null, false, null);
             base.addProperty<bool>(coolActiveProperty(), null, null, false, null);
             base.addProperty<bool>(autoActiveProperty(), null, null, false, null);
@@ -331,25 +327,25 @@ namespace SOLNOTEC.SDK.Extension
                 removeProperty(propertyName);
             }
         }
-        private T clampHeat(T b)
+        private T clampHeat(T value)
         {
-            return clamp(b, heatMin, heatMax);
+            return clamp(value, heatMin, heatMax);
         }
-        private T clampCool(T b)
+        private T clampCool(T value)
         {
-            return clamp(b, coolMin, coolMax);
+            return clamp(value, coolMin, coolMax);
         }
         /// <summary>
         /// If max is below min the range counts as unset and the value passes through unchanged.
         /// The infinite defaults also pass every value. A NaN value fails both comparisons and is
         /// returned as is.
         /// </summary>
-        private static T clamp(T b, double min, double max)
+        private static T clamp(T value, double min, double max)
         {
-            double n = Convert.ToDouble(b);
+            double n = Convert.ToDouble(value);
             if (max < min)
             {
-                return b;
+                return value;
             }
             if (n < min)
             {
@@ -361,7 +357,7 @@ namespace SOLNOTEC.SDK.Extension
             {
                 return convertTo(max);
             }
-            return b;
+            return value;
         }
         public void updateRange(SOLNOTECRange heat, SOLNOTECRange cool)
         {
@@ -374,39 +370,39 @@ namespace SOLNOTEC.SDK.Extension
         /// Example: heat 60–90 step 1 and cool 55–85 step 1 give heat 60–84 and cool 61–85. In
         /// single-setpoint mode both ranges pass through as given.
         /// </summary>
-        private void applyRange(SOLNOTECRange b, SOLNOTECRange cool)
+        private void applyRange(SOLNOTECRange heat, SOLNOTECRange cool)
         {
-            onConsole?.Invoke(string.Format("{0}-{1}: ECF Set Range Heater= {2} Cooler= {3}", Id, deviceName(), b, cool));
-            double num = b.max;
-            double num2 = cool.min;
+            onConsole?.Invoke(string.Format("{0}-{1}: ECF Set Range Heater= {2} Cooler= {3}", Id, deviceName(), heat, cool));
+            double limitedHeatMax = heat.max;
+            double limitedCoolMin = cool.min;
             if (!Device.useSingleSetPoint)
             {
-                if (num >= cool.max)
+                if (limitedHeatMax >= cool.max)
                 {
-                    num = cool.max - b.step;
+                    limitedHeatMax = cool.max - heat.step;
                 }
-                if (num2 <= b.min)
+                if (limitedCoolMin <= heat.min)
                 {
-                    num2 = b.min + cool.step;
+                    limitedCoolMin = heat.min + cool.step;
                 }
             }
-            heatMin = b.min;
-            heatMax = num;
-            coolMin = num2;
+            heatMin = heat.min;
+            heatMax = limitedHeatMax;
+            coolMin = limitedCoolMin;
             coolMax = cool.max;
             // For long setpoints every bound and step is cast to long, which truncates toward
             // zero: 84.9 becomes 84. valueType is set only here, so establishActions must run
             // after establishProperties or updateRange.
             if (isLongType())
             {
-                this.setProperty<DriverEntityValueRange>(heatRangeProperty(), new DriverEntityValueRange((double)(long)b.min, (double)(long)num, (double)(long)b.step));
-                this.setProperty<DriverEntityValueRange>(coolRangeProperty(), new DriverEntityValueRange((double)(long)num2, (double)(long)cool.max, (double)(long)cool.step));
+                this.setProperty<DriverEntityValueRange>(heatRangeProperty(), new DriverEntityValueRange((double)(long)heat.min, (double)(long)limitedHeatMax, (double)(long)heat.step));
+                this.setProperty<DriverEntityValueRange>(coolRangeProperty(), new DriverEntityValueRange((double)(long)limitedCoolMin, (double)(long)cool.max, (double)(long)cool.step));
                 valueType = "longint";
             }
             else
             {
-                this.setProperty<DriverEntityValueRange>(heatRangeProperty(), new DriverEntityValueRange(b.min, num, b.step));
-                this.setProperty<DriverEntityValueRange>(coolRangeProperty(), new DriverEntityValueRange(num2, cool.max, cool.step));
+                this.setProperty<DriverEntityValueRange>(heatRangeProperty(), new DriverEntityValueRange(heat.min, limitedHeatMax, heat.step));
+                this.setProperty<DriverEntityValueRange>(coolRangeProperty(), new DriverEntityValueRange(limitedCoolMin, cool.max, cool.step));
                 valueType = "double";
             }
         }
@@ -422,31 +418,31 @@ namespace SOLNOTEC.SDK.Extension
             removeAction(heatActionName());
             if (Device.modes.ContainsKey("heat") && !singleSetPoint)
             {
-                this.addSequenceAction<T>(heatActionName(), tileWithLabel("Heat Setpoint"), "Stores the most recent Heat Setpoint", new System.Action<T>(handleHeatSetpoint), valueType, heatRangeProperty(), null);
+                this.addSequenceAction<T>(heatActionName(), tileWithLabel("Heat Setpoint"), "Stores the most recent Heat Setpoint", handleHeatSetpoint, valueType, heatRangeProperty(), null);
             }
             removeAction(coolActionName());
             if (Device.modes.ContainsKey("cool") && !singleSetPoint)
             {
-                this.addSequenceAction<T>(coolActionName(), tileWithLabel("Cool Setpoint"), "Stores the most recent Cool Setpoint", new System.Action<T>(handleCoolSetpoint), valueType, coolRangeProperty(), null);
+                this.addSequenceAction<T>(coolActionName(), tileWithLabel("Cool Setpoint"), "Stores the most recent Cool Setpoint", handleCoolSetpoint, valueType, coolRangeProperty(), null);
             }
             removeAction(autoActionName());
             if (Device.modes.ContainsKey("auto") | singleSetPoint)
             {
-                this.addSequenceAction<T>(autoActionName(), tileWithLabel(singleSetPoint ? "Auto Setpoint" : "Heat"), "Stores the most recent Setpoint", new System.Action<T>(handleAutoSetpoint), valueType, heatRangeProperty(), null);
+                this.addSequenceAction<T>(autoActionName(), tileWithLabel(singleSetPoint ? "Auto Setpoint" : "Heat"), "Stores the most recent Setpoint", handleAutoSetpoint, valueType, heatRangeProperty(), null);
             }
-            this.addSetAction<T>(heatSetpointProperty(), new System.Action<T>(setHeatFromUI));
-            this.addSetAction<T>(coolSetpointProperty(), new System.Action<T>(setCoolFromUI));
-            this.addSetAction<T>(autoSetpointProperty(), new System.Action<T>(setAutoFromUI));
+            this.addSetAction<T>(heatSetpointProperty(), setHeatFromUI);
+            this.addSetAction<T>(coolSetpointProperty(), setCoolFromUI);
+            this.addSetAction<T>(autoSetpointProperty(), setAutoFromUI);
         }
         /// <summary>
         /// A set from the panel goes through only while that setpoint is active. Otherwise the
         /// property is rewritten with the current clamped value, so the panel shows the setpoint in
         /// force again.
         /// </summary>
-        private void handleSetAction(bool b, string property, T shownValue, T value, System.Action<T> handler)
+        private void handleSetAction(bool active, string property, T shownValue, T value, System.Action<T> handler)
         {
-            onConsole?.Invoke(string.Format("{0}-{1}: Set Save State prop= {2}, value= {3}, saveState= {4}", Id, deviceName(), property, value, b));
-            if (b)
+            onConsole?.Invoke(string.Format("{0}-{1}: Set Save State prop= {2}, value= {3}, saveState= {4}", Id, deviceName(), property, value, active));
+            if (active)
             {
                 handler(value);
             }
@@ -473,7 +469,7 @@ namespace SOLNOTEC.SDK.Extension
             Device.heat.value = getDouble();
             scaledDevice()?.pushHeat();
             storeSetpoint(storeHeatKey(), heatSetpoint, actualDevice().heat);
-            using (IDisposable disposableBatch = ((BaseDriverEntity)getOwner().Base).PropertyChangeTracker.StartBatchedUpdate(false))
+            using (IDisposable disposableBatch = getOwner().Base.PropertyChangeTracker.StartBatchedUpdate(false))
             {
                 this.setProperty<T>(heatSetpointProperty(), clampHeat(heatSetpoint));
                 onSetpointChanged?.Invoke();
@@ -495,7 +491,7 @@ namespace SOLNOTEC.SDK.Extension
             Device.cool.value = getDouble();
             scaledDevice()?.pushCool();
             storeSetpoint(storeCoolKey(), coolSetpoint, actualDevice().cool);
-            using (IDisposable disposableBatch = ((BaseDriverEntity)getOwner().Base).PropertyChangeTracker.StartBatchedUpdate(false))
+            using (IDisposable disposableBatch = getOwner().Base.PropertyChangeTracker.StartBatchedUpdate(false))
             {
                 this.setProperty<T>(coolSetpointProperty(), clampCool(coolSetpoint));
                 onSetpointChanged?.Invoke();
@@ -515,7 +511,7 @@ namespace SOLNOTEC.SDK.Extension
             Device.auto.value = getDouble();
             scaledDevice()?.pushAuto();
             storeSetpoint(storeAutoKey(), autoSetpoint, actualDevice().auto);
-            using (IDisposable disposableBatch = ((BaseDriverEntity)getOwner().Base).PropertyChangeTracker.StartBatchedUpdate(false))
+            using (IDisposable disposableBatch = getOwner().Base.PropertyChangeTracker.StartBatchedUpdate(false))
             {
                 this.setProperty<T>(autoSetpointProperty(), clampHeat(autoSetpoint));
                 onSetpointChanged?.Invoke();
@@ -536,15 +532,15 @@ namespace SOLNOTEC.SDK.Extension
             {
                 return;
             }
-            bool e = Device.useSingleSetPoint;
+            bool singleSetPoint = Device.useSingleSetPoint;
             switch (currentModeName)
             {
                 case "heat":
                 case "dry":
-                    Value = (e ? autoSetpoint : heatSetpoint);
+                    Value = (singleSetPoint ? autoSetpoint : heatSetpoint);
                     break;
                 case "cool":
-                    Value = (e ? autoSetpoint : coolSetpoint);
+                    Value = (singleSetPoint ? autoSetpoint : coolSetpoint);
                     break;
                 case "auto":
                     Value = autoSetpoint;
@@ -587,32 +583,30 @@ namespace SOLNOTEC.SDK.Extension
                 lastCondition = 0;
             }
             bool singleSetPoint = Device.useSingleSetPoint;
-            double num;
+            double setpoint;
             switch (currentModeName)
             {
                 case "heat":
                 case "dry":
                     {
-                        T val = singleSetPoint ? autoSetpoint : heatSetpoint;
-                        num = Convert.ToDouble(val);
+                        setpoint = Convert.ToDouble(singleSetPoint ? autoSetpoint : heatSetpoint);
                         break;
                     }
                 case "cool":
                     {
-                        T val2 = singleSetPoint ? autoSetpoint : coolSetpoint;
-                        num = Convert.ToDouble(val2);
+                        setpoint = Convert.ToDouble(singleSetPoint ? autoSetpoint : coolSetpoint);
                         break;
                     }
                 case "auto":
-                    num = Convert.ToDouble(autoSetpoint);
+                    setpoint = Convert.ToDouble(autoSetpoint);
                     break;
                 // Modes without a setpoint (off, fan, dual and unknown ones) return before
                 // comparing and keep lastCondition.
                 default:
                     return;
             }
-            double y = Convert.ToDouble(currentTemp);
-            int newCondition = (y > num) ? 1 : ((y < num) ? -1 : 0);
+            double temperature = Convert.ToDouble(currentTemp);
+            int newCondition = (temperature > setpoint) ? 1 : ((temperature < setpoint) ? -1 : 0);
             if (newCondition == 0 || newCondition == lastCondition)
             {
                 return;
@@ -648,14 +642,13 @@ namespace SOLNOTEC.SDK.Extension
         public override string createUI(int indent = 15)
         {
             onConsole?.Invoke(string.Format("{0}-{1}: ECF createUI indent= {2} device= {3}", Id, deviceName(), indent, valueType));
-            string seg = ""
+            return ""
                 + CPLLCSDKUIX.uiBeginOfLine("", indent) + CPLLCSDKUIX.uiId(Id) + CPLLCSDKUIX.uiBound("", tileIconProperty()) + CPLLCSDKUIX.uiBound("", tileLabelProperty()) + CPLLCSDKUIX.uiEndofLine(false)
                 + CPLLCSDKUIX.uiBeginOfLine(indent + 3) + CPLLCSDKUIX.uiBound("", heatSetpointProperty()) + CPLLCSDKUIX.uiBound("", heatActiveProperty()) + CPLLCSDKUIX.uiEndofLine(false)
                 + CPLLCSDKUIX.uiBeginOfLine(indent + 3) + CPLLCSDKUIX.uiBound("", coolSetpointProperty()) + CPLLCSDKUIX.uiBound("", coolActiveProperty()) + CPLLCSDKUIX.uiEndofLine(false)
                 + CPLLCSDKUIX.uiBeginOfLine(indent + 3) + CPLLCSDKUIX.uiBound("", autoSetpointProperty()) + CPLLCSDKUIX.uiBound("", autoActiveProperty()) + CPLLCSDKUIX.uiEndofLine(false)
                 + CPLLCSDKUIX.uiBeginOfLine(indent + 3) + CPLLCSDKUIX.uiBound("", currentTempProperty()) + CPLLCSDKUIX.uiBound("", modLabelProperty()) + CPLLCSDKUIX.uiBound("", tileLabel2Property()) + CPLLCSDKUIX.uiEndofLine(false)
                 + CPLLCSDKUIX.uiBeginOfLine(indent + 3) + CPLLCSDKUIX.uiBound("", tileSubIconProperty()) + uiCommon() + CPLLCSDKUIX.uiEndofLine(true);
-            return seg;
         }
         /// <summary>
         /// Null or empty is ignored entirely, with no save and no events. The mode is lowercased
@@ -751,11 +744,11 @@ namespace SOLNOTEC.SDK.Extension
         private void notifyCoolChange()
         {
             onConsole?.Invoke(string.Format("{0}-{1}: ECF notifyTileMessage positionCoolValue = {2}, lastValue ={3} isActive ={4}", Id, deviceName(), coolSetpoint, lastCoolValue, isActive));
-            double d = Convert.ToDouble(coolSetpoint);
-            if (isActive && d != lastCoolValue)
+            double cool = Convert.ToDouble(coolSetpoint);
+            if (isActive && cool != lastCoolValue)
             {
-                lastCoolValue = d;
-                Device.cool.value = d;
+                lastCoolValue = cool;
+                Device.cool.value = cool;
                 scaledDevice()?.pushCool();
                 T value = Value;
                 Value = coolSetpoint;
@@ -774,15 +767,15 @@ namespace SOLNOTEC.SDK.Extension
         {
             onConsole?.Invoke(string.Format("{0}-{1}: ECF setModSubIcon RiseActive = {2}, FallActive = {3}, EmergencyActive = {4}", Id, deviceName(), heat, cool, auto));
             bool singleSetPoint = Device.useSingleSetPoint;
-            bool flag4 = (heat | cool | auto) && (auto | singleSetPoint);
+            bool autoOn = (heat | cool | auto) && (auto | singleSetPoint);
             heatActive = heat && !singleSetPoint;
             coolActive = cool && !singleSetPoint;
-            autoActive = flag4;
-            using (IDisposable disposableBatch = ((BaseDriverEntity)getOwner().Base).PropertyChangeTracker.StartBatchedUpdate(false))
+            autoActive = autoOn;
+            using (IDisposable disposableBatch = getOwner().Base.PropertyChangeTracker.StartBatchedUpdate(false))
             {
                 this.setProperty<bool>(heatActiveProperty(), heat && !singleSetPoint);
                 this.setProperty<bool>(coolActiveProperty(), cool && !singleSetPoint);
-                this.setProperty<bool>(autoActiveProperty(), flag4);
+                this.setProperty<bool>(autoActiveProperty(), autoOn);
             }
         }
         public override void initializeUI()
@@ -867,15 +860,15 @@ namespace SOLNOTEC.SDK.Extension
         }
         private void setHeatFromUI(T value)
         {
-            handleSetAction(heatActive, heatSetpointProperty(), clampHeat(heatSetpoint), value, new System.Action<T>(handleHeatSetpoint));
+            handleSetAction(heatActive, heatSetpointProperty(), clampHeat(heatSetpoint), value, handleHeatSetpoint);
         }
         private void setCoolFromUI(T value)
         {
-            handleSetAction(coolActive, coolSetpointProperty(), clampCool(coolSetpoint), value, new System.Action<T>(handleCoolSetpoint));
+            handleSetAction(coolActive, coolSetpointProperty(), clampCool(coolSetpoint), value, handleCoolSetpoint);
         }
         private void setAutoFromUI(T value)
         {
-            handleSetAction(autoActive, autoSetpointProperty(), clampHeat(autoSetpoint), value, new System.Action<T>(handleAutoSetpoint));
+            handleSetAction(autoActive, autoSetpointProperty(), clampHeat(autoSetpoint), value, handleAutoSetpoint);
         }
     }
 }
