@@ -95,7 +95,7 @@ namespace SOLNOTEC.SDK.Extension
             hasAction = value;
         }
 
-        protected void privatehasEvent(bool value)
+        protected void privateHasEvent(bool value)
         {
             hasEvent = value;
         }

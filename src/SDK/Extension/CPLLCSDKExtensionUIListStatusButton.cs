@@ -31,7 +31,7 @@ namespace SOLNOTEC.SDK.Extension
             // A negative maximum is treated as zero, which builds no buttons.
             privateMaximum(Math.Max(0, maximum));
             privateHasAction(hasAction);
-            privatehasEvent(hasAction);
+            privateHasEvent(hasAction);
             Prefix     = "intercomStatuses";
             Maximum    = Math.Max(0, maximum);
             for (int i = 0; i < Maximum; i++)
