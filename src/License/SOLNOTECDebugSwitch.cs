@@ -87,7 +87,7 @@ namespace SOLNOTEC.License
             stopped = true;
             polling?.Dispose();
             appFlag?.Dispose();
-            mdlFlag?.Dispose();
+            allFlag?.Dispose();
             Logger?.Stop();
         }
 
@@ -96,7 +96,7 @@ namespace SOLNOTEC.License
             dispose();
         }
 
-        private SOLNOTECFileFlag appFlag, mdlFlag;
+        private SOLNOTECFileFlag appFlag, allFlag;
         private SOLNOTECPolling polling;
         private bool last = false;
 
@@ -126,8 +126,8 @@ namespace SOLNOTEC.License
             }
 
             appFlag = new SOLNOTECFileFlag(SOLNOTECLicensePaths.cDebug, app);
-            mdlFlag = new SOLNOTECFileFlag(SOLNOTECLicensePaths.cDebug, SOLNOTECLicensePaths.cAll);
-            foreach (SOLNOTECFileFlag flag in new[] { appFlag, mdlFlag })
+            allFlag = new SOLNOTECFileFlag(SOLNOTECLicensePaths.cDebug, SOLNOTECLicensePaths.cAll);
+            foreach (SOLNOTECFileFlag flag in new[] { appFlag, allFlag })
             {
                 flag.onException = flagError;
                 flag.onChanged = flagChanged;
@@ -192,7 +192,7 @@ namespace SOLNOTEC.License
             lock (syncObject)
             {
                  // With atStart set this is always true, so the switch never turns off.
-                 on = (this.atStart || last  || (appFlag?.isSet ?? false) || (mdlFlag?.isSet ?? false));
+                 on = (this.atStart || last  || (appFlag?.isSet ?? false) || (allFlag?.isSet ?? false));
                 if (on == isOn)
                 {
                     return;
