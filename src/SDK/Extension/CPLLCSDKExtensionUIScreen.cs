@@ -34,26 +34,26 @@ namespace SOLNOTEC.SDK.Extension
         public override void retrieveAttributes()
         {
             CPLLCSDKDeviceSettings settings = getSettings();
-            CPLLCIO nd = getOwner().config;
+            CPLLCIO config = getOwner().config;
 
             onConsole?.Invoke(string.Format("{0} {1} Screen", Id, deviceName()));
 
             if (settings.promptScreen)
             {
-                settings.hasHome = nd.getBool(CPLLCSDKPlatformExtension.cHome);
-                settings.hasRoom = nd.getBool(CPLLCSDKPlatformExtension.cRoom);
+                settings.hasHome = config.getBool(CPLLCSDKPlatformExtension.cHome);
+                settings.hasRoom = config.getBool(CPLLCSDKPlatformExtension.cRoom);
             }
             if (settings.promptClick)
             {
-                settings.hasClick = nd.getBool(CPLLCSDKPlatformExtension.cClick);
+                settings.hasClick = config.getBool(CPLLCSDKPlatformExtension.cClick);
             }
             if (settings.promptFields)
             {
-                settings.uiTitle = nd.getString(CPLLCSDKPlatformExtension.cTitle) ?? settings.uiTitle;
+                settings.uiTitle = config.getString(CPLLCSDKPlatformExtension.cTitle) ?? settings.uiTitle;
             }
             if (settings.promptTileOnly)
             {
-                settings.hasTileOnly = nd.getBool(CPLLCSDKPlatformExtension.cTileOnly);
+                settings.hasTileOnly = config.getBool(CPLLCSDKPlatformExtension.cTileOnly);
             }
         }
     }
