@@ -43,13 +43,13 @@ namespace SOLNOTEC.SDK.Extension
         /// Holds every non-null station, including those past cLimit, so find can still resolve
         /// them by name or id.
         /// </summary>
-        private List<SOLNOTECIntercomStation>                             mAllStations    = new List<SOLNOTECIntercomStation>();
+        private List<SOLNOTECIntercomStation>         mAllStations = new List<SOLNOTECIntercomStation>();
         /// <summary>
         /// Privilege mask per shown station, parallel to mStations. It picks each button's
         /// selector.
         /// </summary>
-        private List<int>                             mPrivileges   = new List<int>();
-        private SOLNOTECIntercomStation                                   mChoice  = null;
+        private List<int>                             mPrivileges = new List<int>();
+        private SOLNOTECIntercomStation               mChoice  = null;
         /// <summary>
         /// Set by establishActions. Until then listStations must not rebuild the actions.
         /// </summary>
@@ -192,7 +192,7 @@ namespace SOLNOTEC.SDK.Extension
             bool resetChoice = !shown.Select(x => getName(x)).SequenceEqual(mStations.Select(x => getName(x)));
             bool resetMenu   = shown.Count != mStations.Count || !privileges.SequenceEqual(mPrivileges);
             mStations = shown;
-            mPrivileges   = privileges;
+            mPrivileges = privileges;
             // Must come before the loop below, which indexes Buttons and mPrivileges by the shown
             // stations.
             mButtons.setCount(mStations.Count);
