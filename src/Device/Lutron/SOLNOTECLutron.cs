@@ -81,7 +81,7 @@ namespace SOLNOTEC.Device.Lutron {
         public SOLNOTECLutron() {
             Comm.onConsole=WriteDebug;
             Comm.onException=WriteException;
-            Comm.onInvalidAddress=f => OnInvalidAddress(f);
+            Comm.onInvalidAddress=OnInvalidAddress;
             Comm.onConnected= OnLocalConnected;
             Comm.onReconnected=OnReconnected;
             Comm.onDisconnected=OnDisconnected;
@@ -127,8 +127,8 @@ namespace SOLNOTEC.Device.Lutron {
                 hostIP = ip;
                 this.username=username??string.Empty;
                 this.password=password??string.Empty;
-                // Marks every shade and group offline before connecting. They go online again as level
-                // reports arrive.
+                // Marks every shade and group offline before connecting. They go online again as
+                // level reports arrive.
                 OnLocalDisconnected();
                 foreach (LutronShade s in ShadesAndGroups.Where(f => f.isListed))
                     onAdd?.Invoke(s);
